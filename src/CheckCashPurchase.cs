@@ -1,4 +1,4 @@
-using GlobalDefine;
+using static GlobalDefine;
 using LitJson;
 using System.Security.Cryptography;
 using UnityEngine;

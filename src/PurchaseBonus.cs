@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GlobalDefine;
+using static GlobalDefine;
 using UnityEngine;
 using LitJson;
 

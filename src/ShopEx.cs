@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;  
 using System.Collections;
 using ZMTool;
-using GlobalDefine;
+using static GlobalDefine;
 
 public class ShopEx : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using ZMTool;
-using GlobalDefine;
+using static GlobalDefine;
 using LitJson;
 
 

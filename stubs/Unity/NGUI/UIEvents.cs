@@ -1,0 +1,126 @@
+// Stands in for the NGUI UI library's input: UICamera, UIEventListener, UIButton, UIToggle, UIInput, UIPlaySound.
+// Holds only what the game calls, plus UICamera.Tap and UIInput.Submit, the entries the host and tests use
+// to tap and type as NGUI would pass on a touch.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+	public delegate void BoolDelegate(GameObject go, bool state);
+
+	public static Camera currentCamera;
+	public static BoolDelegate onPress;
+
+	void Awake() { currentCamera = GetComponent<Camera>(); }
+
+	// A touch on go and its release: OnPress(true), OnPress(false), then OnClick, as NGUI sends them.
+	// Nothing happens on an object that is not active, a disabled button or a collider that is off.
+	public static void Tap(GameObject go)
+	{
+		if (go == null || !go.activeInHierarchy) return;
+		UIButton button = go.GetComponent<UIButton>();
+		if (button != null && !button.isEnabled) return;
+		Collider col = go.GetComponent<Collider>();
+		if (col != null && !col.enabled) return;
+
+		if (onPress != null) onPress(go, true);
+		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		if (onPress != null) onPress(go, false);
+		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+	}
+}
+
+public class UIEventListener : MonoBehaviour
+{
+	public delegate void VoidDelegate(GameObject go);
+
+	public VoidDelegate onClick;
+
+	void OnClick() { if (onClick != null) onClick(gameObject); }
+
+	public static UIEventListener Get(GameObject go)
+	{
+		UIEventListener listener = go.GetComponent<UIEventListener>();
+		if (listener == null) listener = go.AddComponent<UIEventListener>();
+		return listener;
+	}
+}
+
+public class UIButtonColor : UIWidgetContainer
+{
+	public virtual bool isEnabled { get { return enabled; } set { enabled = value; } }
+}
+
+public class UIButton : UIButtonColor
+{
+	// Wired by the scene; runs on a click while the button is enabled.
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+
+	public string normalSprite { get; set; }
+
+	// As in NGUI: a button with a collider is switched through its collider.
+	public override bool isEnabled
+	{
+		get
+		{
+			if (!enabled) return false;
+			Collider col = GetComponent<Collider>();
+			return col == null || col.enabled;
+		}
+		set
+		{
+			Collider col = GetComponent<Collider>();
+			if (col != null) col.enabled = value;
+			else enabled = value;
+		}
+	}
+
+	void OnClick() { if (isEnabled) EventDelegate.Execute(onClick); }
+}
+
+public class UIToggle : UIWidgetContainer
+{
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+
+	bool mIsActive;
+
+	public bool value
+	{
+		get { return mIsActive; }
+		set
+		{
+			if (mIsActive == value) return;
+			mIsActive = value;
+			EventDelegate.Execute(onChange);
+		}
+	}
+
+	void OnClick() { if (enabled) value = !value; }
+}
+
+public class UIInput : MonoBehaviour
+{
+	// Wired by the scene; runs when the player submits the text.
+	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+
+	string mValue = "";
+
+	public string value { get { return mValue; } set { mValue = value ?? ""; } }
+	public string defaultText { get; set; }
+	public bool isSelected { get; set; }
+
+	// The player types text into this field and submits it; a disabled or hidden field takes nothing.
+	public void Submit(string text)
+	{
+		if (!enabled || !gameObject.activeInHierarchy) return;
+		value = text;
+		EventDelegate.Execute(onSubmit);
+	}
+}
+
+public class UIPlaySound : MonoBehaviour
+{
+	// The game's addition: whether button sounds play.
+	public static bool isEnabledAudio = true;
+}
