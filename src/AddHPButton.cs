@@ -24,7 +24,7 @@ public class AddHPButton : MonoBehaviour {
 	/// after they accept, not when the dialog opens.
 	/// </summary>
 	void onClickAddHPHandler(GameObject button){
-		ulong cost = unInfo.m_AwakeCost;
+		ulong cost = (ulong)unInfo.m_AwakeCost;
 
 		string costLabel = SingletonMonoBehaviour<TablesManager>.Instance.GetLanguageCNByKey("buy_awakespell_dailog");
 		costLabel = string.Format (costLabel, cost);

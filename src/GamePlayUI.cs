@@ -212,7 +212,7 @@ public class GamePlayUI : MonoBehaviour {
 		herosCanUp = false;
 		abilityCanUp = false;
 		newEquipmentAvaible = false;
-		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnAbilityUnlock, UpdateAbilities);
+		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnAbilityUnlock, () => UpdateAbilities());
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnReLive, onReliveHandler);
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnVsModeChanged, HandlerOnVsMode);
 		UpdateAbilities();

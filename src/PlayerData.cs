@@ -12,6 +12,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     public const int PVP_AVATAR_MEIMO = 70;      //魅魔
     public const int PVP_CHALLENGE_TIME = 30;    // 挑战次数
     public const int HOSTER_ID = 50000;          //主角类型ID
+    public enum PayType { PayType_Jungong = 1, PayType_Diamond = 2, PayType_PayToken = 3, PayType_Coin = 4, PayType_HuolongguoJifen = 7 } // 同GlobalDefine.eResourceType: 功勋=Honor 噩梦币=Revial 火龙果积分=AwakeSpell
     private const float TIME_INTEVAL = 0.9f;
 
     public static bool m_IsCreated = false;

@@ -37,7 +37,7 @@ public class PlayerDetailedInfo : MonoBehaviour {
 		// Rebirth count is taken from skill ID 7's level.
 		PlayerPrestageTimes.text = "重生[00FF30]" + Mathf.Max(0, PlayerData.Instance.m_SkillLogic.GetSkillInfoByID(7).m_Level) + "[-]次";
 		
-		ulong enemyHP = Calculator.CalculatePVPBossHP((uint)PlayerData.Instance.mainHeroInfo.m_Level,true);
+		ulong enemyHP = Calculator.CalculatePVPBossHP((uint)(int)PlayerData.Instance.mainHeroInfo.m_Level,true);
 		PlayerHP.text = "" + GameTools.FormatNum(enemyHP); 
 		PlayerDPS.text = "" +  GameTools.FormatNum(FightController.Instance.mainHero.tabAttack);
 		TeamDPS.text  = "" + GameTools.FormatNum(PlayerData.Instance.teamDPS);

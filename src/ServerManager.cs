@@ -80,7 +80,8 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
             for(int i = 0; i <= args.Length - 2; i += 2) {
                 string s = args[i].ToString();
                 object o = args[i + 1];
-                hashTable[s] = (o is JsonData ? o as JsonData : new JsonData(o));
+                if (o is IList && !(o is JsonData)) { JsonData a = new JsonData(); a.SetJsonType(JsonType.Array); foreach (object e in (IList)o) a.Add(Hash("v", e)["v"]); o = a; }
+                hashTable[s] = (o is JsonData ? o as JsonData : JsonMapper.ToObject(JsonMapper.ToJson(new object[] { o }))[0]);
             }
         }
         return hashTable;
@@ -134,6 +135,7 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
 
     public delegate void NetResponseDelegate(JsonData paras);
 	public delegate void StateDelegate(int status);
+	public enum NetStatus { REQUEST_SUCCEED = 0, REQEUST_FAIL = 1 }
 
 	public void CheckVersion(StateDelegate onResult)
     {

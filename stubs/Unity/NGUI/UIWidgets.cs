@@ -54,7 +54,16 @@ public class UIPanel : UIRect
 	public Vector2 clipOffset { get; set; }
 }
 
-public class UIAtlas : MonoBehaviour { }
+[System.Serializable]
+public class UISpriteData { public string name; }
+
+// An atlas lists the names of its sprites; there is no art behind them.
+public class UIAtlas : MonoBehaviour
+{
+	public List<UISpriteData> spriteList = new List<UISpriteData>();
+
+	public UISpriteData GetSprite(string name) { return spriteList.Find(s => s.name == name); }
+}
 
 public class UIAnchor : MonoBehaviour
 {

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// 日志封装
+/// </summary>
+public static class ZMDebug
+{
+    public static void Log(string msg)
+    {
+        Debug.Log(msg);
+    }
+
+    public static void LogWarning(string msg)
+    {
+        Debug.LogWarning(msg);
+    }
+
+    public static void LogError(string msg)
+    {
+        Debug.LogError(msg);
+    }
+}
