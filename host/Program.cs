@@ -72,7 +72,7 @@ public static class Program
     static bool Run(string cmd, ref bool serverSet, string server)
     {
         if (cmd.Length == 0 || cmd.StartsWith("#")) return true;
-        string[] parts = cmd.Split(new[] { ' ' }, 3);
+        string[] parts = cmd.Split(new[] { ' ' }, 2);
         string verb = parts[0];
         switch (verb)
         {
@@ -97,15 +97,21 @@ public static class Program
                 return true;
             case "tap":
             case "type":
-                string path = parts.Length > 1 ? parts[1] : "";
+                // Object names may hold spaces: tap takes the rest of the line, type the longest prefix that names an object.
+                string rest = cmd.Substring(verb.Length).Trim(), path = rest, text = "";
                 GameObject go = Engine.Find(path, true);
+                for (int cut = rest.LastIndexOf(' '); verb == "type" && cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
+                {
+                    go = Engine.Find(rest.Substring(0, cut), true);
+                    if (go != null) { path = rest.Substring(0, cut); text = rest.Substring(cut + 1); break; }
+                }
                 if (go == null) { Engine.Print("No active object at " + path); return true; }
                 if (verb == "tap") UICamera.Tap(go);
                 else
                 {
                     UIInput field = go.GetComponent<UIInput>();
                     if (field == null) { Engine.Print("No input at " + path); return true; }
-                    field.Submit(parts.Length > 2 ? parts[2] : "");
+                    field.Submit(text);
                 }
                 Frame(ref serverSet, server);
                 return true;
