@@ -1,0 +1,52 @@
+using Xunit;
+using UnityEngine;
+
+/// <summary>The start: sign-in, version, server list, login, register, tables (Welcome and Config scenes).</summary>
+public class StartTests
+{
+    [Fact]
+    public void SignInReachesWelcomeAndANetworkErrorLeavesTheWelcomeScreen()
+    {
+        TestGame.Start("player-1");
+        ServerManager.Instance.m_ServerRequestURL = "http://127.0.0.1:1";
+        // _Lunch runs only once the 360 sign-in stand-in's answer has reached WelcomeController.
+        TestGame.Until(() => TestGame.Out.ToString().Contains("当前签名：unsigned"));
+        TestGame.Run(3f);
+        Assert.Equal("Welcome", Application.loadedLevelName);
+        Assert.Null(ServerManager.Instance.m_Token);
+        Assert.DoesNotContain("Exception", TestGame.Out.ToString());
+    }
+
+    [Fact]
+    public void LoginEntersTheGameWithThePlayersData()
+    {
+        TestGame.EnterGame("veteran");
+        Assert.Equal("老兵", PlayerData.Instance.m_PlayerName);
+        Assert.Equal(45, (int)PlayerData.Instance.mainHeroInfo.m_Level);
+        Assert.Equal(5000UL, PlayerData.Instance.m_Gems);
+        Assert.Equal("5000", TestGame.Label("UI Root/BottomUI/Header/Diamond/Value"));
+    }
+
+    [Fact]
+    public void AnUnknownAccountGetsTheRegisterScreenAndItsCodeIsRefused()
+    {
+        TestGame.Start("newcomer");
+        TestGame.Until(() => TestGame.Active("UI Root/SignButton") && TestGame.Find("UI Root/NameInput").GetComponent<UIInput>().value != "");
+        TestGame.Tap("UI Root/SignButton");
+        TestGame.Until(() => TestGame.Active("UI Root/InfoLabel") && TestGame.Label("UI Root/InfoLabel") == "无效的激活码~");
+        Assert.Equal("Welcome", Application.loadedLevelName);
+    }
+
+    [Fact]
+    public void ConfigLoadsTheTablesTheBuildersRead()
+    {
+        TestGame.EnterGame("player-1");
+        UnitInfo hero = TablesManager.Instance.GetUnitInfoByID(50000);
+        Assert.NotNull(hero);
+        Assert.Equal(7, hero.m_SkillArray.Length);
+        Assert.NotNull(TablesManager.Instance.GetEquipInfoByID(101));
+        LevelInfo level = ConfManager.Instance.GetLevelInfoByID(1);
+        Assert.NotEmpty(level.m_MonsterInfoArray);
+        Assert.NotNull(level.m_MonsterInfoBoss);
+    }
+}
