@@ -74,7 +74,7 @@ public class BuyDiamondPlate : MonoBehaviour {
 			Calculator.UmengDoStatistics(GlobalDefine.UmengStatistics.UmengInBuyDiamond, this.getDiamondNum(Price));
 		}
 		
-		SingletonMonoBehaviour<PlayerData>.Instance.AddResource(GlobalDefine.eResourceType.Diamond,(ulong)this.getDiamondNum(Price,true), GlobalDefine.UmengStatistics.uNull);
+		SingletonMonoBehaviour<PlayerData>.Instance.AddResource(GlobalDefine.eResourceType.Diamond,(ulong)this.getDiamondNum(Price), GlobalDefine.UmengStatistics.uNull);
 		GA.Pay((double)Price, (GA.PaySource)VerInfo.Instance.m_payType, GA.djId_diamond, (double)this.getDiamondNum(Price,false), 1d);
 		
 		GamePlayUI.Instance.showDialog(false, "充值成功!您获得了 " + this.getDiamondNum(Price)+ "个钻石！", null, false, 0.0f);

@@ -78,7 +78,7 @@ public class BuyPvpAvatarPopup : MonoBehaviour {
 				PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.Honor, (ulong)Price, GlobalDefine.UmengStatistics.UmengOutStore);
 				
 				// 更新界面
-				PlayerData.Instance.m_PVPLogic.m_PVPPanel.pvpMedalLabel.text = string.Empty + PlayerData.Instance.GetResourceNum(GlobalDefine.eResourceType.Honor);
+				if (PlayerData.Instance.m_PVPLogic.m_PVPPanel != null) PlayerData.Instance.m_PVPLogic.m_PVPPanel.pvpMedalLabel.text = string.Empty + PlayerData.Instance.GetResourceNum(GlobalDefine.eResourceType.Honor);
 				
 				msg = ServerManager.Hash (
 					"avatorid", PlayerData.Instance.m_PvpAvatarByHonor);

@@ -614,7 +614,7 @@ public class Calculator
     /// capped at the last achievement target. Other types below TotalTapTimes are not stored on a
     /// write, yet still raise the new-achievement sign.
     /// </summary>
-    public static UInt64 DoStatistics(bool getOrSet, GlobalDefine.Statistics dataType, UInt64 num = 0)
+    public static UInt64 DoStatistics(bool getOrSet, GlobalDefine.Statistics dataType, UInt64 num = 1)
     {
         UInt64 val = 0;
 

@@ -306,6 +306,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
         ZMDebug.Log("evtevan onSendMessage=" + message.Text);
         // Plays the echoed message, which for text messages may do nothing.
         api.PlayMessage(message);
+        chatShow.GetComponent<ChatShow>().AddMsgItem(message, false);
         ZMDebug.Log("evtevan chatListen.mIsdanmuClose=111" + mIsdanmuClose);
         // mIsdanmuClose mirrors the toggle value, so false clears the overlay and true posts the
         // line to it.
@@ -409,6 +410,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
         // Scroll to the newest line before adding so the list follows new messages.
         chatShow.GetComponent<ChatShow>().textList.scrollValue = 1;
           chatShow.GetComponent<ChatShow>().textList.Add("[00FFFF]" + message.Sender.Name + "[-]:" + message.Text);
+        chatShow.GetComponent<ChatShow>().AddMsgItem(message, false);
         
        
     // Triggers onDownloadMediaInMessage, which plays the message once its media is local.
@@ -491,6 +493,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
                 chatShow.GetComponent<ChatShow>().textList.Add("[00FFFF]" + mesg.Sender.Name + "[-]:" + mesg.Text);
                 
             }
+            chatShow.GetComponent<ChatShow>().AddMsgItem(mesg, true);
         }
 
         // Date is treated as seconds and converted with GameTools.GetDateTimeBySeconds.

@@ -16,6 +16,10 @@ public class ChatShow : GotyeMonoBehaviour {
     public GameObject danmuBtn;
 
     public UILabel danmuLable;
+
+    // Voice and image messages get a row each, which plays or opens its message when tapped.
+    public UIGrid msgGrid;
+    public GameObject msgItem;
     // Use this for initialization
     void Start () {
         UIEventListener.Get(cleanBtn).onClick = onButtonClickHandler;
@@ -32,7 +36,11 @@ public class ChatShow : GotyeMonoBehaviour {
         if (cleanBtn == button)
         {
             textList.Clear();
-
+            AppContent.clearMessageCache();
+            for (int i = msgGrid.transform.childCount - 1; i >= 0; i--)
+            {
+                NGUITools.Destroy(msgGrid.transform.GetChild(i).gameObject);
+            }
         }
         else if (sendBtn == button)
         {
@@ -72,6 +80,23 @@ public class ChatShow : GotyeMonoBehaviour {
                 chatListen.sendTextMessage(text);
             }
         }
+    }
+
+    /// <summary>
+    /// A row for a voice or image message, named "msg_dbId_type" as MsgItem.OnClick reads it; the
+    /// message is cached for that lookup.
+    /// </summary>
+    public void AddMsgItem(GotyeMessage message, bool history)
+    {
+        if (message.Type != GotyeMessageType.Audio && message.Type != GotyeMessageType.Image)
+        {
+            return;
+        }
+        AppContent.toCacheMessage(message);
+        GameObject row = NGUITools.AddChild(msgGrid.gameObject, msgItem);
+        row.name = "msg_" + message.DbId + "_" + (int)message.Type;
+        row.GetComponent<MsgItem>().setMsgObj(message, history);
+        msgGrid.Reposition();
     }
 	
 }

@@ -141,14 +141,14 @@ public class Chou : MonoBehaviour {
         
 
 		disableButtons();
-		// isfree is worked out again here from the free-chance count, so a timer-only free draw
+		// A free draw's isfree is worked out again here from the free-chance count, so a timer-only free draw
 		// reaches this point with isfree false.
-		isfree = SingletonMonoBehaviour<PlayerData>.Instance.GetRestFreeLotteryTimes(true) > 0 ? true : false;
+		isfree = isfree && SingletonMonoBehaviour<PlayerData>.Instance.GetRestFreeLotteryTimes(true) > 0 ? true : false;
 		int free = 0;
 		int chkFree = SingletonMonoBehaviour<PlayerData>.Instance.m_NextFreeDrawDatetime.CompareTo(SingletonMonoBehaviour<ServerManager>.Instance.now);
-		// free_draw is 1 only when the timer has run out. It is forced back to 0 when a free
+		// free_draw is 1 only for a single draw once the timer has run out. It is forced back to 0 when a free
 		// chance is used, so one draw never spends both the timer and a chance.
-		if (chkFree == 1) { //24小时内免费
+		if (chkFree == 1 || drawTimes != 1) { //24小时内免费
 			free = 0;
 		} else { //免费
 			free = 1;

@@ -3,14 +3,13 @@ using System;
 
 /// <summary>
 /// 装备格子: SlotNum 0-5 are the worn body slots, 6 and up the backpack (index SlotNum - 6).
-/// Shows its item's icon, quality frame and level stars; an empty slot shows nothing.
+/// Shows its item's icon and quality frame; an empty slot shows nothing.
 /// </summary>
 public class EquipItem : MonoBehaviour {
 
 	public UISprite iconSprite;
 	public UISprite frameSprite;
 	public GameObject selectedSprite;
-	public UISprite[] levelStars;
 	public int SlotNum;
 
 	// 逻辑上的选中, 由EquipmentPanel维护
@@ -29,9 +28,6 @@ public class EquipItem : MonoBehaviour {
 			} else {
 				iconSprite.spriteName = string.Empty;
 				frameSprite.spriteName = string.Empty;
-			}
-			for (int i = 0; i < levelStars.Length; i++) {
-				levelStars[i].gameObject.SetActive(_data != null && i < _data.m_Level);
 			}
 		}
 		get {

@@ -172,7 +172,7 @@ public class EquipmentLogic
 			
 			if( 30 < (int)equipInfo.m_BaseBuffList[i].m_BuffType && 40 > (int)equipInfo.m_BaseBuffList[i].m_BuffType )
 			{
-				equipInfo.m_BaseBuffList[0].m_Data				= ( (int)equipInfo.m_BaseBuffList[i].m_BuffType % 30 );
+				equipInfo.m_BaseBuffList[i].m_Data				= ( (int)equipInfo.m_BaseBuffList[i].m_BuffType % 30 );
 			
 				equipInfo.m_BaseBuffList[i].m_BuffType			= GlobalDefine.eBuffType.SkillDurationRate;
 			}

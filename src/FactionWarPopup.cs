@@ -530,13 +530,13 @@ public class FactionWarPopup : MonoBehaviour {
                     }
                     else {
                         // show dialog msg
-                        if("1202" == dataInner["data"].ToString()) {
+                        if("1202" == paras["data"].ToString()) {
                             GamePlayUI.Instance.showDialog(false, "阵营BOSS已关闭", null);
                         }
-                        else if("1203" == dataInner["data"].ToString()) {
+                        else if("1203" == paras["data"].ToString()) {
                             GamePlayUI.Instance.showDialog(false, "阵营BOSS已死亡", null);
                         }
-                        else if("1205" == dataInner["data"].ToString()) {
+                        else if("1205" == paras["data"].ToString()) {
                             GamePlayUI.Instance.showDialog(false, "战斗冷却", null);
                         }
                         return;

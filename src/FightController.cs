@@ -245,6 +245,7 @@ public class FightController : SingletonMonoBehaviour<FightController>
 		{
 			pos = effectContainerTF.InverseTransformPoint(UICamera.currentCamera.ScreenToWorldPoint(mockCam.WorldToScreenPoint(worldPos)));
 		}
+		count = (int)System.Math.Max(1, System.Math.Min((ulong)count, coins));
 		ulong each = coins / (ulong)count;
 		for (int i = 0; i < count; i++)
 		{
@@ -299,6 +300,8 @@ public class FightController : SingletonMonoBehaviour<FightController>
 	#region - PVP -
 	public void EnterPVP(PlayerInfo opponent)
 	{
+		// The arena panel closes for the fight (an arena reopened after a result exits its fight first).
+		GamePlayUI.Instance.closeAllPopup();
 		_ClearMonster();
 		m_PVPOpponent = opponent;
 		m_TapCount = 0;

@@ -159,7 +159,7 @@ public class GamePlayUI : MonoBehaviour {
 	[NonSerialized]
 	public bool FirstItemStep4Ready;
 
-	private float lastBroadcastCheckTime = -20f;
+	private float lastBroadcastCheckTime = -60f;
 	public Queue<string> Broadcasts = new Queue<string>();
 	public Queue<int> BroadcastPlaytimes = new Queue<int>();
 	public float lastClickPVPMedalTime {
@@ -1658,7 +1658,7 @@ public class GamePlayUI : MonoBehaviour {
 	public bool IfBroadcasting = false;
 	/// <summary>
 	/// Asks the server at most once every 60 seconds. The first check runs at once because
-	/// lastBroadcastCheckTime starts at -20. When the queue still holds messages, it plays the next
+	/// lastBroadcastCheckTime starts at -60. When the queue still holds messages, it plays the next
 	/// one instead of fetching.
 	/// </summary>
 	void BroadcastCheckServer(bool ifPlayNow = false) {

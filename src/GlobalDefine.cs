@@ -112,16 +112,16 @@ public static class GlobalDefine
         GlobaConfTable_Attack = 18,
     }
 
-    // AchievementTable row ids and statistic slots. Totals start at TotalTapTimes; the count is
-    // last.
+    // AchievementTable row ids and statistic slots. Every slot from TotalTapTimes (0) up but the two
+    // highest-level ones is a running total (Calculator.DoStatistics); the count is last.
     public enum Statistics
     {
-        TotalMonsterKills = 0,
+        TotalTapTimes = 0,
         TotalBossKills = 1,
         TotalPrestiges = 2,
         TotalGameHighestLevel = 3,
         TotalPlayerHighestLevel = 4,
-        TotalTapTimes = 5,
+        TotalMonsterKills = 5,
         TotalGold = 6,
         TotalPvpWins = 7,
         TotalHonor = 8,

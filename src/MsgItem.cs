@@ -44,6 +44,11 @@ public class MsgItem : GotyeMonoBehaviour {
         AppContent.playingID = 0;
     }
 
+    public override void onPlayStart(GotyeStatusCode code, GotyeMessage message)
+    {
+        AppContent.playingID = message.DbId;
+    }
+
     void OnClick()
     {
         string name = gameObject.name;

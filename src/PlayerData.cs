@@ -1171,7 +1171,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
             m_ServerUpgrading = true;
             // The server batch has to record the start level before the client applies the upgrade
             // on the next line.
-            _DelayedServerUpgradeCompanion(unLockHeroInfo.m_TypeID, unLockHeroInfo, lvNum, lvupCost);
+            _DelayedServerUpgradeCompanion(unLockHeroInfo.m_TypeID, unLockHeroInfo, lvNum, lvupCost, cb);
             clientUpgradeCompanion(unLockHeroInfo, lvNum, lvupCost);
         }
         return true;
@@ -1379,6 +1379,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     private float m_LastUpgradeCompanionTime = 0; // 伙伴升级合并上报的计时
     public float m_LastUpgradePlayerTime = 0; // 主角升级合并上报的计时
     private UnitInfo m_LastUpgradeHero;
+    private EventDelegate.Callback<UnitInfo> m_LastUpgradeCallback;
     private bool m_ServerUpgrading = false;     //伙伴
     public bool m_ServerUpgradingPlayer = false;//主角
     #endregion
@@ -1411,6 +1412,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
                     m_TotalLvUpNum += lvNum;
                     m_TotalLvUpCost += lvupCost;
                     m_LastUpgradeHero = hero;
+                    m_LastUpgradeCallback = cb;
 
                     return;
                 }
@@ -1443,7 +1445,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
         // m_LastUpgradeHero is the hero from the last call that carried levels. The totals, the
         // start level and this hero field are shared with DelayedServerUpgradePlayer, so the two
         // batches draw on the same counters.
-        ServerUpgradeCompanion(m_LastUpgradeHero, m_BeforeLvUpNum, m_TotalLvUpNum, m_TotalLvUpCost);
+        ServerUpgradeCompanion(m_LastUpgradeHero, m_BeforeLvUpNum, m_TotalLvUpNum, m_TotalLvUpCost, m_LastUpgradeCallback);
         Calculator.DoStatistics(false, GlobalDefine.Statistics.TotalCompanionLevelUps, (ulong)m_TotalLvUpNum);
         // Resetting the start level to -1 lets the next batch capture a fresh level.
         m_TotalLvUpNum = 0;
@@ -1651,6 +1653,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
 
     public void ChangeBuff(int oldAvatar, int newAvatar)
     {
+        m_NewAvatarBuff = new BuffInfo();
         _CreateNewBuffinfo(newAvatar, m_NewAvatarBuff);
         _CreateNewBuffinfo(oldAvatar, m_OldAvatarBuff);
         ZMDebug.Log("newBuff = " + m_NewAvatarBuff.m_BuffType + ", " + m_NewAvatarBuff.m_Value);

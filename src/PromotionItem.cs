@@ -12,7 +12,7 @@ public class PromotionItem : MonoBehaviour
 	
 	public void SetInfo(string goodsIconName, string description, int type, string price)
 	{
-        mSpriteGoodsIcon.name = goodsIconName;
+        mSpriteGoodsIcon.spriteName = goodsIconName;
         mLabelDescription.text = description;
 		mType = type;
 		string spriteCurrencyIconName = "diamond";
@@ -34,7 +34,7 @@ public class PromotionItem : MonoBehaviour
 			spriteCurrencyIconName = "shop_01";
 			break;
 		}
-        mSpriteCurrencyIcon.name = spriteCurrencyIconName;
+        mSpriteCurrencyIcon.spriteName = spriteCurrencyIconName;
         mLabelPrice.text = price;
 	}
 }

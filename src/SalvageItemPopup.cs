@@ -191,8 +191,8 @@ public class SalvageItemPopup : SuperPopupViewer {
 		{
 			logic.ResetSetBuffs(false);											// 清除套装属性
 			logic.ItemRemoveBuff(epScript.currentItemInfo);						// 清除装备属性
-			logic.ResetSetBuffs(true);											// 重新设置套装属性
 			logic.m_EquipmentList.Remove(epScript.currentItemInfo);				// 将这件装备从装备列表中移除
+			logic.ResetSetBuffs(true);											// 重新设置套装属性
 		}
 			
 		epScript.currentItemInfo = null;

@@ -71,7 +71,7 @@ public class ShopEx : MonoBehaviour
                                 proItem.SetInfo("libao", promotionData.mContent, promotionData.mType, promotionData.mCondition.ToString());
                             }
 
-                            BuyDiamondPlate buyDiamondPlate = gameObject.GetComponent<BuyDiamondPlate>();
+                            BuyDiamondPlate buyDiamondPlate = instGO.GetComponent<BuyDiamondPlate>();
                             if (null != buyDiamondPlate)
                             {
                                 buyDiamondPlate.PurchaseType = (int)(PromotionPayment.PromotionPayment_Purchase);

@@ -59,7 +59,6 @@ public class SpecailSkillIcon : MonoBehaviour {
 
             JsonData docJson = ServerManager.Hash(new object[2] { "use_card_auth", true });
             SingletonMonoBehaviour<ServerManager>.Instance.Post("/partner/useskill/", backUseSkill, docJson);
-            SingletonMonoBehaviour<PlayerData>.Instance.m_useSkillCount++;
 
         }
         else

@@ -619,6 +619,12 @@ namespace GameServer
             };
             m_Routes["/campsboss/remove_cd/"] = (p, q) =>
             {
+                DateTime begin, end;
+                Window(FindBoss(I(q, "boss_id")), out begin, out end);
+                if (FindBoss(I(q, "boss_id")) == null || DateTime.Now < begin || DateTime.Now >= end)
+                {
+                    return new JsonObject { ["result"] = 0, ["error"] = "boss closed", ["data"] = 1202 };
+                }
                 JsonObject state;
                 if (p.Bosses.TryGetValue(I(q, "boss_id"), out state))
                 {
@@ -727,6 +733,7 @@ namespace GameServer
                 string key = "card" + level + "_count";
                 card[key] = Player.L(card[key]) + Player.L(product["days"]);
                 card["card_level"] = Math.Max(level, Player.L(card["card_level"]));
+                p.Add("gems", Player.L(product["gems"]));
                 return;
             }
             JsonObject each = (JsonObject)p.Data["recharge_each_status"];

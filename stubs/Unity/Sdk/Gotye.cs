@@ -276,12 +276,13 @@ namespace gotye
             return GotyeStatusCode.CodeOK;
         }
 
-        /// <summary>Plays a voice message; the blank clip ends at once: onPlayStart, then onPlayStop a frame later.</summary>
+        /// <summary>Plays a voice message (printed, as the phone's speaker); the blank clip ends at once: onPlayStart, then onPlayStop a frame later.</summary>
         public GotyeStatusCode PlayMessage(GotyeMessage message)
         {
             if (message == null || message.Type != GotyeMessageType.Audio || !File.Exists(message.Media.Path))
                 return GotyeStatusCode.CodeInvalidArgument;
             m_Playing = message;
+            Engine.Print("Gotye: playing voice message " + message.DbId + " from " + message.Sender.Name + " (" + message.Media.Duration + " ms)");
             Post<GotyeMonoBehaviour>(l => l.onPlayStart(GotyeStatusCode.CodeOK, message));
             Engine.NextFrame(() => { if (m_Playing == message) StopPlay(); });
             return GotyeStatusCode.CodeOK;
