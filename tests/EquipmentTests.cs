@@ -75,7 +75,7 @@ public class EquipmentTests : IDisposable
         Assert.Equal("101", Icon("BackPackWindow/Slot7"));
         Assert.Equal("+17.5%", Tap);
         Assert.Equal("+17.5%", Companion);
-        TestGame.Run(1.5f);
+        UnityEngine.Engine.RunFor(1.5f, 0.05f, true);
 
         Select("BackPackWindow/Slot7");
         Assert.Equal("使 用", TestGame.Label(P + "CurItemWindow/Replace/Label"));
@@ -95,7 +95,7 @@ public class EquipmentTests : IDisposable
         int added = 0;
         for (int i = 0; i <= worn.m_Quality; i++) if ((int)worn.m_UpgradedBuffList[i].m_BuffType <= 2) added += worn.m_UpgradedBuffList[i].m_Value;
         Assert.Equal("+" + Math.Round((added + 175) / 10f, 2) + "%", Tap);
-        TestGame.Run(1.5f);
+        UnityEngine.Engine.RunFor(1.5f, 0.05f, true);
 
         EnterTab();
         Assert.Equal("107", Icon("Worn/Slot0"));
