@@ -38,6 +38,23 @@ public class StartTests
     }
 
     [Fact]
+    public void WithAnIssuedCodeATakenNameShowsTheServersMessageAndAFreeNameEntersTheGame()
+    {
+        TestGame.Server.IssueActivationCode("CODE-1");
+        TestGame.Start("newcomer-2");
+        TestGame.Until(() => TestGame.Active("UI Root/SignButton") && TestGame.Find("UI Root/NameInput").GetComponent<UIInput>().value != "");
+        TestGame.Find("UI Root/CodeInput").GetComponent<UIInput>().Submit("CODE-1");
+        TestGame.Find("UI Root/NameInput").GetComponent<UIInput>().Submit("老兵");
+        TestGame.Tap("UI Root/SignButton");
+        TestGame.Until(() => TestGame.Active("UI Root/ServerMessagePopup(Clone)/Info"));
+        Assert.Equal("此用户名已被使用\n\n请重新输入", TestGame.Label("UI Root/ServerMessagePopup(Clone)/Info"));
+
+        TestGame.Find("UI Root/NameInput").GetComponent<UIInput>().Submit("新人");
+        TestGame.Tap("UI Root/SignButton");
+        TestGame.Until(() => PlayerData.Instance.m_PlayerName == "新人" && TestGame.Active("UI Root/StartButton"));
+    }
+
+    [Fact]
     public void ConfigLoadsTheTablesTheBuildersRead()
     {
         TestGame.EnterGame("player-1");

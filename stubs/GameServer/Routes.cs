@@ -72,7 +72,7 @@ namespace GameServer
                 }
                 return Ok(list);
             };
-            m_Routes["/notice/get/"] = (p, q) => Ok(m_Notices.DeepClone());
+            m_Routes["/notice/get/"] = (p, q) => Ok(m_Content["notices"].DeepClone());
             #endregion
 
             #region - player / partners / skills -

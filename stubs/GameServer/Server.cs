@@ -36,7 +36,6 @@ namespace GameServer
         readonly Dictionary<string, JsonArray> m_GiftCodes = new Dictionary<string, JsonArray>();
         readonly HashSet<string> m_UsedGiftCodes = new HashSet<string>();
         readonly Dictionary<string, JsonObject> m_Orders = new Dictionary<string, JsonObject>();
-        readonly JsonArray m_Notices;
         readonly JsonArray m_DrawHistory;
         int m_NextID = 10001;
         int m_NextOrder = 1;
@@ -50,7 +49,6 @@ namespace GameServer
         {
             Port = port;
             m_Content = (JsonObject)Load("content.json");
-            m_Notices = (JsonArray)m_Content["notices"].DeepClone();
             m_DrawHistory = (JsonArray)m_Content["draw_history"].DeepClone();
             foreach (JsonNode account in (JsonArray)Load("accounts.json"))
             {
@@ -120,12 +118,6 @@ namespace GameServer
         public void MarkOrderPaid(string orderNo)
         {
             lock (m_Gate) m_Orders[orderNo]["paid"] = true;
-        }
-
-        /// <summary>An announcement that /notice/get/ sends from then on.</summary>
-        public void PushNotice(string content, int count)
-        {
-            lock (m_Gate) m_Notices.Add(new JsonObject { ["content"] = content, ["count"] = count });
         }
         #endregion
 

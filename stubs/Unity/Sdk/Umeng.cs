@@ -40,20 +40,8 @@ namespace Umeng
             礼品兑换
         }
 
-        /// <summary>The pay channel; BuyDiamondPlate casts VerInfo.payType (21..29, 50) to it.</summary>
-        public enum PaySource
-        {
-            支付360 = 21,
-            mi = 22,
-            huawei = 23,
-            dangle = 24,
-            jifeng = 25,
-            baidu = 26,
-            xcs = 27,
-            cc = 28,
-            egame = 29,
-            ios = 50
-        }
+        /// <summary>The pay channel: BuyDiamondPlate casts VerInfo.payType (21..29, 50) to it, so it takes those values as they are.</summary>
+        public enum PaySource { }
 
         public static void ProfileSignIn(string userId, string provider) { Report("sign in " + userId + " via " + provider); }
 

@@ -25,9 +25,8 @@ namespace UnityEngine
     public class AudioClip : Object { }
     public class Material : Object
     {
-        readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-        public void SetColor(string propertyName, Color color) { m_Colors[propertyName] = color; }
-        public Color GetColor(string propertyName) { Color c; return m_Colors.TryGetValue(propertyName, out c) ? c : Color.white; }
+        /// <summary>Nothing is drawn, so a shader colour has nowhere to go.</summary>
+        public void SetColor(string propertyName, Color color) { }
     }
     public class TextAsset : Object
     {
@@ -72,7 +71,6 @@ namespace UnityEngine
         public int GetInteger(string name) { int v; return m_Ints.TryGetValue(name, out v) ? v : 0; }
         public void SetInteger(string name, int value) { m_Ints[name] = value; }
         public void SetTrigger(string name) { m_Triggers.Add(name); }
-        public bool IsTriggerSet(string name) { return m_Triggers.Contains(name); }
     }
 
     public class AudioListener : Behaviour { }
@@ -119,8 +117,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public Vector3 size = Vector3.one;
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(size, transform.lossyScale)); } }
+        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
     public class BoxCollider : Collider { }
     public class Rigidbody : Component { }
@@ -139,12 +136,10 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public float duration = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13 }
+    public enum KeyCode { None = 0, Escape = 27 }
     public enum RuntimePlatform { WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
 
     public static class Input

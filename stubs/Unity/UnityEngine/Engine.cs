@@ -33,7 +33,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, bool>> s_Loads = new List<KeyValuePair<string, bool>>();
         static bool s_InFrame, s_QuitSent;
 
-        class InvokeEntry { public MonoBehaviour owner; public string method; public float at, repeat; }
+        class InvokeEntry { public MonoBehaviour owner; public string method; public float at; }
 
         public static void Print(string line) { lock (Out) Out.WriteLine(line); }
         public static void NextFrame(Action action) { lock (s_NextFrame) s_NextFrame.Add(action); }
@@ -122,7 +122,6 @@ namespace UnityEngine
             if (!s_Roots.Contains(go)) s_Roots.Add(go);
         }
         internal static void RemoveRoot(GameObject go) { s_Roots.Remove(go); }
-        public static IList<GameObject> Roots { get { return s_Roots.AsReadOnly(); } }
 
         public static IEnumerable<GameObject> AllLiveObjects()
         {
@@ -207,7 +206,7 @@ namespace UnityEngine
         {
             if (mb == null) return;
             if (mb.m_OnEnableCalled) { mb.m_OnEnableCalled = false; Call(mb, "OnDisable", null, false); }
-            if (stopCoroutines) StopCoroutines(mb, null, null);
+            if (stopCoroutines) StopCoroutines(mb, null);
         }
         internal static void EnabledChanged(Behaviour b)
         {
@@ -257,7 +256,7 @@ namespace UnityEngine
             {
                 MonoBehaviour mb = c as MonoBehaviour;
                 if (mb != null && mb.m_Awoken && !mb.m_Destroyed) Call(mb, "OnDestroy", null, false);
-                StopCoroutines(mb, null, null);
+                StopCoroutines(mb, null);
                 c.m_Destroyed = true;
             }
             foreach (Transform child in go.transform.Children()) SendDestroy(child.gameObject);
@@ -351,28 +350,24 @@ namespace UnityEngine
                 if (co.m_Done) s_Coroutines.Remove(co);
             }
         }
-        internal static void StopCoroutines(MonoBehaviour owner, string method, Coroutine which)
+        internal static void StopCoroutines(MonoBehaviour owner, string method)
         {
-            if (owner == null && which == null) return;
+            if (owner == null) return;
             foreach (Coroutine co in s_Coroutines.ToArray())
-                if (co.m_Owner == (object)owner && (which == null || co == which) && (method == null || co.m_Method == method))
+                if (co.m_Owner == (object)owner && (method == null || co.m_Method == method))
                 {
                     co.m_Done = true;
                     s_Coroutines.Remove(co);
                 }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time });
         }
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
-            s_Invokes.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Exists(e => e.owner == (object)owner && e.method == method);
+            s_Invokes.RemoveAll(e => e.owner == (object)owner && e.method == method);
         }
         static void RunInvokes()
         {
@@ -380,7 +375,7 @@ namespace UnityEngine
             {
                 if (e.owner == null) { s_Invokes.Remove(e); continue; }
                 if (e.at > Time.time + 1e-4f) continue;
-                if (e.repeat > 0f) e.at += e.repeat; else s_Invokes.Remove(e);
+                s_Invokes.Remove(e);
                 if (e.owner.gameObject.activeInHierarchy) Call(e.owner, e.method, null, false);
             }
         }

@@ -3,7 +3,6 @@
 // build's Resources folder) and WWW (real HTTP).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -15,12 +14,10 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         public static float deltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale = 1f;
-        public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
     }
 
     public static class Application
@@ -46,17 +43,14 @@ namespace UnityEngine
             s_Data.SetJsonType(JsonType.Object);
             if (System.IO.File.Exists(File)) s_Data = JsonMapper.ToObject(System.IO.File.ReadAllText(File));
         }
-        public static void Save() { System.IO.File.WriteAllText(File, s_Data.ToJson()); }
+        static void Save() { System.IO.File.WriteAllText(File, s_Data.ToJson()); }
 
         public static bool HasKey(string key) { return s_Data.Keys.Contains(key); }
-        public static void DeleteKey(string key) { if (HasKey(key)) { ((IDictionary<string, JsonData>)s_Data).Remove(key); Save(); } }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return HasKey(key) && s_Data[key].IsInt ? (int)s_Data[key] : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return HasKey(key) && s_Data[key].IsDouble ? (float)(double)s_Data[key] : defaultValue; }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return HasKey(key) && s_Data[key].IsString ? (string)s_Data[key] : defaultValue; }
         public static void SetInt(string key, int value) { s_Data[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { s_Data[key] = (double)value; Save(); }
         public static void SetString(string key, string value) { s_Data[key] = value ?? ""; Save(); }
     }
 
@@ -76,11 +70,9 @@ namespace UnityEngine
         string m_Error;
         byte[] m_Bytes;
 
-        public string url { get; private set; }
         public WWW(string url) : this(url, null) { }
         public WWW(string url, byte[] postData)
         {
-            this.url = url;
             m_Task = Run(url, postData);
         }
 

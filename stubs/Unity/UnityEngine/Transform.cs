@@ -82,7 +82,6 @@ namespace UnityEngine
             return new Vector3(s.x == 0f ? 0f : local.x / s.x, s.y == 0f ? 0f : local.y / s.y, s.z == 0f ? 0f : local.z / s.z);
         }
         public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
-        public void Translate(Vector3 v) { localPosition += v; }
 
         public new T GetComponentInChildren<T>()
         {
