@@ -129,6 +129,8 @@ public class HeroTests
         UnitInfo u;
         Data.HeroLevelUp(1, out u);
         Data.HeroLevelUp(2, out u);
+        // the unlock's formation request reaches the server before the one that takes the hero out
+        UnityEngine.Engine.RunFor(0.5f, 0.05f, true);
         Data.SetHeroInBattle(2, false);
         u = Data.GetUnitInfoByID(1);
         u.m_SpirtValue = 2;
