@@ -19,12 +19,7 @@ public class EquipmentTests : IDisposable
 
     void EnterTab()
     {
-        TestGame.Start("veteran");
-        ServerManager.Instance.m_ServerRequestURL = "http://127.0.0.1:" + m_Server.Port;
-        TestGame.Until(() => TestGame.Active("UI Root/StartButton") && !string.IsNullOrEmpty(ServerManager.Instance.m_Token));
-        TestGame.Tap("UI Root/StartButton");
-        TestGame.Until(() => Application.loadedLevelName == "Game" && GamePlayUI.Instance != null);
-        TestGame.Run(1f);
+        TestGame.EnterGame("veteran", m_Server);
         TestGame.Tap("UI Root/BottomUI/Tabs/Tab2");
     }
 
@@ -75,7 +70,7 @@ public class EquipmentTests : IDisposable
         Assert.Equal("101", Icon("BackPackWindow/Slot7"));
         Assert.Equal("+17.5%", Tap);
         Assert.Equal("+17.5%", Companion);
-        UnityEngine.Engine.RunFor(1.5f, 0.05f, true);
+        UnityEngine.Engine.RunFor(2.5f, 0.05f, true);
 
         Select("BackPackWindow/Slot7");
         Assert.Equal("使 用", TestGame.Label(P + "CurItemWindow/Replace/Label"));
@@ -95,7 +90,7 @@ public class EquipmentTests : IDisposable
         int added = 0;
         for (int i = 0; i <= worn.m_Quality; i++) if ((int)worn.m_UpgradedBuffList[i].m_BuffType <= 2) added += worn.m_UpgradedBuffList[i].m_Value;
         Assert.Equal("+" + Math.Round((added + 175) / 10f, 2) + "%", Tap);
-        UnityEngine.Engine.RunFor(1.5f, 0.05f, true);
+        UnityEngine.Engine.RunFor(2.5f, 0.05f, true);
 
         EnterTab();
         Assert.Equal("107", Icon("Worn/Slot0"));

@@ -159,7 +159,7 @@ public class HeroTests
         Assert.Equal(0, u.m_SpirtValue);
 
         Data.m_SpirtLogic.SyncChararctorEnergy();
-        UnityEngine.Engine.RunFor(1f, 0.05f, true);
+        UnityEngine.Engine.RunFor(2.5f, 0.05f, true);
         TestGame.EnterGame(udid);
         Assert.Equal(0, Data.GetUnitInfoByID(1).m_SpirtValue);
         Assert.True(Data.GetUnitInfoByID(1).m_NeedRecoveFull);

@@ -171,7 +171,7 @@ public class MenuTests
         TestGame.Tap(Popups + "7riqiandao(Clone)/Close");
         Assert.False(TestGame.Active(Menu + "NewStuff/NewEvent"));
 
-        UnityEngine.Engine.RunFor(1f, 0.05f, true);
+        UnityEngine.Engine.RunFor(2.5f, 0.05f, true);
         TestGame.EnterGame(Engine.AccountId);
         Assert.Equal(1, Data.m_LoginGiftStatuList[0]);
     }
@@ -258,7 +258,7 @@ public class MenuTests
         TestGame.Tap("UI Root/Tutorials/TutorClsBtn");
         Assert.False(TestGame.Active("UI Root/Tutorials/FirstTouchTutor"));
         Assert.True(Data.m_TutorFinishedArray[0]);
-        UnityEngine.Engine.RunFor(1f, 0.05f, true);
+        UnityEngine.Engine.RunFor(2.5f, 0.05f, true);
         TestGame.EnterGame(Engine.AccountId);
         Assert.True(Data.m_TutorFinishedArray[0]);
         Assert.False(Data.m_TutorFinishedArray[1]);

@@ -20,9 +20,11 @@ public static class TestGame
         }
     }
 
-    /// <summary>Starts the program on a new phone signed in to the given 360 account.</summary>
-    public static void Start(string account)
+    /// <summary>Starts the program on a new phone signed in to the given 360 account (against the shared server, or the given one).</summary>
+    public static void Start(string account, GameServer.Server server = null)
     {
+        // What the last phone sent lands before the next login reads the account.
+        System.Threading.Thread.Sleep(300);
         Engine.AccountId = account;
         Engine.PackageName = "com.idletap.qihoo";
         Engine.DeviceId = "device-" + account;
@@ -33,13 +35,13 @@ public static class TestGame
         Engine.Boot(Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")));
         Engine.LoadScene("Welcome");
         Engine.Step(0.05f);
-        ServerManager.Instance.m_ServerRequestURL = "http://127.0.0.1:" + Server.Port;
+        ServerManager.Instance.m_ServerRequestURL = "http://127.0.0.1:" + (server ?? Server).Port;
     }
 
     /// <summary>Starts, logs in and taps the start button: the Game scene with the player's data.</summary>
-    public static void EnterGame(string account)
+    public static void EnterGame(string account, GameServer.Server server = null)
     {
-        Start(account);
+        Start(account, server);
         Until(() => Active("UI Root/StartButton") && !string.IsNullOrEmpty(ServerManager.Instance.m_Token));
         Tap("UI Root/StartButton");
         Until(() => Application.loadedLevelName == "Game" && GamePlayUI.Instance != null);
