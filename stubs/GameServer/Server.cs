@@ -214,6 +214,20 @@ namespace GameServer
 
         void Serve(HttpListenerContext ctx)
         {
+            // Runs on a pool thread: a failure here (a closed listener, a route's fault) is reported, not fatal to the process.
+            try
+            {
+                Reply(ctx);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("GameServer: " + ctx.Request.Url.AbsolutePath + ": " + e.Message);
+                ctx.Response.Abort();
+            }
+        }
+
+        void Reply(HttpListenerContext ctx)
+        {
             string path = ctx.Request.Url.AbsolutePath;
             string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
             string text;
