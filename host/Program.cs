@@ -100,7 +100,7 @@ public static class Program
                 // Object names may hold spaces: tap takes the rest of the line, type the longest prefix that names an object.
                 string rest = cmd.Substring(verb.Length).Trim(), path = rest, text = "";
                 GameObject go = Engine.Find(path, true);
-                for (int cut = rest.LastIndexOf(' '); verb == "type" && cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
+                for (int cut = rest.LastIndexOf(' '); verb == "type" && go == null && cut > 0; cut = rest.LastIndexOf(' ', cut - 1))
                 {
                     go = Engine.Find(rest.Substring(0, cut), true);
                     if (go != null) { path = rest.Substring(0, cut); text = rest.Substring(cut + 1); break; }

@@ -371,7 +371,7 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
 
     public static JsonData _UnpackFromJson(string base64str)
     {
-        return JsonMapper.ToObject(Encoding.UTF8.GetString(Convert.FromBase64String(base64str)));
+        return JsonMapper.ToObject("[" + Encoding.UTF8.GetString(Convert.FromBase64String(base64str)) + "]")[0];
     }
 	
 

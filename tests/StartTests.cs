@@ -18,6 +18,19 @@ public class StartTests
     }
 
     [Fact]
+    public void AnOlderVersionShowsTheUpdateScreenAndItsLink()
+    {
+        TestGame.Start("player-1");
+        TestGame.Until(() => VerInfo.Instance != null);
+        VerInfo.Instance.m_Version = "0.9.0";
+        TestGame.Until(() => TestGame.Active("UI Root/UpdateUI/UpdateButton"));
+        TestGame.Run(0.1f);
+        TestGame.Tap("UI Root/UpdateUI/UpdateButton");
+        Assert.Contains("http://127.0.0.1:18080/download/", TestGame.Out.ToString());
+        Assert.Null(ServerManager.Instance.m_Token);
+    }
+
+    [Fact]
     public void LoginEntersTheGameWithThePlayersData()
     {
         TestGame.EnterGame("veteran");

@@ -251,9 +251,8 @@ namespace GameServer
             }
             if (path == "/client/version/")
             {
-                // base64 of the JSON number 1.0: stock LitJson reads a top-level number as an empty
-                // JsonData, whose ToJson() "" the client's _MakeNo takes as version 0, i.e. up to date.
-                return Convert.ToBase64String(Encoding.UTF8.GetBytes((string)m_Content["version"]));
+                // base64 of the version as a JSON string, which the client compares with VerInfo.m_Version.
+                return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonValue.Create((string)m_Content["version"]).ToJsonString()));
             }
 
             JsonObject q = null;
