@@ -569,7 +569,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     public void SaveProgress(bool isPassLevel = false)
     {
         // The wave advances by one and never goes past WAVE_MAX. A passed level resets it to 0 and
-        // clears the boss flag.
+        // clears the boss flag. Level, wave and gold then go to the server, which the login answers.
         m_GameWave = (uint)Mathf.Min(WAVE_MAX, m_GameWave + 1);
         if (isPassLevel)
         {
@@ -583,6 +583,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
         {
             Umeng.GA.FailLevel(UmGameLevel(m_GameLevel));
         }
+        ServerManager.Instance.Post("/synchronization/progress/", null, ServerManager.Hash("game_level", currentLevelID, "game_wave", currentWaveIndex, "cash", ownCoins));
     }
 
 

@@ -7,12 +7,13 @@ public class BattleTests
     static PlayerData Data { get { return PlayerData.Instance; } }
     static MonsterUnitor Monster { get { return FightController.Instance.monster; } }
 
-    static void NewPlayer()
+    static string NewPlayer()
     {
         string udid = "battle-" + Guid.NewGuid().ToString("N").Substring(0, 8);
         TestGame.Server.AddAccount(udid, "战士", 1);
         TestGame.EnterGame(udid);
         TestGame.Until(() => Monster != null);
+        return udid;
     }
 
     static void KillMonster()
@@ -57,5 +58,40 @@ public class BattleTests
         KillMonster();
         TestGame.Until(() => Data.currentLevelID == 2u);
         Assert.Equal(0u, Data.currentWaveIndex);
+    }
+
+    [Fact]
+    public void ThePassedLevelWavesAndGoldAreSavedSoTheNextLoginOpensThere()
+    {
+        string udid = NewPlayer();
+        while (!TestGame.Active("UI Root/FightBoss")) { KillMonster(); TestGame.Until(() => Monster != null); }
+        TestGame.Tap("UI Root/FightBoss");
+        TestGame.Until(() => Monster != null && Monster.m_IsBoss);
+        KillMonster();
+        TestGame.Until(() => Monster != null && Data.currentLevelID == 2u);
+        KillMonster();
+        ulong coins = Data.ownCoins;
+
+        TestGame.EnterGame(udid);
+        Assert.Equal(2u, Data.currentLevelID);
+        Assert.Equal(1u, Data.currentWaveIndex);
+        Assert.Equal("2/10", TestGame.Label("UI Root/Wave"));
+        Assert.Equal(coins, Data.ownCoins);
+    }
+
+    [Fact]
+    public void TheNextLoginPaysOfflineCashThatCollectCashAddsToTheCoins()
+    {
+        string udid = NewPlayer();
+        KillMonster();
+        System.Threading.Thread.Sleep(1500);
+
+        TestGame.EnterGame(udid);
+        ulong coins = Data.ownCoins, offline = Data.m_OfflineCash;
+        Assert.True(offline > 0);
+        Assert.Equal(offline.ToString(), TestGame.Label("UI Root/CollectCash/Label"));
+        TestGame.Tap("UI Root/CollectCash");
+        Assert.Equal(coins + offline, Data.ownCoins);
+        Assert.False(TestGame.Active("UI Root/CollectCash"));
     }
 }

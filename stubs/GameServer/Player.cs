@@ -17,6 +17,7 @@ namespace GameServer
         public int Rank;
         public int Camp;
         public DateTime LastLogin;
+        public DateTime LastSave;
         public JsonArray Mail = new JsonArray();
         public JsonArray Reports = new JsonArray();
         public Dictionary<int, int> Promotions = new Dictionary<int, int>();

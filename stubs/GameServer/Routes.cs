@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 
 namespace GameServer
 {
@@ -160,6 +161,14 @@ namespace GameServer
                         p.Hoster["sleep"] = Player.L(sleeps[20]);
                     }
                 }
+                return Ok();
+            };
+            m_Routes["/synchronization/progress/"] = (p, q) =>
+            {
+                p.Data["game_level"] = I(q, "game_level");
+                p.Data["game_wave"] = I(q, "game_wave");
+                p.Data["cash"] = Player.L(q["cash"]);
+                p.LastSave = DateTime.Now;
                 return Ok();
             };
             m_Routes["/player/buy_package/"] = (p, q) =>
@@ -638,6 +647,21 @@ namespace GameServer
 
         readonly Random m_Random = new Random(1);
 
+        // LevelTable (src/Resources/Tables): a level's m_OfflineGold is the gold each second offline pays.
+        static readonly XElement Levels = XElement.Load(typeof(Server).Assembly.GetManifestResourceStream("LevelTable.xml"));
+
+        static long OfflineGold(long level)
+        {
+            foreach (XElement row in Levels.Elements())
+            {
+                if ((long)row.Element("m_ID") == level)
+                {
+                    return (long)row.Element("m_OfflineGold");
+                }
+            }
+            return 0;
+        }
+
         JsonObject Login(Player p)
         {
             if (p.Token != null)
@@ -653,6 +677,11 @@ namespace GameServer
                 p.Data["login_num"] = Player.L(p.Data["login_num"]) + 1;
             }
             p.LastLogin = DateTime.Now;
+            // Offline cash since the last save or login, paid into cash; InitData takes it out again for CollectCash.
+            long offline = p.LastSave == DateTime.MinValue ? 0 : (long)(DateTime.Now - p.LastSave).TotalSeconds * OfflineGold(Player.L(p.Data["game_level"]));
+            p.Data["offlineCash"] = offline;
+            p.Add("cash", offline);
+            p.LastSave = DateTime.Now;
             JsonObject data = (JsonObject)p.Data.DeepClone();
             data["server_date_time"] = Now();
             data["token"] = p.Token;
