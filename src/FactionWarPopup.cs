@@ -160,7 +160,8 @@ public class FactionWarPopup : MonoBehaviour {
                 serverSkillLevel = int.Parse(personalInfo["skill_count"].ToString());
             } else {
                 dmgMaxMultipleTimes = 10;
-                dmgMultipleTimes = 0;
+                // A level bought before the first attack on this boss is kept, as above.
+                dmgMultipleTimes = SingletonMonoBehaviour<PlayerData>.Instance.mFactionWarSkillLevel == -1 ? 0 : SingletonMonoBehaviour<PlayerData>.Instance.mCampBossBuffLevel;
             }
             
             if(personalInfo.Count > 0) {
@@ -187,8 +188,8 @@ public class FactionWarPopup : MonoBehaviour {
                 }
             } else {
                 m_skillMulTimes.text = "所有dps + " + (int)(dmgMultipleTimes * 10) + "%";
-                m_SkillCostDiamonds.text = "0";
-                m_SkillLevel.text = "Level 0";
+                m_SkillCostDiamonds.text = "" + (dmgMultipleTimes * 10);
+                m_SkillLevel.text = "Level " + dmgMultipleTimes;
                 m_AttackTimes.text = "战斗次数： " + "(无)";
                 m_DamageSum.text = "积累伤害： " + "(无)";
                 m_CurrentRank.text = "当前排名： " + "(无)";
@@ -417,14 +418,12 @@ public class FactionWarPopup : MonoBehaviour {
             // At the maximum level the tap does nothing and no diamonds are charged.
             if( dmgMultipleTimes < dmgMaxMultipleTimes ) {
                 SingletonMonoBehaviour<ConfManager>.Instance.PlayTapButtonSound(0);
-                dmgMultipleTimes++;
             }
             else {
                 return;
             }
             
-            // The level has already been raised here. The confirm popup gets this script so it can
-            // apply the change through AddSkillLevel.
+            // The level is raised only by AddSkillLevel, which the confirm popup gets this script to call.
             if(!SingletonMonoBehaviour<PlayerData>.Instance.mDontShowBuySkillPopup )
             {
                 BuySkillConfirm bsc = GamePlayUI.Instance.showPopup<BuySkillConfirm>("BuyConfirmPanel - Faction War");
@@ -444,6 +443,7 @@ public class FactionWarPopup : MonoBehaviour {
     }
 
     public void AddSkillLevel(){
+        dmgMultipleTimes++;
 		// Both level fields are written, so a refresh (which reads mCampBossBuffLevel) keeps the
 		// bought level.
 		SingletonMonoBehaviour<PlayerData>.Instance.mCampBossBuffLevel = dmgMultipleTimes;

@@ -39,6 +39,9 @@ public class FightController : SingletonMonoBehaviour<FightController>
 	private float m_ZiplinTime;
 	private GameObject m_ZiplinGO;
 	private PlayerInfo m_PVPOpponent;
+	private string m_CampBossSign;
+	private int m_CampBossID;
+	private ulong m_CampBossHP;
 
 	void Start()
 	{
@@ -332,6 +335,9 @@ public class FightController : SingletonMonoBehaviour<FightController>
 	public void BeginCampBoss(string sign, int bossId, int bossAvatarId, string bossName, ulong maxHP, ulong currentHP, string bgName)
 	{
 		_ClearMonster();
+		m_CampBossSign = sign;
+		m_CampBossID = bossId;
+		m_CampBossHP = currentHP;
 		PlayerData.Instance.SetVsMode(GlobalDefine.VSMode.CampBoss);
 		GamePlayUI.Instance.SetNowlevelCampName(true);
 		_SpawnBoss(PlayerData.Instance.CreateCampBoss(bossAvatarId, bossName, maxHP, currentHP), CAMP_BOSS_TIME);
@@ -343,6 +349,9 @@ public class FightController : SingletonMonoBehaviour<FightController>
 		{
 			return;
 		}
+		// The damage dealt in this fight; on a win the dead boss is already taken off.
+		ulong damage = m_CampBossHP - (null == monster ? 0 : monster.m_CurrentHP);
+		ServerManager.Instance.Post("/campsboss/result/", null, ServerManager.Hash("boss_id", m_CampBossID, "sign", m_CampBossSign, "hp", damage), true);
 		_ClearMonster();
 		PlayerData.Instance.SetVsMode(GlobalDefine.VSMode.Campaign);
 		GamePlayUI.Instance.SetNowlevelCampName(false);

@@ -209,15 +209,42 @@ public class PvpTests
         Assert.Equal(boss, TestGame.Label(Panel + "Boss" + now + "/Name"));
         Assert.EndsWith("后结束", TestGame.Label(Panel + "Boss" + now + "/State"));
         TestGame.Tap(War + "Skill");
+        TestGame.Tap("UI Root/UIDialogs/BuyConfirmPanel - Faction War(Clone)/Cancel");
+        Assert.Equal("Level 0", TestGame.Label(War + "Skill/Level"));
+        Assert.Equal(300UL, Data.m_Gems);
+        TestGame.Tap(War + "Skill");
         TestGame.Tap("UI Root/UIDialogs/BuyConfirmPanel - Faction War(Clone)/Confirm");
         Assert.Equal("Level 1", TestGame.Label(War + "Skill/Level"));
         Assert.Equal(290UL, Data.m_Gems);
+        // the 10-second refresh (this player has not attacked this boss yet) writes the level again
+        TestGame.Find(War + "Skill/Level").GetComponent<UILabel>().text = "";
+        TestGame.Until(() => TestGame.Label(War + "Skill/Level") != "");
+        Assert.Equal("Level 1", TestGame.Label(War + "Skill/Level"));
         TestGame.Tap(War + "Attack");
         TestGame.Until(() => Data.vsMode == GlobalDefine.VSMode.CampBoss && FightController.Instance.monster != null);
         Assert.Equal(boss, FightController.Instance.monster.m_MonsterInfo.m_Name);
         Assert.Equal(1, Data.mCampBossBuffLevel);
         TestGame.Until(() => TestGame.Active("UI Root/UIPopups/CampBossResultPopup(Clone)/OK"), 40);
         Assert.True(TestGame.Active("UI Root/UIPopups/CampBossResultPopup(Clone)/Fail"));
+    }
+
+    [Fact]
+    public void AFactionWarFightsDamageLowersTheBossAndAddsToThePlayersTotal()
+    {
+        OpenWar();
+        TestGame.Tap(War + "Attack");
+        TestGame.Until(() => Data.vsMode == GlobalDefine.VSMode.CampBoss && FightController.Instance.monster != null);
+        MonsterUnitor boss = FightController.Instance.monster;
+        ulong hp = boss.m_CurrentHP;
+        TestGame.Tap("UI Root/BattleArea");
+        TestGame.Until(() => boss.m_CurrentHP < hp);
+        ulong damage = hp - boss.m_CurrentHP;
+        TestGame.Tap("UI Root/GiveUpBoss");
+        TestGame.Tap("UI Root/UIPopups/CampBossResultPopup(Clone)/OK");
+        TestGame.Tap("UI Root/BottomUI/Tabs/Tab3");
+        TestGame.Tap(Panel + "JoinWar");
+        TestGame.Until(() => TestGame.Active(War + "Player/Damage") && TestGame.Label(War + "Player/Damage") == "积累伤害：" + GameTools.FormatNum(damage));
+        Assert.Equal(GameTools.FormatNum(hp - damage) + "/" + GameTools.FormatNum(boss.m_MonsterInfo.maxHP), TestGame.Label(War + "Boss/HP"));
     }
 
     [Fact]

@@ -553,6 +553,26 @@ namespace GameServer
                 }
                 return Ok(new JsonObject { ["server_time"] = Now(), ["camps_player"] = p.Camp, ["server_time_init"] = Now(), ["camps_boss"] = bosses });
             };
+            m_Routes["/campsboss/result/"] = (p, q) =>
+            {
+                int id = I(q, "boss_id");
+                JsonObject boss = FindBoss(id);
+                JsonObject state;
+                if (boss == null || !p.Bosses.TryGetValue(id, out state) || S(q, "sign") != "boss-" + id + "-" + p.ID + "-" + state["count"] || S(q, "sign") == S(state, "sign"))
+                {
+                    return Fail(1206, "invalid sign");
+                }
+                state["sign"] = S(q, "sign");
+                long hp = Player.L(Boss(boss)["boss_hp"]);
+                long damage = Math.Min(hp, Player.L(q["hp"]));
+                boss["boss_hp"] = hp - damage;
+                state["hp"] = Player.L(state["hp"]) + damage;
+                if (hp == damage)
+                {
+                    boss["boss_kill_camps"] = p.Camp;
+                }
+                return Ok();
+            };
             m_Routes["/campsboss/info/"] = (p, q) =>
             {
                 JsonObject boss = FindBoss(I(q, "boss_id"));
@@ -772,11 +792,11 @@ namespace GameServer
                 ["boss_name"] = boss["boss_name"].DeepClone(),
                 ["begintime"] = Time(begin),
                 ["endtime"] = Time(end),
-                ["boss_status"] = 1,
-                ["boss_hp"] = boss["boss_maxhp"].DeepClone(),
+                ["boss_status"] = boss["boss_kill_camps"] == null ? 1 : 2,
+                ["boss_hp"] = (boss["boss_hp"] ?? boss["boss_maxhp"]).DeepClone(),
                 ["boss_maxhp"] = boss["boss_maxhp"].DeepClone(),
                 ["boss_avatorid"] = boss["boss_avatorid"].DeepClone(),
-                ["boss_kill_camps"] = 0,
+                ["boss_kill_camps"] = Player.L(boss["boss_kill_camps"]),
             };
         }
     }
