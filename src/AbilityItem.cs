@@ -52,7 +52,9 @@ public class AbilityItem : MonoBehaviour {
 		nameLabel.text = hero.m_Name;
 		iconSp.spriteName = "hero" + hero.m_TypeID;
 		levelLabel.text = string.Format("Lv.[0EF000]{0}[-]", Mathf.Clamp(level, 0, 2999));
-		effectLabel.text = "点击：" + GameTools.FormatNum((ulong)Calculator.CalculateRealTapAtk(level));
+		ulong tapAtk = (ulong)Calculator.CalculateRealTapAtk(level);
+		effectLabel.text = "点击：" + GameTools.FormatNum(tapAtk);
+		GamePlayUI.Instance.UpdateDps(tapAtk, 0);
 		buttonLabel.text = "升  级";
 		// 主角最高2999级
 		if (level >= 2999) {
@@ -143,7 +145,6 @@ public class AbilityItem : MonoBehaviour {
 		GameTools.PlayUIvfx(ConfManager.Instance.m_EffectCompanionUpgradeGO, AvatarTrans, 3f, Vector3.zero);
 		AudioManager.Instance.PlayAudio(GlobalDefine.AudioType.Upgrade);
 		if (abilityID == 0) {
-			GamePlayUI.Instance.UpdateDps((ulong)Calculator.CalculateRealTapAtk(PlayerData.Instance.mainHeroInfo.m_Level), 0);
 			GamePlayUI.Instance.HeroFirstLvUp();
 		} else if (unlock) {
 			GamePlayUI.Instance.SkillFirstUnlock(1);

@@ -142,6 +142,7 @@ public class SpirtLogic
                     unitInfo.m_SpirtValue = unitInfo.m_HP;
                     unitInfo.m_NeedRecoveFull = false;
                     PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.AwakeSpell, (ulong)unitInfo.m_AwakeCost, GlobalDefine.UmengStatistics.uNull);
+                    GamePlayUI.Instance.PotionCountLabel.text = PlayerData.Instance.GetResourceNum(GlobalDefine.eResourceType.AwakeSpell).ToString();
                     PlayerData.Instance.m_SpirtLogic._SyncSpirtHP();
                 }
             }

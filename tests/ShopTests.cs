@@ -64,6 +64,15 @@ public class ShopTests
     }
 
     [Fact]
+    public void TheHeaderDiamondsFollowAPaidDrawWithoutATabSwitch()
+    {
+        Enter(1000, "UI Root/TopLeft Menu/Buttons/Lottery");
+        TestGame.Tap(Draw + "Draw10");
+        TestGame.Until(() => TestGame.Active(Draw + "Win10/Close"));
+        Assert.Equal("550", TestGame.Label("UI Root/BottomUI/Header/Diamond/Value"));
+    }
+
+    [Fact]
     public void GoldAndPotionsAreBoughtForDiamondsAndRefusedWithoutThem()
     {
         Enter(150, "UI Root/BottomUI/Tabs/Tab4");
@@ -121,6 +130,8 @@ public class ShopTests
         Assert.Equal(0, Data.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.CritalRate));
         Assert.Equal(30, Data.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.AvoidRate));
         Assert.False(TestGame.Active(Shop + "Items/AvatarByHonor/Buy"));
+        // the plates' fixed-step check offers the other avatar again
+        TestGame.Until(() => TestGame.Active(Shop + "Items/AvatarByDiamond/Buy"));
     }
 
     /// <summary>Taps a paid offer and waits for the billing's and the server's answers (paid only when the test says so).</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop: the live scene, the life cycle messages (Awake, OnEnable, Start,
+// Stand-in for the Unity player loop: the live scene, the life cycle messages (Awake, OnEnable, Start, FixedUpdate,
 // Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit), coroutines, Invoke, Destroy at the end
 // of the frame, Instantiate as a deep copy and scene loading. The host and the tests drive it one frame
 // at a time with Step.
@@ -32,6 +32,8 @@ namespace UnityEngine
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<string, bool>> s_Loads = new List<KeyValuePair<string, bool>>();
         static bool s_InFrame, s_QuitSent;
+        const float FixedDeltaTime = 0.02f;
+        static float s_FixedTime;
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public float at; }
 
@@ -46,7 +48,7 @@ namespace UnityEngine
             lock (s_NextFrame) s_NextFrame.Clear();
             Input.s_Down.Clear();
             QuitRequested = false; s_QuitSent = false;
-            Time.time = 0f; Time.frameCount = 0; Time.deltaTime = 0f;
+            Time.time = 0f; Time.frameCount = 0; Time.deltaTime = 0f; s_FixedTime = 0f;
             Application.loadedLevelName = "";
             DataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(DataFolder);
@@ -66,13 +68,21 @@ namespace UnityEngine
             lock (s_NextFrame) { actions = s_NextFrame.ToArray(); s_NextFrame.Clear(); }
             foreach (Action a in actions) Guard(a);
 
-            foreach (MonoBehaviour mb in Behaviours())
+            // Unity leaves the order between objects open; here later and deeper objects start first, so a
+            // tab panel of the Game scene starts before UI Root's GamePlayUI.Start hides it.
+            List<MonoBehaviour> starting = Behaviours();
+            starting.Reverse();
+            foreach (MonoBehaviour mb in starting)
                 if (!mb.m_Started && Runnable(mb))
                 {
                     mb.m_Started = true;
                     object r = Invoke(mb, "Start", null);
                     if (r is IEnumerator) StartCoroutine(mb, (IEnumerator)r, "Start");
                 }
+            // Fixed steps of 0.02 s (Unity's default fixedDeltaTime) catch up with the frame's time.
+            List<MonoBehaviour> fixedSteps = Behaviours();
+            for (; s_FixedTime + FixedDeltaTime <= Time.time + 1e-4f; s_FixedTime += FixedDeltaTime)
+                foreach (MonoBehaviour mb in fixedSteps) if (mb.m_Started && Runnable(mb)) Call(mb, "FixedUpdate", null, false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.m_Started && Runnable(mb)) Call(mb, "Update", null, false);
             RunInvokes();
             RunCoroutines(false);
