@@ -298,6 +298,10 @@ public class Chou : MonoBehaviour {
 		choucells.ForEach((x)=>{x.selectedSprite.color=Color.white;});
 		//奖励结算 ..
 		win10Trans.gameObject.SetActive(true);
+		//清空十连抽奖结果 ..
+		totalGoldAdd = 0;
+		totalRevialAdd = 0;
+		totalPotionAdd = 0;
 		// Slots beyond the number of returned rewards are cleared and hidden. Rewards past
 		// jiangList.Length are neither shown nor granted.
 		for (int j = 0; j < jiangList.Length; j++) {
@@ -315,10 +319,6 @@ public class Chou : MonoBehaviour {
 		totalGoldAddLabel.text = GameTools.FormatNum(totalGoldAdd);
 		totalRevialAddLabel.text = GameTools.FormatNum(totalRevialAdd);
 		totalPotionAddLabel.text = GameTools.FormatNum(totalPotionAdd);
-		//清空十连抽奖结果 ..
-		totalGoldAdd = 0;
-		totalRevialAdd = 0;
-		totalPotionAdd = 0;
 	}
 
 	//关闭10连抽结算 ..

@@ -64,6 +64,24 @@ public class ShopTests
     }
 
     [Fact]
+    public void TheTenDrawSummaryCountsThatDrawAloneNotTheSingleDrawsBeforeIt()
+    {
+        Enter(5000, "UI Root/TopLeft Menu/Buttons/Lottery");
+        for (ulong before = Data.ownCoins; Data.ownCoins == before; )
+        {
+            TestGame.Until(() => TestGame.Find(Draw + "Draw1").GetComponent<UIButton>().isEnabled);
+            TestGame.Tap(Draw + "Draw1");
+            TestGame.Until(() => TestGame.Active(Draw + "Win1/Close"));
+            TestGame.Tap(Draw + "Win1/Close");
+        }
+        ulong coins = Data.ownCoins;
+        TestGame.Until(() => TestGame.Find(Draw + "Draw10").GetComponent<UIButton>().isEnabled);
+        TestGame.Tap(Draw + "Draw10");
+        TestGame.Until(() => TestGame.Active(Draw + "Win10/Close"));
+        Assert.Equal(GameTools.FormatNum(Data.ownCoins - coins), TestGame.Label(Draw + "Win10/Gold"));
+    }
+
+    [Fact]
     public void GoldAndPotionsAreBoughtForDiamondsAndRefusedWithoutThem()
     {
         Enter(150, "UI Root/BottomUI/Tabs/Tab4");
@@ -189,5 +207,17 @@ public class ShopTests
         Assert.Equal(potions + 5, Potions);
         Assert.False(TestGame.Active(Gifts + "Gift1/Collect"));
         Assert.True(Data.m_PurchaseBonusCollectedList[0]);
+    }
+
+    [Fact]
+    public void TheSecondFirstRechargeGiftGrantsItsHero()
+    {
+        Enter(0, "UI Root/BottomUI/Tabs/Tab4");
+        Pay(Shop + "Items/Diamond68/Buy", true, true);
+        CloseDialog();
+        TestGame.Tap(Shop + "FirstRecharge");
+        TestGame.Tap("UI Root/UIPopups/shouchong(Clone)/Gift2/Collect");
+        TestGame.Until(() => Data.GetUnlockHeroIDList().Contains(20));
+        Assert.DoesNotContain("Exception", TestGame.Out.ToString());
     }
 }

@@ -45,8 +45,8 @@ namespace UnityEngine
             {
                 case "showToast": Engine.Print("Toast: " + args[0]); break;
                 case "init":
-                case "exit":
                 case "moreGame": Engine.Print("360 SDK: " + methodName); break;
+                case "exit": Engine.Print("360 SDK: exit, confirmed"); Application.Quit(); break;
                 case "login":
                     string account = Engine.AccountId;
                     Engine.NextFrame(() => SendToListener("LoginResult", account));
