@@ -285,13 +285,15 @@ public class MenuTests
     public void EscapeClosesPopupsThenAsksBeforeQuitting()
     {
         Enter();
-        // the 360 channel leaves the exit to the SDK
+        // the 360 channel leaves the exit to the SDK, which asks and ends the app
         Open("Settings");
         Press(KeyCode.Escape);
         Assert.False(TestGame.Active(Settings + "Close"));
         Press(KeyCode.Escape);
         Assert.Contains("360 SDK: exit", TestGame.Out.ToString());
+        Assert.True(Engine.QuitRequested);
 
+        Enter();
         VerInfo.Instance.m_payType = VerInfo.payType.mi;
         Press(KeyCode.Escape);
         Assert.Equal("确定要退出游戏吗？", TestGame.Label("UI Root/UIDialogs/ExitConfirmPanel(Clone)/Info"));
