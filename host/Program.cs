@@ -1,5 +1,5 @@
 // The start: plays Unity's part. Loads the Welcome scene and runs frames at real-time pace, reading the
-// player's commands from standard input (tap, type, key, wait, screen, quit; see README).
+// player's commands from standard input (tap, hold, type, key, wait, screen, quit; see README).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -26,6 +26,7 @@ public static class Program
         Engine.AccountId = account;
         Engine.PackageName = package;
         Engine.DeviceId = "device-" + account;
+        if (server != null) gotye.GotyeAPI.ServiceUrl = server;
         Engine.Boot(data);
         Engine.LoadScene("Welcome");
 
@@ -95,6 +96,17 @@ public static class Program
                 Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true));
                 Frame(ref serverSet, server);
                 return true;
+            case "hold":
+                // A press held for SECONDS: OnPress(true), that much time, then the touch ends: OnPress(false) and OnClick.
+                int at = parts[1].LastIndexOf(' ');
+                GameObject held = Engine.Find(parts[1].Substring(0, at), true);
+                if (held == null) { Engine.Print("No active object at " + parts[1].Substring(0, at)); return true; }
+                UICamera.Press(held, true);
+                Run("wait " + parts[1].Substring(at + 1), ref serverSet, server);
+                UICamera.Press(held, false);
+                held.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+                Frame(ref serverSet, server);
+                return true;
             case "tap":
             case "type":
                 // Object names may hold spaces: tap takes the rest of the line, type the longest prefix that names an object.
@@ -138,6 +150,9 @@ public static class Program
             if (toggle != null) sb.Append(" toggle=" + toggle.value);
             UISlider slider = go.GetComponent<UISlider>();
             if (slider != null) sb.Append(" slider=" + slider.value.ToString("0.##", CultureInfo.InvariantCulture));
+            UITexture texture = go.GetComponent<UITexture>();
+            Texture2D picture = texture == null ? null : texture.mainTexture as Texture2D;
+            if (picture != null && picture.m_Data != null) sb.Append(" texture=" + picture.m_Data.Length + " bytes");
             if (sb.Length > 0) Engine.Print(Engine.PathOf(go) + sb);
         }
     }

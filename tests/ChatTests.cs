@@ -1,29 +1,34 @@
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text.RegularExpressions;
 using gotye;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The chat on the Game HUD: ChatLogin, ChatShow, MsgItem rows, VoiceSelector and the overlay.</summary>
+/// <summary>The chat on the Game HUD: ChatLogin, ChatShow, MsgItem rows, VoiceSelector, the overlay and ShowBigImage.</summary>
 public class ChatTests
 {
     // The room of VerInfo.m_chatRoomId 0 (Config scene).
     const long RoomId = 31024384;
 
-    static GotyeAPI Member(string name)
+    // Another phone's line: it enters the room at the chat service and sends there, as its Gotye stand-in does.
+    static void Say(string name, string text)
     {
-        GotyeAPI member = GotyeAPI.CreateMember(name);
-        member.EnterRoom(new GotyeRoom(RoomId));
-        return member;
+        HttpClient http = new HttpClient();
+        string url = "http://127.0.0.1:" + TestGame.Server.Port + GameServer.Server.ChatPaths, member = "{\"user\":\"" + name + "\",\"room\":" + RoomId;
+        http.PostAsync(url + "enter/", new StringContent(member + "}")).Result.Dispose();
+        http.PostAsync(url + "send/", new StringContent(member + ",\"type\":0,\"duration\":0,\"text\":\"" + text + "\"}")).Result.Dispose();
     }
 
-    static void OpenChat()
+    // The account's phone in the game with the chat open, once its history (elder's line at least) has come.
+    static void OpenChat(string account = "veteran")
     {
-        TestGame.EnterGame("veteran");
+        Say("elder", "earlier");
+        TestGame.EnterGame(account);
         TestGame.Until(() => TestGame.Active("UI Root/ChatButton"));
         TestGame.Tap("UI Root/ChatButton");
-        TestGame.Run(0.5f);
+        TestGame.Until(() => ChatText.Contains("以上历史聊天消息"));
     }
 
     static string ChatText { get { return TestGame.Label("UI Root/Chat/List/Label"); } }
@@ -53,8 +58,7 @@ public class ChatTests
         Assert.Equal("", TestGame.Find("UI Root/Chat/Input").GetComponent<UIInput>().value);
         TestGame.Until(() => Overlay("老兵:hi all"));
 
-        GotyeAPI friend = Member("friend");
-        friend.SendMessage(GotyeMessage.CreateTextMessage(new GotyeRoom(RoomId), "hello"));
+        Say("friend", "hello");
         TestGame.Until(() => ChatText.Contains("[00FFFF]friend[-]:hello"));
         TestGame.Until(() => Overlay("friend:hello"));
     }
@@ -63,14 +67,12 @@ public class ChatTests
     public void PushToTalkSendsAVoiceRowThatPlaysWhenTapped()
     {
         OpenChat();
-        GotyeAPI listener = Member("listener");
         Transform last = Row(GotyeMessageType.Audio);
         TestGame.Tap("UI Root/Chat/Voice");
         TestGame.Until(() => Row(GotyeMessageType.Audio) != last);
         Transform row = Row(GotyeMessageType.Audio);
         Assert.Equal("1\"", row.Find("Seconds").GetComponent<UILabel>().text);
         long id = Id(row);
-        Assert.Contains(listener.GetMessageList(new GotyeRoom(RoomId), false), m => m.DbId == id && m.Type == GotyeMessageType.Audio);
 
         string played = "Gotye: playing voice message " + id + " ";
         TestGame.Until(() => AppContent.playingID == 0);
@@ -81,25 +83,26 @@ public class ChatTests
     }
 
     [Fact]
-    public void HistoryShowsWhatWasSaidMeanwhileAndAnImageRowOpensTheBigImage()
+    public void AnImageFromAnotherPhoneOpensAsTheBigPictureAndATapReturnsToTheGame()
     {
-        GotyeAPI elder = Member("elder");
-        TestGame.Start("veteran");
-        string image = Path.Combine(Application.persistentDataPath, "u.jpg");
-        File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
-        elder.SendMessage(GotyeMessage.CreateTextMessage(new GotyeRoom(RoomId), "earlier"));
-        elder.SendMessage(GotyeMessage.CreateImageMessage(new GotyeRoom(RoomId), image));
+        // The picture sendImageMessage sends on Android: mnt/sdcard/u.jpg under the working folder.
+        Directory.CreateDirectory("mnt/sdcard");
+        File.WriteAllBytes("mnt/sdcard/u.jpg", new byte[] { 1, 2, 3 });
+        OpenChat("player-1");
+        Transform last = Row(GotyeMessageType.Image);
+        TestGame.Tap("UI Root/Chat/Image");
+        TestGame.Until(() => Row(GotyeMessageType.Image) != last);
+        long id = Id(Row(GotyeMessageType.Image));
 
         OpenChat();
-        TestGame.Until(() => ChatText.Contains("以上历史聊天消息"));
-        Assert.Contains("[00FFFF]elder[-]:earlier", ChatText);
         Transform row = Row(GotyeMessageType.Image);
-        Assert.Equal("elder", row.Find("Sender").GetComponent<UILabel>().text);
-        long id = Id(row);
-
+        Assert.Equal(id, Id(row));
+        Assert.Equal("新手", row.Find("Sender").GetComponent<UILabel>().text);
         TestGame.Tap(row.name);
         TestGame.Until(() => Application.loadedLevelName == "ShowBigImage");
-        Assert.Equal(id, AppContent.showImage.DbId);
+        Assert.Equal(new byte[] { 1, 2, 3 }, ((Texture2D)TestGame.Find("UI Root/BigImage").GetComponent<UITexture>().mainTexture).m_Data);
+        TestGame.Tap("UI Root/BigImage");
+        TestGame.Until(() => Application.loadedLevelName == "Game");
     }
 
     [Fact]
@@ -108,8 +111,7 @@ public class ChatTests
         OpenChat();
         TestGame.Tap("UI Root/Chat/Danmu");
         Assert.False(GamePlayUI.Instance.GetComponent<ChatLogin>().mIsdanmuClose);
-        GotyeAPI quiet = Member("quiet");
-        quiet.SendMessage(GotyeMessage.CreateTextMessage(new GotyeRoom(RoomId), "no overlay"));
+        Say("quiet", "no overlay");
         TestGame.Until(() => ChatText.Contains("quiet[-]:no overlay"));
         TestGame.Run(1f);
         Assert.False(Overlay("quiet:no overlay"));

@@ -36,6 +36,7 @@ public static class TestGame
         Engine.LoadScene("Welcome");
         Engine.Step(0.05f);
         ServerManager.Instance.m_ServerRequestURL = "http://127.0.0.1:" + (server ?? Server).Port;
+        gotye.GotyeAPI.ServiceUrl = ServerManager.Instance.m_ServerRequestURL;
     }
 
     /// <summary>Starts, logs in and taps the start button: the Game scene with the player's data.</summary>

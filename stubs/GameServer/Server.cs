@@ -245,6 +245,10 @@ namespace GameServer
 
         string Answer(string path, string method, string body, string queryToken, string queryConnect)
         {
+            if (path.StartsWith(ChatPaths))
+            {
+                return Chat(path, body);
+            }
             if (path == DailyPage)
             {
                 return (string)m_Content["daily_page"];

@@ -23,11 +23,16 @@ public class UICamera : MonoBehaviour
 		Collider col = go.GetComponent<Collider>();
 		if (col != null && !col.enabled) return;
 
-		if (onPress != null) onPress(go, true);
-		go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-		if (onPress != null) onPress(go, false);
-		go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		Press(go, true);
+		Press(go, false);
 		go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// A touch going down on go (pressed) or coming up from it, as NGUI sends it.
+	public static void Press(GameObject go, bool pressed)
+	{
+		if (onPress != null) onPress(go, pressed);
+		go.SendMessage("OnPress", pressed, SendMessageOptions.DontRequireReceiver);
 	}
 }
 
@@ -57,7 +62,14 @@ public class UIButton : UIButtonColor
 	// Wired by the scene; runs on a click while the button is enabled.
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
-	public string normalSprite { get; set; }
+	string mNormalSprite;
+
+	// As in NGUI: the button's sprite shows the normal sprite once it is set (the stand-in's button is never left pressed).
+	public string normalSprite
+	{
+		get { return mNormalSprite; }
+		set { mNormalSprite = value; UISprite sprite = GetComponent<UISprite>(); if (sprite != null) sprite.spriteName = value; }
+	}
 
 	// As in NGUI: a button with a collider is switched through its collider.
 	public override bool isEnabled

@@ -1,14 +1,18 @@
-// Stand-in for the Gotye IM/voice SDK's Unity wrapper (namespace gotye) and the chat service behind
-// it, which can't be had here. The service runs in this process: its rooms (the ids ChatLogin names),
-// each room's history and the members signed in. Every GotyeAPI is one member's session:
-// GetInstance() is this device's, CreateMember(name) a second member for a test. Callbacks reach the
-// session's listeners on the next engine frame, as the SDK dispatches them on the main thread. Media
-// live under Application.persistentDataPath/gotye. The microphone is the device's, so a recording is a
-// blank placeholder clip (an empty file) and no speech is recognised.
+// Stand-in for the Gotye IM/voice SDK's Unity wrapper (namespace gotye). The chat service behind it is
+// the game server stand-in's /gotye/ paths (stubs/GameServer/Chat.cs) at ServiceUrl: rooms, members and
+// messages live there, so every phone on that server chats with the others. GetInstance() is this
+// device's session; it sends and fetches through the service and, while in a room, polls it for new
+// messages from the frame loop. Callbacks reach the session's listeners on an engine frame, as the SDK
+// dispatches them on the main thread. A voice or image message carries its media file to the service;
+// a device keeps received media under Application.persistentDataPath/gotye. The microphone is the
+// device's, so a recording is a blank placeholder clip (an AMR header, no sound) and no speech is
+// recognised. Only room messages are served.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
 using UnityEngine;
 
 namespace gotye
@@ -47,12 +51,10 @@ namespace gotye
 
     public class GotyeMedia
     {
-        /// <summary>The local file; for a received message it exists once downloaded.</summary>
+        /// <summary>The local file.</summary>
         public string Path { get; set; }
         /// <summary>Milliseconds, for a voice clip.</summary>
         public int Duration { get; set; }
-        /// <summary>The service's copy, which members download.</summary>
-        internal string Stored;
     }
 
     public class GotyeMessage
@@ -84,17 +86,6 @@ namespace gotye
         }
 
         public void PutExtraData(byte[] data) { m_ExtraData = data; }
-
-        /// <summary>The message as another member gets it: its media not yet downloaded to mediaFolder.</summary>
-        internal GotyeMessage CopyFor(string mediaFolder)
-        {
-            GotyeMessage copy = new GotyeMessage(Receiver, Type, Text, "");
-            copy.DbId = DbId; copy.Date = Date; copy.Sender = Sender; copy.m_ExtraData = m_ExtraData;
-            copy.Media.Duration = Media.Duration;
-            copy.Media.Stored = Media.Stored;
-            if (Media.Stored != null) copy.Media.Path = System.IO.Path.Combine(mediaFolder, System.IO.Path.GetFileName(Media.Stored));
-            return copy;
-        }
     }
 
     /// <summary>Anything that gets a session's callbacks.</summary>
@@ -136,18 +127,15 @@ namespace gotye
 
     public class GotyeAPI
     {
-        // The service: its rooms, each room's history and every member's session.
-        static readonly long[] s_RoomIds = { 31024384, 31024120, 31023421, 31021850, 31020352 };
-        static readonly Dictionary<long, List<GotyeMessage>> s_History = new Dictionary<long, List<GotyeMessage>>();
-        static readonly List<GotyeAPI> s_Sessions = new List<GotyeAPI>();
-        static GotyeAPI s_Device;
-        static long s_LastId;
+        /// <summary>Host setting: the chat service's address, the game server stand-in's (the host's --server).</summary>
+        public static string ServiceUrl = "http://127.0.0.1:18080";
         const int RoomPageSize = 10;
         const int HistoryPageSize = 10;
+        const float PollSeconds = 0.5f;
+        static GotyeAPI s_Device;
 
         readonly List<GotyeListener> m_Listeners = new List<GotyeListener>();
         readonly Dictionary<string, List<GotyeMessage>> m_Local = new Dictionary<string, List<GotyeMessage>>();
-        readonly int m_Serial;
         string m_AppKey, m_PackageName;
         bool m_SpeechRecognition;
         GotyeUser m_User;
@@ -157,22 +145,15 @@ namespace gotye
         float m_TalkStart;
         int m_TalkMax;
         GotyeMessage m_Playing;
-
-        GotyeAPI() { s_Sessions.Add(this); m_Serial = s_Sessions.Count; }
+        // The newest message of the room seen so far, and the count of sessions and rooms entered, which ends an earlier poll.
+        long m_LastSeen;
+        int m_Entered;
 
         /// <summary>This device's session.</summary>
         public static GotyeAPI GetInstance()
         {
             if (s_Device == null) s_Device = new GotyeAPI();
             return s_Device;
-        }
-
-        /// <summary>Test hook: another member of the service, signed in as name.</summary>
-        public static GotyeAPI CreateMember(string name)
-        {
-            GotyeAPI member = new GotyeAPI();
-            member.Login(name, null);
-            return member;
         }
 
         public void Init(string appKey, string packageName) { m_AppKey = appKey; m_PackageName = packageName; }
@@ -189,6 +170,7 @@ namespace gotye
         {
             if (StringUtil.isEmpty(username)) return GotyeStatusCode.CodeInvalidArgument;
             GotyeUser user = m_User = new GotyeUser(username);
+            m_Local.Clear();
             Post<LoginListener>(l => l.onLogin(GotyeStatusCode.CodeOK, user));
             return GotyeStatusCode.CodeOK;
         }
@@ -196,7 +178,7 @@ namespace gotye
         public GotyeStatusCode Logout()
         {
             if (m_User == null) return GotyeStatusCode.CodeNotLoginYet;
-            m_User = null; m_Room = null; m_TalkTarget = null;
+            m_User = null; m_Room = null; m_TalkTarget = null; m_Entered++;
             Post<LoginListener>(l => l.onLogout(GotyeStatusCode.CodeOK));
             return GotyeStatusCode.CodeOK;
         }
@@ -209,18 +191,31 @@ namespace gotye
         public GotyeStatusCode ReqRoomList(int pageIndex)
         {
             if (m_User == null) return GotyeStatusCode.CodeNotLoginYet;
-            List<GotyeRoom> all = s_RoomIds.Select(id => new GotyeRoom(id)).ToList();
-            List<GotyeRoom> page = all.Skip(pageIndex * RoomPageSize).Take(RoomPageSize).ToList();
-            Post<GotyeMonoBehaviour>(l => l.onGetRoomList(GotyeStatusCode.CodeOK, pageIndex, page, all));
+            Request("rooms", new JsonObject(), reply =>
+            {
+                List<GotyeRoom> all = reply["rooms"].AsArray().Select(id => new GotyeRoom((long)id)).ToList();
+                List<GotyeRoom> page = all.Skip(pageIndex * RoomPageSize).Take(RoomPageSize).ToList();
+                Post<GotyeMonoBehaviour>(l => l.onGetRoomList(Code(reply), pageIndex, page, all));
+            });
             return GotyeStatusCode.CodeOK;
         }
 
+        /// <summary>Enters the room at the service; from then on its new messages are polled from the frame loop.</summary>
         public GotyeStatusCode EnterRoom(GotyeRoom room)
         {
             if (m_User == null) return GotyeStatusCode.CodeNotLoginYet;
-            if (room == null || !s_RoomIds.Contains(room.ID)) return GotyeStatusCode.CodeInvalidArgument;
-            m_Room = room;
-            Post<GotyeMonoBehaviour>(l => l.onEnterRoom(GotyeStatusCode.CodeOK, room));
+            if (room == null) return GotyeStatusCode.CodeInvalidArgument;
+            int entered = ++m_Entered;
+            Request("enter", Query(room), reply =>
+            {
+                if (Code(reply) == GotyeStatusCode.CodeOK && entered == m_Entered)
+                {
+                    m_Room = room;
+                    m_LastSeen = (long)reply["last"];
+                    Poll(entered);
+                }
+                Post<GotyeMonoBehaviour>(l => l.onEnterRoom(Code(reply), room));
+            });
             return GotyeStatusCode.CodeOK;
         }
 
@@ -237,41 +232,46 @@ namespace gotye
             if (target == null) return null;
             List<GotyeMessage> local = Local(Key(target));
             if (!more) return local;
-            if (target.Type == GotyeChatTargetType.GotyeChatTargetTypeRoom)
+            JsonObject q = Query(target);
+            q["before"] = Math.Min(m_LastSeen + 1, local.Count == 0 ? long.MaxValue : local.Min(m => m.DbId));
+            Request("messages", q, reply =>
             {
-                long oldest = local.Count == 0 ? long.MaxValue : local.Min(m => m.DbId);
-                string folder = MediaFolder();
-                local.InsertRange(0, History(target.ID).Where(m => m.DbId < oldest).TakeLast(HistoryPageSize).Select(m => m.CopyFor(folder)));
-            }
-            Post<GotyeMonoBehaviour>(l => l.onGetMessageList(GotyeStatusCode.CodeOK, local));
+                if (Code(reply) == GotyeStatusCode.CodeOK) local.InsertRange(0, reply["messages"].AsArray().TakeLast(HistoryPageSize).Select(Read));
+                Post<GotyeMonoBehaviour>(l => l.onGetMessageList(Code(reply), local));
+            });
             return null;
         }
 
-        /// <summary>Sends to a room (every member in it) or a user; the sender gets onSendMessage.</summary>
+        /// <summary>Sends to the room the session is in, with its media file; the sender gets onSendMessage once the service has it.</summary>
         public GotyeStatusCode SendMessage(GotyeMessage message)
         {
             if (m_User == null) return GotyeStatusCode.CodeNotLoginYet;
             if (message == null || message.Receiver == null) return GotyeStatusCode.CodeInvalidArgument;
-            message.DbId = ++s_LastId;
-            message.Date = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            message.Sender = m_User;
+            JsonObject q = Query(message.Receiver);
+            q["type"] = (int)message.Type; q["text"] = message.Text; q["duration"] = message.Media.Duration;
             if (File.Exists(message.Media.Path))
             {
-                message.Media.Stored = Path.Combine(Folder("service"), message.DbId + Path.GetExtension(message.Media.Path));
-                File.Copy(message.Media.Path, message.Media.Stored, true);
+                q["media"] = Convert.ToBase64String(File.ReadAllBytes(message.Media.Path));
+                q["ext"] = Path.GetExtension(message.Media.Path);
             }
-            Local(Key(message.Receiver)).Add(message);
-            if (message.Receiver.Type == GotyeChatTargetType.GotyeChatTargetTypeRoom) History(message.Receiver.ID).Add(message);
-            foreach (GotyeAPI member in s_Sessions.ToArray())
-                if (member != this && member.IsReceiverOf(message)) member.Receive(message);
-            Post<GotyeMonoBehaviour>(l => l.onSendMessage(GotyeStatusCode.CodeOK, message));
+            message.Sender = m_User;
+            Request("send", q, reply =>
+            {
+                if (Code(reply) == GotyeStatusCode.CodeOK)
+                {
+                    message.DbId = (long)reply["message"]["id"];
+                    message.Date = (long)reply["message"]["date"];
+                    Local(Key(message.Receiver)).Add(message);
+                }
+                Post<GotyeMonoBehaviour>(l => l.onSendMessage(Code(reply), message));
+            });
             return GotyeStatusCode.CodeOK;
         }
 
+        /// <summary>A message's media come with it from the service, so they are already in the local file.</summary>
         public GotyeStatusCode DownloadMediaInMessage(GotyeMessage message)
         {
-            if (message == null || message.Media.Stored == null) return GotyeStatusCode.CodeInvalidArgument;
-            if (!File.Exists(message.Media.Path)) File.Copy(message.Media.Stored, message.Media.Path, true);
+            if (message == null || !File.Exists(message.Media.Path)) return GotyeStatusCode.CodeInvalidArgument;
             Post<GotyeMonoBehaviour>(l => l.onDownloadMediaInMessage(GotyeStatusCode.CodeOK, message));
             return GotyeStatusCode.CodeOK;
         }
@@ -315,26 +315,66 @@ namespace gotye
                 return;
             }
             string clip = Path.Combine(MediaFolder(), "voice" + DateTime.UtcNow.Ticks + ".amr");
-            File.WriteAllBytes(clip, new byte[0]);
+            File.WriteAllBytes(clip, Encoding.ASCII.GetBytes("#!AMR\n"));
             GotyeMessage message = new GotyeMessage(target, GotyeMessageType.Audio, "", clip);
             message.Media.Duration = Math.Min(m_TalkMax, (int)((Time.time - m_TalkStart) * 1000));
             Post<GotyeMonoBehaviour>(l => l.onStopTalk(GotyeStatusCode.CodeOK, false, message));
         }
 
-        bool IsReceiverOf(GotyeMessage message)
+        /// <summary>Asks the service for the room's messages newer than the last seen, and again PollSeconds later, while the session stays in the room.</summary>
+        void Poll(int entered)
         {
-            if (m_User == null) return false;
-            if (message.Receiver.Type == GotyeChatTargetType.GotyeChatTargetTypeRoom)
-                return m_Room != null && m_Room.ID == message.Receiver.ID;
-            return message.Receiver.Type == GotyeChatTargetType.GotyeChatTargetTypeUser && message.Receiver.Name == m_User.Name;
+            JsonObject q = Query(m_Room);
+            q["after"] = m_LastSeen;
+            Request("messages", q, reply =>
+            {
+                if (entered != m_Entered || Code(reply) != GotyeStatusCode.CodeOK) return;
+                foreach (JsonNode m in reply["messages"].AsArray())
+                {
+                    m_LastSeen = Math.Max(m_LastSeen, (long)m["id"]);
+                    if ((string)m["user"] == m_User.Name) continue;
+                    GotyeMessage message = Read(m);
+                    Local(Key(message.Receiver)).Add(message);
+                    Post<GotyeMonoBehaviour>(l => l.onReceiveMessage(message));
+                }
+                float at = Time.time + PollSeconds;
+                When(() => Time.time >= at, () => Poll(entered));
+            });
         }
 
-        void Receive(GotyeMessage sent)
+        /// <summary>A message as the service keeps it; its media (a voice clip, a picture) go to a file of this device.</summary>
+        GotyeMessage Read(JsonNode m)
         {
-            GotyeMessage message = sent.CopyFor(MediaFolder());
-            bool toUser = message.Receiver.Type == GotyeChatTargetType.GotyeChatTargetTypeUser;
-            Local(toUser ? Key(message.Sender) : Key(message.Receiver)).Add(message);
-            Post<GotyeMonoBehaviour>(l => l.onReceiveMessage(message));
+            GotyeMessage message = new GotyeMessage(new GotyeRoom((long)m["room"]), (GotyeMessageType)(int)m["type"], (string)m["text"], "");
+            message.DbId = (long)m["id"]; message.Date = (long)m["date"]; message.Sender = new GotyeUser((string)m["user"]);
+            message.Media.Duration = (int)m["duration"];
+            if (m["media"] != null)
+            {
+                message.Media.Path = Path.Combine(MediaFolder(), message.DbId + (string)m["ext"]);
+                File.WriteAllBytes(message.Media.Path, Convert.FromBase64String((string)m["media"]));
+            }
+            return message;
+        }
+
+        JsonObject Query(GotyeChatTarget room) { return new JsonObject { ["user"] = m_User.Name, ["room"] = room.ID }; }
+
+        static GotyeStatusCode Code(JsonNode reply) { return (GotyeStatusCode)(int)reply["code"]; }
+
+        /// <summary>Posts q to the service's path; done gets its reply in the frame it arrives.</summary>
+        void Request(string path, JsonObject q, Action<JsonNode> done)
+        {
+            WWW www = new WWW(ServiceUrl.TrimEnd('/') + "/gotye/" + path + "/", Encoding.UTF8.GetBytes(q.ToJsonString()));
+            When(() => www.isDone, () =>
+            {
+                if (www.error != null) Log(path + ": " + www.error);
+                else done(JsonNode.Parse(www.text));
+            });
+        }
+
+        static void When(Func<bool> ready, Action then)
+        {
+            if (ready()) then();
+            else Engine.NextFrame(() => When(ready, then));
         }
 
         static string Key(GotyeChatTarget target)
@@ -349,18 +389,9 @@ namespace gotye
             return list;
         }
 
-        static List<GotyeMessage> History(long roomId)
+        static string MediaFolder()
         {
-            List<GotyeMessage> list;
-            if (!s_History.TryGetValue(roomId, out list)) s_History[roomId] = list = new List<GotyeMessage>();
-            return list;
-        }
-
-        string MediaFolder() { return Folder("member" + m_Serial); }
-
-        static string Folder(string name)
-        {
-            string folder = Path.Combine(Application.persistentDataPath, "gotye", name);
+            string folder = Path.Combine(Application.persistentDataPath, "gotye");
             Directory.CreateDirectory(folder);
             return folder;
         }
