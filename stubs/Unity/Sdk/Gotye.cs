@@ -317,7 +317,8 @@ namespace gotye
             string clip = Path.Combine(MediaFolder(), "voice" + DateTime.UtcNow.Ticks + ".amr");
             File.WriteAllBytes(clip, Encoding.ASCII.GetBytes("#!AMR\n"));
             GotyeMessage message = new GotyeMessage(target, GotyeMessageType.Audio, "", clip);
-            message.Media.Duration = Math.Min(m_TalkMax, (int)((Time.time - m_TalkStart) * 1000));
+            // Rounded: frame times add up in floats, so a 3 s hold measures 2999.99 ms.
+            message.Media.Duration = Math.Min(m_TalkMax, (int)Math.Round((Time.time - m_TalkStart) * 1000));
             Post<GotyeMonoBehaviour>(l => l.onStopTalk(GotyeStatusCode.CodeOK, false, message));
         }
 
