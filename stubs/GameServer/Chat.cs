@@ -2,7 +2,7 @@
 // rooms (the ids ChatLogin names), the members in each room (by name, as they entered), and each room's
 // messages with their media, kept in memory for as long as the process runs. The Gotye stand-in
 // (stubs/Unity/Sdk/Gotye.cs) of every phone sends, fetches and polls here. Every reply is plain JSON
-// with "code", a GotyeStatusCode (0 OK, 1 invalid argument, 2 not in the room).
+// with "code", a GotyeStatusCode (0 OK, 1 invalid argument, 2 CodeNotLoginYet: not in that room).
 using System;
 using System.Collections.Generic;
 using System.Linq;
