@@ -175,8 +175,8 @@ public class PvpTests
 
         TestGame.Tap(Arena + "Header/MedalButton");
         TestGame.Until(() => Pvp.m_PVPMedal > 0);
-        // never taken before: a day of the rank's hourly honor
-        ulong medals = (ulong)(24 * Pvp.GetRankAward(Pvp.self.m_RankNo).m_Number);
+        // never taken before: a day of the rank's hourly honor, at the rate the arena shows (x2)
+        ulong medals = (ulong)(24 * 2 * Pvp.GetRankAward(Pvp.self.m_RankNo).m_Number);
         Assert.Equal(medals, Pvp.m_PVPMedal);
         Assert.False(TestGame.Find(Arena + "Header/MedalButton").GetComponent<UIButton>().isEnabled);
 

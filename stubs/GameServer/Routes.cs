@@ -102,6 +102,7 @@ namespace GameServer
                 p.Skill(id)["skillLevel"] = I(q, "to_level");
                 if (id == 7)
                 {
+                    p.Add("revial", Level(Player.L(p.Data["game_level"]), "m_ReliveGold"));
                     Relive(p);
                 }
                 return Ok();
@@ -237,6 +238,10 @@ namespace GameServer
                     ["bufList"] = e["bufList"] == null ? new JsonArray() : e["bufList"].DeepClone(),
                     ["bufBaseList"] = e["bufBaseList"] == null ? new JsonArray() : e["bufBaseList"].DeepClone(),
                 };
+                if (I(q, "isbuy") == 1)
+                {
+                    p.Add("revial", -Level(I(q, "level"), "m_DrawEquipCost"));
+                }
                 return Ok();
             };
             m_Routes["/equip/equip_equipment/"] = (p, q) =>
@@ -351,7 +356,12 @@ namespace GameServer
             };
             m_Routes["/opevent/cumulative_Recharge_reward/"] = (p, q) =>
             {
-                p.Data["recharge_get_gifts_status"][I(q, "gift_no").ToString()] = 1;
+                string gift = I(q, "gift_no").ToString();
+                if (Player.L(p.Data["recharge_total_num"]) < Player.L(m_Content["recharge_tiers"][gift]) || Player.L(p.Data["recharge_get_gifts_status"][gift]) == 1)
+                {
+                    return Fail(1, "gift tier not reached or already taken");
+                }
+                p.Data["recharge_get_gifts_status"][gift] = 1;
                 p.AddGoods(m_Content["gifts"][I(q, "gift_no").ToString()] as JsonArray ?? new JsonArray());
                 return Ok();
             };
@@ -421,6 +431,8 @@ namespace GameServer
             {
                 if (q.ContainsKey("avatorid"))
                 {
+                    JsonArray price = (JsonArray)m_Content["avatar_prices"][S(q, "avatorid")];
+                    p.Add((string)price[0], -Player.L(price[1]));
                     p.Data["avatorid"] = I(q, "avatorid");
                 }
                 return Ok();
@@ -530,7 +542,8 @@ namespace GameServer
                 {
                     if (perHour == 0 && p.Rank <= Player.L(tier["to_rank"]))
                     {
-                        perHour = Player.L(tier["count"]);
+                        // the rate PVPPanel shows: the table value x2 per hour
+                        perHour = Player.L(tier["count"]) * 2;
                     }
                 }
                 long count = Math.Max(0, hours) * perHour;
@@ -586,7 +599,10 @@ namespace GameServer
                     own["hp"] = state["hp"].DeepClone();
                     own["rank"] = fighters.IndexOf(p) + 1;
                     own["player_name"] = p.Name;
-                    own["nexttime"] = (int)Math.Max(0, (ParseTime(state["next"]) - DateTime.Now).TotalSeconds);
+                    // Rounded up, plus the second FactionWarPopup takes off as the answer arrives, so its
+                    // countdown ends no earlier than the cooldown /campsboss/attack/ enforces.
+                    double wait = (ParseTime(state["next"]) - DateTime.Now).TotalSeconds;
+                    own["nexttime"] = wait > 0 ? (int)Math.Ceiling(wait) + 1 : 0;
                     own["camps"] = p.Camp;
                 }
                 return Ok(new JsonObject { ["server_time"] = Now(), ["camps_boss_info"] = info, ["camps_boss_rank"] = rank, ["camps_boss_player"] = own });
@@ -651,6 +667,7 @@ namespace GameServer
             if (p.LastLogin.Date != DateTime.Today)
             {
                 p.Data["login_num"] = Player.L(p.Data["login_num"]) + 1;
+                NewDay(p);
             }
             p.LastLogin = DateTime.Now;
             JsonObject data = (JsonObject)p.Data.DeepClone();
@@ -658,6 +675,27 @@ namespace GameServer
             data["token"] = p.Token;
             data["connect_id"] = p.ConnectID;
             return Ok(data);
+        }
+
+        /// <summary>The first login of a day: the month card's daily counts and the everyday promotions start
+        /// again, and each card's remaining days count down by the days since the last login.</summary>
+        void NewDay(Player p)
+        {
+            JsonObject card = (JsonObject)p.Data["cardInfo"];
+            card["useRewardCount"] = 0;
+            card["useSkillCount"] = 0;
+            for (int level = 1; level <= 3; level++)
+            {
+                string key = "card" + level + "_count";
+                card[key] = Math.Max(0, Player.L(card[key]) - (DateTime.Today - p.LastLogin.Date).Days);
+            }
+            foreach (JsonNode promotion in (JsonArray)m_Content["promotions"])
+            {
+                if (S((JsonObject)promotion, "everyday") == "1")
+                {
+                    p.Promotions.Remove((int)Player.L(promotion["id"]));
+                }
+            }
         }
 
         /// <summary>What the client's OnReliveNotice resets locally, so the next login agrees.</summary>

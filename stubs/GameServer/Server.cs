@@ -11,6 +11,7 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace GameServer
 {
@@ -28,6 +29,8 @@ namespace GameServer
 
         readonly object m_Gate = new object();
         readonly JsonObject m_Content;
+        // The design table the client prices draws and rebirths by (src/Resources/Tables/LevelTable.xml).
+        readonly XElement m_LevelTable;
         readonly Dictionary<string, Func<Player, JsonObject, JsonObject>> m_Routes = new Dictionary<string, Func<Player, JsonObject, JsonObject>>();
         readonly List<Player> m_Players = new List<Player>();
         readonly Dictionary<string, Player> m_ByToken = new Dictionary<string, Player>();
@@ -49,6 +52,10 @@ namespace GameServer
         {
             Port = port;
             m_Content = (JsonObject)Load("content.json");
+            using (Stream s = typeof(Server).Assembly.GetManifestResourceStream("LevelTable.xml"))
+            {
+                m_LevelTable = XElement.Load(s);
+            }
             m_DrawHistory = (JsonArray)m_Content["draw_history"].DeepClone();
             foreach (JsonNode account in (JsonArray)Load("accounts.json"))
             {
@@ -174,6 +181,19 @@ namespace GameServer
         static DateTime ParseTime(JsonNode t)
         {
             return DateTime.ParseExact(t.ToString(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>A field of the LevelTable row of that game level, as the client reads it.</summary>
+        long Level(long level, string field)
+        {
+            foreach (XElement row in m_LevelTable.Elements())
+            {
+                if ((long)row.Element("m_ID") == level)
+                {
+                    return (long)row.Element(field);
+                }
+            }
+            return 0;
         }
 
         static JsonObject Ok(JsonNode data)
