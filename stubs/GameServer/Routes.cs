@@ -1,9 +1,8 @@
-// The game server's plain stand-in: the 52 paths the client calls (gaps.md §9), each answering
+// The game server's plain stand-in: the paths the client calls (gaps.md §9, with the progress save and the faction-war result), each answering
 // the fields its caller reads and keeping what the client sends under the names login reads.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
-using System.Xml.Linq;
 
 namespace GameServer
 {
@@ -683,21 +682,6 @@ namespace GameServer
 
         readonly Random m_Random = new Random(1);
 
-        // LevelTable (src/Resources/Tables): a level's m_OfflineGold is the gold each second offline pays.
-        static readonly XElement Levels = XElement.Load(typeof(Server).Assembly.GetManifestResourceStream("LevelTable.xml"));
-
-        static long OfflineGold(long level)
-        {
-            foreach (XElement row in Levels.Elements())
-            {
-                if ((long)row.Element("m_ID") == level)
-                {
-                    return (long)row.Element("m_OfflineGold");
-                }
-            }
-            return 0;
-        }
-
         JsonObject Login(Player p)
         {
             if (p.Token != null)
@@ -715,7 +699,7 @@ namespace GameServer
             }
             p.LastLogin = DateTime.Now;
             // Offline cash since the last save or login, paid into cash; InitData takes it out again for CollectCash.
-            long offline = p.LastSave == DateTime.MinValue ? 0 : (long)(DateTime.Now - p.LastSave).TotalSeconds * OfflineGold(Player.L(p.Data["game_level"]));
+            long offline = p.LastSave == DateTime.MinValue ? 0 : (long)(DateTime.Now - p.LastSave).TotalSeconds * Level(Player.L(p.Data["game_level"]), "m_OfflineGold");
             p.Data["offlineCash"] = offline;
             p.Add("cash", offline);
             p.LastSave = DateTime.Now;
