@@ -80,8 +80,8 @@ public class BuffLogic
     {
         // 加成 buff 移除
         int removeIndex = -1;
-        // Matches on type and value, not on data, and keeps the last match, so of two identical
-        // entries the later one is removed.
+        // Matches on type, value and data (the hero a skill buff belongs to), and keeps the last
+        // match, so of two identical entries the later one is removed.
         for (int i = 0; i < m_BuffList.Count; i++)
         {
             if (m_BuffList[i].m_BuffType != buffInfo.m_BuffType)
@@ -89,7 +89,7 @@ public class BuffLogic
                 continue;
             }
 
-            if (m_BuffList[i].m_Value != buffInfo.m_Value)
+            if (m_BuffList[i].m_Value != buffInfo.m_Value || m_BuffList[i].m_Data != buffInfo.m_Data)
             {
                 continue;
             }
@@ -112,7 +112,7 @@ public class BuffLogic
                 continue;
             }
 
-            if (m_SelfBuffList[i].m_Value != buffInfo.m_Value)
+            if (m_SelfBuffList[i].m_Value != buffInfo.m_Value || m_SelfBuffList[i].m_Data != buffInfo.m_Data)
             {
                 continue;
             }

@@ -143,6 +143,8 @@ public class SpirtLogic
                     unitInfo.m_NeedRecoveFull = false;
                     PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.AwakeSpell, (ulong)unitInfo.m_AwakeCost, GlobalDefine.UmengStatistics.uNull);
                     PlayerData.Instance.m_SpirtLogic._SyncSpirtHP();
+                    // The wake is handed on as the sleep is, so the hero's own skill buffs apply again.
+                    EventDelegate.Execute(PlayerData.Instance.OnSleepInBattle, unitInfo.m_TypeID);
                 }
             }
 

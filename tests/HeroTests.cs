@@ -166,4 +166,34 @@ public class HeroTests
         Assert.Equal(1, (int)Data.GetUnitInfoByID(2).m_Level);
         Assert.Equal(new[] { 1, PlayerData.HOSTER_ID }, Data.GetFightingHeroes());
     }
+
+    [Fact]
+    public void AWokenCompanionsDpsIsBackToWhatItWasBeforeItSlept()
+    {
+        Open();
+        UnitInfo u;
+        Data.HeroLevelUp(1, out u);
+        Data.HeroLevelUp(1, out u, 10);
+        double awake = u.dpsShow;
+        u.m_SpirtValue = 2;
+        TestGame.Until(() => u.m_NeedRecoveFull);
+        TestGame.Run(0.5f);
+        Assert.True(u.dpsShow < awake);
+        TestGame.Tap(Grid + "Hero0/wakeUpButton/buttonSprite");
+        TestGame.Tap("UI Root/UIDialogs/BuyConfirmPanel(Clone)/OK");
+        TestGame.Until(() => !u.m_NeedRecoveFull);
+        Assert.Equal(awake, u.dpsShow);
+    }
+
+    [Fact]
+    public void TakingOneCompanionOutLeavesTheOthersDpsUnchanged()
+    {
+        Open();
+        UnitInfo u;
+        for (int id = 1; id <= 2; id++) { Data.HeroLevelUp(id, out u); Data.HeroLevelUp(id, out u, 10); }
+        double other = Data.GetUnitInfoByID(2).dpsShow;
+        TestGame.Tap(Grid + "Hero0/Status");
+        Assert.False(Data.IsHeroInBattle(1));
+        Assert.Equal(other, Data.GetUnitInfoByID(2).dpsShow);
+    }
 }

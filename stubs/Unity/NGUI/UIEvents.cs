@@ -81,7 +81,14 @@ public class UIButton : UIButtonColor
 
 public class UIToggle : UIWidgetContainer
 {
+	// The enabled toggles, as NGUI keeps them to find the others of a group.
+	static List<UIToggle> list = new List<UIToggle>();
+
 	public List<EventDelegate> onChange = new List<EventDelegate>();
+
+	// Set by the view: toggles of one group (not 0) select one at a time; startsActive is the state at Start.
+	public int group;
+	public bool startsActive;
 
 	bool mIsActive;
 
@@ -90,12 +97,19 @@ public class UIToggle : UIWidgetContainer
 		get { return mIsActive; }
 		set
 		{
-			if (mIsActive == value) return;
+			// As in NGUI, a toggle in a group is turned off only by selecting another of the group.
+			if (mIsActive == value || (group != 0 && !value)) return;
+			if (group != 0)
+				foreach (UIToggle t in list.ToArray())
+					if (t != this && t.group == group && t.mIsActive) { t.mIsActive = false; EventDelegate.Execute(t.onChange); }
 			mIsActive = value;
 			EventDelegate.Execute(onChange);
 		}
 	}
 
+	void OnEnable() { list.Add(this); }
+	void OnDisable() { list.Remove(this); }
+	void Start() { value = startsActive; }
 	void OnClick() { if (enabled) value = !value; }
 }
 
