@@ -86,7 +86,7 @@ public class UIToggle : UIWidgetContainer
 
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
-	// Set by the view: toggles of one group (not 0) select one at a time; startsActive is the state at Start.
+	// Set by the view: toggles of one group (not 0) select one at a time; startsActive selects at Start.
 	public int group;
 	public bool startsActive;
 
@@ -109,7 +109,7 @@ public class UIToggle : UIWidgetContainer
 
 	void OnEnable() { list.Add(this); }
 	void OnDisable() { list.Remove(this); }
-	void Start() { value = startsActive; }
+	void Start() { if (startsActive) value = true; }
 	void OnClick() { if (enabled) value = !value; }
 }
 
