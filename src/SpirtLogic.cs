@@ -141,10 +141,11 @@ public class SpirtLogic
                     BridaVio.Log(paras["result"].ToString());
                     unitInfo.m_SpirtValue = unitInfo.m_HP;
                     unitInfo.m_NeedRecoveFull = false;
+                    // The wake is handed on as the sleep is, so the hero's own skill buffs apply again
+                    // before the resource update refreshes the rows.
+                    EventDelegate.Execute(PlayerData.Instance.OnSleepInBattle, unitInfo.m_TypeID);
                     PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.AwakeSpell, (ulong)unitInfo.m_AwakeCost, GlobalDefine.UmengStatistics.uNull);
                     PlayerData.Instance.m_SpirtLogic._SyncSpirtHP();
-                    // The wake is handed on as the sleep is, so the hero's own skill buffs apply again.
-                    EventDelegate.Execute(PlayerData.Instance.OnSleepInBattle, unitInfo.m_TypeID);
                 }
             }
 

@@ -182,7 +182,7 @@ public class HeroTests
         TestGame.Tap(Grid + "Hero0/wakeUpButton/buttonSprite");
         TestGame.Tap("UI Root/UIDialogs/BuyConfirmPanel(Clone)/OK");
         TestGame.Until(() => !u.m_NeedRecoveFull);
-        Assert.Equal(awake, u.dpsShow);
+        Assert.Equal("DPS:" + GameTools.FormatNum((ulong)awake), TestGame.Label(Grid + "Hero0/dpsLabel"));
     }
 
     [Fact]
