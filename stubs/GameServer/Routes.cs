@@ -702,6 +702,12 @@ namespace GameServer
             long offline = p.LastSave == DateTime.MinValue ? 0 : (long)(DateTime.Now - p.LastSave).TotalSeconds * Level(Player.L(p.Data["game_level"]), "m_OfflineGold");
             p.Data["offlineCash"] = offline;
             p.Add("cash", offline);
+            // The main hero never recovers in the client: an hour offline fills it again (WakeUpButton: "离线一小时后可恢复满").
+            if (p.LastSave != DateTime.MinValue && DateTime.Now - p.LastSave >= TimeSpan.FromHours(1))
+            {
+                p.Hoster["hp"] = Player.L(m_Content["hoster_stamina"]);
+                p.Hoster["sleep"] = 0;
+            }
             p.LastSave = DateTime.Now;
             JsonObject data = (JsonObject)p.Data.DeepClone();
             data["server_date_time"] = Now();
