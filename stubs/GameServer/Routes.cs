@@ -370,7 +370,7 @@ namespace GameServer
                     return Fail(1, "gift tier not reached or already taken");
                 }
                 p.Data["recharge_get_gifts_status"][gift] = 1;
-                p.AddGoods(m_Content["gifts"][I(q, "gift_no").ToString()] as JsonArray ?? new JsonArray());
+                p.AddGoods(m_Content["gifts"][gift] as JsonArray ?? new JsonArray());
                 return Ok();
             };
             m_Routes["/opevent/login_reward_accept/"] = (p, q) =>
