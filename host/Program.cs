@@ -48,6 +48,8 @@ public static class Program
             if (input.TryTake(out cmd))
             {
                 if (!Run(cmd.Trim(), ref serverSet, server)) break;
+                // The idle frames go on from now: a command's own frames (wait) already ran its time.
+                next = clock.Elapsed.TotalSeconds;
                 continue;
             }
             if (input.IsCompleted) break;

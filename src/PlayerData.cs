@@ -569,7 +569,8 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     public void SaveProgress(bool isPassLevel = false)
     {
         // The wave advances by one and never goes past WAVE_MAX. A passed level resets it to 0 and
-        // clears the boss flag. Level, wave and gold then go to the server, which the login answers.
+        // clears the boss flag. Level, wave and gold then go to the server, which the login answers;
+        // the saved wave stays below WAVE_MAX, which the login reads as a beaten boss.
         m_GameWave = (uint)Mathf.Min(WAVE_MAX, m_GameWave + 1);
         if (isPassLevel)
         {
@@ -583,7 +584,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
         {
             Umeng.GA.FailLevel(UmGameLevel(m_GameLevel));
         }
-        ServerManager.Instance.Post("/synchronization/progress/", null, ServerManager.Hash("game_level", currentLevelID, "game_wave", currentWaveIndex, "cash", ownCoins));
+        ServerManager.Instance.Post("/synchronization/progress/", null, ServerManager.Hash("game_level", currentLevelID, "game_wave", Mathf.Min(WAVE_MAX - 1, (int)currentWaveIndex), "cash", ownCoins));
     }
 
 

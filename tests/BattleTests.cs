@@ -61,6 +61,19 @@ public class BattleTests
     }
 
     [Fact]
+    public void AQuitPastTheLastWaveWithTheBossUnbeatenOpensTheSameLevelWithItsBoss()
+    {
+        string udid = NewPlayer();
+        while (!TestGame.Active("UI Root/FightBoss")) { KillMonster(); TestGame.Until(() => Monster != null); }
+        KillMonster();
+        TestGame.Until(() => Monster != null && Data.currentWaveIndex == 10u);
+
+        TestGame.EnterGame(udid);
+        Assert.Equal(1u, Data.currentLevelID);
+        Assert.True(TestGame.Active("UI Root/FightBoss"));
+    }
+
+    [Fact]
     public void ThePassedLevelWavesAndGoldAreSavedSoTheNextLoginOpensThere()
     {
         string udid = NewPlayer();

@@ -8,6 +8,7 @@ public class ShopTests
 {
     const string Draw = "UI Root/UIPopups/choujiang(Clone)/";
     const string Shop = "UI Root/BottomUI/Panels/Panel4/";
+    const string Gifts = "UI Root/UIPopups/shouchong(Clone)/";
     static PlayerData Data { get { return PlayerData.Instance; } }
 
     /// <summary>A new account (its daily free draw is due) with the given diamonds on this phone.</summary>
@@ -208,7 +209,6 @@ public class ShopTests
         TestGame.Until(() => TestGame.Active(Shop + "FirstRecharge/New"), 30f);
 
         TestGame.Tap(Shop + "FirstRecharge");
-        const string Gifts = "UI Root/UIPopups/shouchong(Clone)/";
         Assert.Equal("累计充值：12", TestGame.Label(Gifts + "Spent"));
         Assert.False(TestGame.Active(Gifts + "Gift1/Collect/Gray"));
         Assert.True(TestGame.Active(Gifts + "Gift2/Collect/Gray"));
@@ -221,13 +221,27 @@ public class ShopTests
     }
 
     [Fact]
+    public void AnUnpaidPlayersTapOnAGiftUnderItsGrayCoverGrantsNothing()
+    {
+        Enter(0, "UI Root/BottomUI/Tabs/Tab4");
+        TestGame.Tap(Shop + "FirstRecharge");
+        Assert.Equal("累计充值：0", TestGame.Label(Gifts + "Spent"));
+        ulong potions = Potions;
+        TestGame.Tap(Gifts + "Gift1/Collect");
+        TestGame.Run(1f);
+        Assert.Equal(0UL, Data.m_Gems);
+        Assert.Equal(potions, Potions);
+        Assert.False(Data.m_PurchaseBonusCollectedList[0]);
+    }
+
+    [Fact]
     public void TheSecondFirstRechargeGiftGrantsItsHero()
     {
         Enter(0, "UI Root/BottomUI/Tabs/Tab4");
         Pay(Shop + "Items/Diamond68/Buy", true, true);
         CloseDialog();
         TestGame.Tap(Shop + "FirstRecharge");
-        TestGame.Tap("UI Root/UIPopups/shouchong(Clone)/Gift2/Collect");
+        TestGame.Tap(Gifts + "Gift2/Collect");
         TestGame.Until(() => Data.GetUnlockHeroIDList().Contains(20));
         Assert.DoesNotContain("Exception", TestGame.Out.ToString());
     }

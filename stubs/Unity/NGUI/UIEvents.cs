@@ -15,9 +15,22 @@ public class UICamera : MonoBehaviour
 
 	// A touch on go and its release: OnPress(true), OnPress(false), then OnClick, as NGUI sends them.
 	// Nothing happens on an object that is not active, a disabled button or a collider that is off.
+	// As NGUI's raycast, the touch lands on an active child drawn over go whose collider spans go's area
+	// (a gray cover over a button); a child button covering part of go leaves go its taps.
 	public static void Tap(GameObject go)
 	{
 		if (go == null || !go.activeInHierarchy) return;
+		Vector3 half = go.transform.lossyScale * 0.499f; // to go's corners, just inside its edges
+		foreach (Transform child in go.transform)
+		{
+			Collider cover = child.GetComponent<Collider>();
+			if (child.gameObject.activeSelf && cover != null && cover.enabled
+				&& cover.bounds.Contains(go.transform.position - half) && cover.bounds.Contains(go.transform.position + half))
+			{
+				go = child.gameObject;
+				break;
+			}
+		}
 		UIButton button = go.GetComponent<UIButton>();
 		if (button != null && !button.isEnabled) return;
 		Collider col = go.GetComponent<Collider>();

@@ -322,9 +322,10 @@ namespace gotye
             Post<GotyeMonoBehaviour>(l => l.onStopTalk(GotyeStatusCode.CodeOK, false, message));
         }
 
-        /// <summary>Asks the service for the room's messages newer than the last seen, and again PollSeconds later, while the session stays in the room.</summary>
+        /// <summary>Asks the service for the room's messages newer than the last seen, and again PollSeconds later, while the session stays in the room; a poll of an ended session does nothing.</summary>
         void Poll(int entered)
         {
+            if (entered != m_Entered) return;
             JsonObject q = Query(m_Room);
             q["after"] = m_LastSeen;
             Request("messages", q, reply =>
