@@ -152,11 +152,11 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
     }
     public void AllowBGMToPlay()
     {
-        for (int i = 0; i < m_AudioSourceList.Count; i++)
+        for (int i = 0; i < m_BGMSourceList.Count; i++)
         {
-            AudioSource source = m_AudioSourceList[i];
-            source.Play();
+            AudioSource source = m_BGMSourceList[i];
             source.enabled = true;
+            source.Play();
         }
     }
 

@@ -28,8 +28,8 @@ public class BuffLogic
 
     public BuffInfo AddBuff(int buffType, int buffValue, int data = -1)
     {
-        // The returned table entry is modified in place, so two adds of the same type share one
-        // object, and the second overwrites the value and data of the first.
+        // GetBuffInfoByID builds a new BuffInfo on each call, so two adds of the same type are two
+        // entries, each with its own value and data.
         BuffInfo buffInfo = SingletonMonoBehaviour<TablesManager>.Instance.GetBuffInfoByID((uint)buffType);
         buffInfo.m_Value  = buffValue;
         buffInfo.m_Data   = data;

@@ -34,7 +34,7 @@ public class CoinDropItem : MonoBehaviour {
 	private List<Vector3> tarposes=new List<Vector3>();
 	void Start () {
 		if(null==GetComponent<Collider>()){
-			gameObject.AddComponent<Collider>();
+			gameObject.AddComponent<BoxCollider>();
 		}
 		// Random start delay of 0 to 0.5 s, shared by both position tweens, so coins dropped
 		// together don't move in step.
@@ -115,7 +115,7 @@ public class CoinDropItem : MonoBehaviour {
 		// destroyed with it.
 		transform.parent=pTrans.parent; 
 		Destroy(pTrans.gameObject);
-		GetComponent<Collider>().enabled = true;
+		GetComponent<Collider>().enabled = !ifDiamond;
 		if(ifDiamond==false){
 			// A landed coin waits 3 s and then flies in by itself; diamonds never do and are
 			// removed by the timed Destroy in CreateDiamond.

@@ -72,9 +72,8 @@ public class ComicController : MonoBehaviour {
         m_ComicTP.enabled = ifStart;
         m_SubTitleTP.enabled = ifStart;
 
-        // With a fake comic in place, it is hidden 20 s after _SetTweens runs, also on the first
-        // call from Start while the tweens are still off.
-        if (null != m_FakeComicGO)
+        // With a fake comic in place, it is hidden 20 s after the tap starts the tweens.
+        if (ifStart && null != m_FakeComicGO)
         {
             yield return new WaitForSeconds(20f);
             m_FakeComicGO.SetActive(false);

@@ -174,7 +174,7 @@ public class EquipmentLogic
 			{
 				equipInfo.m_BaseBuffList[i].m_Data				= ( (int)equipInfo.m_BaseBuffList[i].m_BuffType % 30 );
 			
-				equipInfo.m_BaseBuffList[i].m_BuffType			= GlobalDefine.eBuffType.SkillDurationRate;
+				equipInfo.m_BaseBuffList[i].m_BuffType			= GlobalDefine.eBuffType.PartnerSelfDPSRate;
 			}
 			
 			equipInfo.m_UpgradedBuffList[i]	= tmpBuff;
@@ -636,7 +636,7 @@ public class EquipmentLogic
 				{
 					ZMDebug.Log( "No valid item found when loading EquipInfos from server!" );
 					
-					return;	// do not load error items
+					continue;	// do not load error items
 				}
 				
 				itemInfo.m_ServerID						= int.Parse( equipData[slotIndex]["id"].ToString() );
@@ -669,7 +669,7 @@ public class EquipmentLogic
 					{
 						itemInfo.m_BaseBuffList[j].m_Data				= ( (int)buffBaseType % 30 );
 					
-						buffBaseType									= GlobalDefine.eBuffType.SkillDurationRate;
+						buffBaseType									= GlobalDefine.eBuffType.PartnerSelfDPSRate;
 					}
 					
 					itemInfo.m_BaseBuffList[j].m_BuffType				= buffBaseType;
@@ -686,7 +686,7 @@ public class EquipmentLogic
 					{
 						itemInfo.m_UpgradedBuffList[j].m_Data			= ( (int)buffUpgradeType % 30 );
 					
-						buffUpgradeType									= GlobalDefine.eBuffType.SkillDurationRate;
+						buffUpgradeType									= GlobalDefine.eBuffType.PartnerSelfDPSRate;
 					}
 					
 					itemInfo.m_UpgradedBuffList[j].m_BuffType			= buffUpgradeType;
@@ -719,6 +719,11 @@ public class EquipmentLogic
 				
 				EquipInfo		itemInfo					= SingletonMonoBehaviour<TablesManager>.Instance.GetEquipInfoByID( (uint)itemID );
 				
+				if( null == itemInfo )
+				{
+					continue;	// do not load error items
+				}
+				
 				itemInfo.m_ServerID						= int.Parse( equipData[slotIndex]["id"].ToString() );
 				m_ItemServerIDArray[itemInfo.m_ServerID]= 1;
 				
@@ -749,7 +754,7 @@ public class EquipmentLogic
 					{
 						itemInfo.m_BaseBuffList[j].m_Data				= ( (int)buffBaseType % 30 );
 					
-						buffBaseType									= GlobalDefine.eBuffType.SkillDurationRate;
+						buffBaseType									= GlobalDefine.eBuffType.PartnerSelfDPSRate;
 					}
 					
 					itemInfo.m_BaseBuffList[j].m_BuffType				= buffBaseType;
@@ -767,7 +772,7 @@ public class EquipmentLogic
 					{
 						itemInfo.m_UpgradedBuffList[j].m_Data					= ( (int)buffUpgradeType % 30 );
 					
-						buffUpgradeType											= GlobalDefine.eBuffType.SkillDurationRate;
+						buffUpgradeType											= GlobalDefine.eBuffType.PartnerSelfDPSRate;
 					}
 					
 					itemInfo.m_UpgradedBuffList[j].m_BuffType					= buffUpgradeType;

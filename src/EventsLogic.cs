@@ -93,6 +93,7 @@ public class EventsLogic
 				table = m_EventsTableList[i];
 				break;
 			}
+			value -= power;
 		}
 
 		if( table != null )

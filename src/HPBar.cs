@@ -24,11 +24,10 @@ public class HPBar : MonoBehaviour {
 			{
 				int leftTime = SingletonMonoBehaviour<FightController>.Instance.challengeCD;
 				challengeCDTimeLabel.gameObject.SetActive(true);
-				cdTimeProgress.gameObject.SetActive(false);
+				cdTimeProgress.gameObject.SetActive(true);
 				challengeCDTimeLabel.text = GameTools.FormatSecTime(leftTime);
-				// Fraction of challenge time left, with m_ChallengeCD scaled by ten. A CD of 30
-				// with leftTime 150 gives 150 / 300 = 0.5.
-				cdTimeProgress.value = (float)(leftTime)/(float)(m.m_MonsterInfo.m_ChallengeCD * 10);
+				// Fraction of challenge time left: a CD of 30 with leftTime 15 gives 15 / 30 = 0.5.
+				cdTimeProgress.value = (float)(leftTime)/(float)(m.m_MonsterInfo.m_ChallengeCD);
 			}else{
 				cdTimeProgress.gameObject.SetActive(false);
 				challengeCDTimeLabel.gameObject.SetActive(false);

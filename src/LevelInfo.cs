@@ -35,6 +35,10 @@ public class LevelInfo
 		li.m_IconName=m_IconName;
         li.m_MapName = m_MapName;
         li.m_DropID = m_DropID;
+        li.m_MapFogColor = m_MapFogColor;
+        li.m_MapFogEndDistance = m_MapFogEndDistance;
+        li.m_MapFogDensity = m_MapFogDensity;
+        li.m_IsRandom = m_IsRandom;
 
         List<MonsterInfo> infolist = new List<MonsterInfo>();
 		for(int i=0;i<m_MonsterInfoArray.Length;i++)

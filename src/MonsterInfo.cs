@@ -58,11 +58,13 @@ public class MonsterInfo
 	{
 		MonsterInfo mi=new MonsterInfo();
 		mi.m_ID=m_ID;
+		mi.m_Type=m_Type;
 		mi.maxHP=maxHP;
         mi.hp = hp;
         mi.m_Name = m_Name;
 
         mi.m_ChallengeCD = m_ChallengeCD;
+        mi.m_InitCoins = m_InitCoins;
         mi.dropCoin = dropCoin;
         return mi;
 	}

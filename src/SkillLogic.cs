@@ -219,7 +219,7 @@ public class SkillLogic
                 }
                 else
                 {
-                    PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.effectValue0, skillInfo.buffValue0, insightID);
+                    skillInfo.m_CachedBuff = PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.effectValue0, skillInfo.buffValue0, insightID);
                 }
 
             }

@@ -44,6 +44,7 @@ public class SwooshNew : MonoBehaviour {
 			}
 		}else{
 			_time = 0f;
+			_trails.ForEach(x => x.Emit = false);
 		}
 	}
 }

@@ -112,7 +112,7 @@ public class Unitor : MonoBehaviour
         while (true)
         {
             tt += Time.deltaTime;
-            if (tt >= m_AttackDelay)
+            if (tt >= m_AttackDelay && -1 == m_Stage)
             {
                 m_LoadTime = 0f;
                 // Attacking starts only once the model is visible; if the attack delay ends first,
@@ -123,7 +123,7 @@ public class Unitor : MonoBehaviour
             if (tt >= delayShow)
             {
                 m_Animtor.gameObject.SetActive(true);
-                m_Stage = 0;
+                if (tt >= m_AttackDelay && -1 == m_Stage) m_Stage = 0;
             }
             // 出场攻击后相应特效
             if (tt >= maxf)

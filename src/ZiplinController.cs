@@ -120,7 +120,7 @@ public class ZiplinController : MonoBehaviour
         m_ChestTP.to = new Vector3(m_ChestTF.localPosition.x, 20f, m_ChestTF.localPosition.z);
         m_ChestTP.Play(true);
         // The chest is rotated back upright only when its yaw is beyond 45 degrees.
-        if (-45f > m_ChestTF.localEulerAngles.y || 45f < m_ChestTF.localEulerAngles.y)
+        if (45f < m_ChestTF.localEulerAngles.y && 315f > m_ChestTF.localEulerAngles.y)
         {
             m_ChestTR.from = m_ChestTF.localEulerAngles;
             m_ChestTR.to = new Vector3(0f, 0f, 0f);

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 /// <summary>The battle through FightController as the Game view joins it: taps, waves, coins, the boss.</summary>
@@ -106,5 +109,51 @@ public class BattleTests
         TestGame.Tap("UI Root/CollectCash");
         Assert.Equal(coins + offline, Data.ownCoins);
         Assert.False(TestGame.Active("UI Root/CollectCash"));
+    }
+
+    [Fact]
+    public void ALandedDiamondIsNotCollectedAsCoins()
+    {
+        NewPlayer();
+        int count = GamePlayUI.Instance.coinCount;
+        CoinDropItem diamond = CoinDropItem.CreateDiamond(5, Vector3.zero);
+        TestGame.Run(1.6f);
+        UICamera.Tap(diamond.gameObject);
+        Assert.Null(FightController.Instance.effectContainerTF.GetComponentInChildren<FlushLabel>());
+        TestGame.Run(1.5f);
+        Assert.Equal(count, GamePlayUI.Instance.coinCount);
+    }
+
+    [Fact]
+    public void WeaponTrailsStopWhenTheSwingGivesWayToAnUnlistedState()
+    {
+        NewPlayer();
+        GameObject go = new GameObject("swoosh");
+        Animator animator = go.AddComponent<Animator>();
+        MeleeWeaponTrail trail = go.AddComponent<MeleeWeaponTrail>();
+        SwooshNew swoosh = go.AddComponent<SwooshNew>();
+        swoosh._animations = new[] { new SwoonNode { clipname = "attack", start = 0, end = 15 } };
+        swoosh._trails = new List<MeleeWeaponTrail> { trail };
+        animator.Play("attack");
+        TestGame.Run(0.2f);
+        Assert.True(trail.Emit);
+        animator.Play("idle");
+        TestGame.Run(0.1f);
+        Assert.False(trail.Emit);
+    }
+
+    [Fact]
+    public void ACompanionWithAnAttackDelayStartsAttackingAfterIt()
+    {
+        NewPlayer();
+        Data.ownCoins = 1000000;
+        UnitInfo u;
+        Data.HeroLevelUp(1, out u);
+        Engine.AllLiveObjects().Select(g => g.GetComponent<Unitor>()).First(x => x != null && x.m_UnitInfo == u).m_AttackDelay = 3f;
+        MonsterUnitor m = Monster;
+        ulong hp = m.m_CurrentHP;
+        TestGame.Run(2.9f);
+        Assert.Equal(hp, m.m_CurrentHP);
+        TestGame.Until(() => m.m_CurrentHP < hp);
     }
 }

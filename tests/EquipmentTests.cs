@@ -215,4 +215,30 @@ public class EquipmentTests : IDisposable
         Assert.Equal(12, PlayerData.Instance.m_BackPackCapacity);
         Assert.Equal(4650UL, PlayerData.Instance.m_Gems);
     }
+
+    /// <summary>Puts an item into the account's record at pos, as a loot request does.</summary>
+    static void Loot(int pos, int equipmentID, int bufType)
+    {
+        object[] buffs = { ServerManager.Hash("bufType", bufType, "bufValue", 100) };
+        ServerManager.Instance.Post("/equip/loot_equipment/", null, ServerManager.Hash("level", 60, "equipment", ServerManager.Hash("id", 5 + pos, "pos", pos, "equipmentid", equipmentID, "equipment_quality", 1, "equipment_level", 0, "bufList", buffs, "bufBaseList", buffs)), true);
+        TestGame.Run(1f);
+    }
+
+    [Fact]
+    public void ItemsMissingFromTheTablesAreSkippedAndAPartnerBuffKeepsItsType()
+    {
+        Loot(5, 999, 1);
+        Loot(7, 999, 1);
+        Loot(8, 104, 31);
+        EnterTab();
+        Assert.Equal("101102103", Icon("Worn/Slot0") + Icon("Worn/Slot1") + Icon("Worn/Slot2"));
+        Assert.Equal("110", Icon("BackPackWindow/Slot6"));
+        Assert.Null(Logic.m_BagEquipmentList[1]);
+        Assert.Equal("+27.5%", Tap);
+
+        // buff row 31 is partner 1's own DPS, sent back to the server as 31
+        EquipInfo item = Logic.m_BagEquipmentList[2];
+        Assert.Equal(GlobalDefine.eBuffType.PartnerSelfDPSRate, item.m_BaseBuffList[0].m_BuffType);
+        Assert.Equal(31, Logic.GetBuffType((int)item.m_BaseBuffList[0].m_BuffType, item, 0));
+    }
 }

@@ -196,4 +196,28 @@ public class HeroTests
         Assert.False(Data.IsHeroInBattle(1));
         Assert.Equal(other, Data.GetUnitInfoByID(2).dpsShow);
     }
+
+    [Fact]
+    public void ASkillBuffLoadedAtLoginLeavesWithItsSleepingHeroAndComesBackOnce()
+    {
+        string udid = Open();
+        UnitInfo u;
+        Data.HeroLevelUp(1, out u);
+        ServerManager.Instance.Post("/upgrade/skill/", null, ServerManager.Hash("skill_id", 1011, "to_level", 1), true);
+        UnityEngine.Engine.RunFor(2.5f, 0.05f, true);
+        TestGame.EnterGame(udid);
+        TestGame.Tap("UI Root/BottomUI/Tabs/Tab1");
+        TestGame.Tap("UI Root/BottomUI/Panels/Panel1/Types/Type1");
+        GlobalDefine.eBuffType own = GlobalDefine.eBuffType.PartnerSelfDPSRate;
+        Assert.Equal(1000, Data.m_BuffLogic.GetBuffValue(own));
+
+        u = Data.GetUnitInfoByID(1);
+        u.m_SpirtValue = 2;
+        TestGame.Until(() => u.m_NeedRecoveFull);
+        Assert.Equal(0, Data.m_BuffLogic.GetBuffValue(own));
+        TestGame.Tap(Grid + "Hero0/wakeUpButton/buttonSprite");
+        TestGame.Tap("UI Root/UIDialogs/BuyConfirmPanel(Clone)/OK");
+        TestGame.Until(() => !u.m_NeedRecoveFull);
+        Assert.Equal(1000, Data.m_BuffLogic.GetBuffValue(own) + Data.m_BuffLogic.GetBuffValue(own, 1));
+    }
 }

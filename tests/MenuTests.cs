@@ -196,6 +196,10 @@ public class MenuTests
         TestGame.Tap(Settings + "Sound");
         Assert.Equal("音效：开", TestGame.Label(Settings + "Sound/Label"));
         Assert.True(Utils.ReadBooolFromLocal("SOUNDONOFF"));
+        // music switched back on plays the music again
+        TestGame.Tap(Settings + "Music");
+        Assert.Equal("音乐：开", TestGame.Label(Settings + "Music/Label"));
+        Assert.Contains(AudioManager.Instance.GetComponents<AudioSource>(), x => x.enabled && x.isPlaying && x.clip == AudioManager.Instance.m_GlobaBGM);
         TestGame.Tap(Settings + "Close");
         Assert.False(TestGame.Active(Settings + "Close"));
     }
