@@ -114,7 +114,7 @@ public class SkillInfo
 		}
 	}
 
-    public void ResetSkill(float cdRate = 0f, float durationRate = 0f)
+    public void ResetSkill(float cdRate = 1f, float durationRate = 0f)
     {
         m_CurrentTimeCD = (int)(coldDown * (1f-cdRate));
         m_TotalDuration = _CaculteTotalDuration(1f + durationRate);

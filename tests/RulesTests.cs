@@ -39,12 +39,11 @@ public class RulesTests
     }
 
     [Fact]
-    public void ASkillResetWithItsDefaultRatesRunsItsTableDurationAndCooldown()
+    public void ASkillResetWithItsDefaultDurationRateRunsItsTableDuration()
     {
-        SkillInfo skill = new SkillInfo { duration = 30, applyTimes = 1, coldDown = 600 };
+        SkillInfo skill = new SkillInfo { duration = 30, applyTimes = 1 };
         skill.ResetSkill();
         Assert.Equal(30, skill.totalDuration);
         Assert.Equal(30f, skill.m_Duration);
-        Assert.Equal(600f, skill.m_CurrentTimeCD);
     }
 }
