@@ -81,7 +81,7 @@ public class SDK360Binding : SingletonMonoBehaviour<SDK360Binding>
         {
             InitAndroid();
         }
-        T ret = JavaContext.Call<T>(methodName, JavaContext);
+        T ret = JavaContext.Call<T>(methodName, args);
         ZMDebug.Log("dbg callandroid" + methodName + "=" + ret.ToString());
 
         return ret;
