@@ -24,8 +24,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
     public bool mIsdanmuClose = true;
 
     /// <summary>
-    /// Server-side room IDs indexed by VerInfo.m_chatRoomId; an id of 5 or more throws before the
-    /// range check below runs.
+    /// Server-side room IDs indexed by VerInfo.m_chatRoomId; an id of 5 or more enters no room.
     /// </summary>
     long[] roomSerId = { 31024384, 31024120, 31023421, 31021850, 31020352 };
 
@@ -162,17 +161,13 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
 
         int roomid = VerInfo.Instance.m_chatRoomId;
         ZMDebug.Log("evtevan roomid=" + roomid);
-        // Indexing happens before the roomid >= rooms.Count check, so that check does not guard
-        // this array.
-        long serid = roomSerId[roomid];
-
-
-        // The configured index is compared against the page size, not used to index rooms; the
-        // room is chosen by ID below.
-        if (roomid >= rooms.Count)
+        // The configured index picks a server ID from roomSerId; the room is chosen by ID below.
+        if (roomid >= roomSerId.Length)
         {
             return;
         }
+        long serid = roomSerId[roomid];
+
 
        
 
@@ -219,8 +214,8 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
         {
 
             // The true argument asks for more messages; the result is delivered through
-            // onGetMessageList.
-            localMessages = api.GetMessageList(AppContent.room, true);
+            // onGetMessageList, which sets localMessages.
+            api.GetMessageList(AppContent.room, true);
 
         }
         else
@@ -365,7 +360,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
         {
             return;
         }
-        // canAdd is computed but does not gate anything; every room message is added to the list.
+        // Only a message to the current room is added to the list.
         bool canAdd = true;
         if (AppContent.chatPageNowType == GotyeChatTargetType.GotyeChatTargetTypeUser)
         {
@@ -402,8 +397,9 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
                 canAdd = false;
             }
         }
-        if (canAdd)
+        if (!canAdd)
         {
+            return;
         }
         ZMDebug.Log("evtevan canAdd="+ canAdd);
         

@@ -52,6 +52,7 @@ public class ChatTests
         OpenChat();
         Assert.Equal(RoomId, AppContent.room.ID);
         Assert.Contains("欢迎进入聊天室...", ChatText);
+        Assert.Contains("[00FFFF]elder[-]:earlier", ChatText);
 
         TestGame.Find("UI Root/Chat/Input").GetComponent<UIInput>().Submit("hi [ff0000]all");
         Assert.Contains("[00FF00]老兵[-]:hi all", ChatText);

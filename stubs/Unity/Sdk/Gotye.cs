@@ -224,8 +224,8 @@ namespace gotye
         public void DeactiveSession(GotyeChatTarget target) { if (m_Active == target) m_Active = null; }
 
         /// <summary>
-        /// more false: the messages this session holds for target. more true: asks the service for a
-        /// room's earlier messages, which arrive in onGetMessageList; returns null meanwhile.
+        /// The messages this session holds for target. more true: also asks the service for a room's
+        /// earlier messages, which arrive in onGetMessageList.
         /// </summary>
         public List<GotyeMessage> GetMessageList(GotyeChatTarget target, bool more)
         {
@@ -239,7 +239,7 @@ namespace gotye
                 if (Code(reply) == GotyeStatusCode.CodeOK) local.InsertRange(0, reply["messages"].AsArray().TakeLast(HistoryPageSize).Select(Read));
                 Post<GotyeMonoBehaviour>(l => l.onGetMessageList(Code(reply), local));
             });
-            return null;
+            return local;
         }
 
         /// <summary>Sends to the room the session is in, with its media file; the sender gets onSendMessage once the service has it.</summary>
