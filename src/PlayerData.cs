@@ -957,9 +957,8 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
             // 处于已解锁状态的英雄可以升级
             ulong lvUpCost = GetUnitorLevelUpCost(unitInfo.m_TypeID, unitInfo.m_Level, unitInfo.m_TypeID == HOSTER_ID);
             bool enoughCoins = SingletonMonoBehaviour<PlayerData>.Instance.CheckResourceEnough(costType, lvUpCost);
-            // Status 2 requires the hoster level cap of 2999 even for partners, whose stored level
-            // is capped at 1999.
-            if (enoughCoins && (2999 > unitInfo.m_Level))
+            // Status 2 requires the level to be under the cap: 2999 for the hoster, 1999 for partners.
+            if (enoughCoins && ((unitInfo.m_TypeID == HOSTER_ID ? 2999 : 1999) > unitInfo.m_Level))
                 return 2;
             else
                 return 0;
@@ -983,9 +982,10 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     {
         UnitInfo unitInfo = GetUnitInfoByID(typeID);
 
-        // A 10-level batch is refused from level 2990 upward, and any upgrade is refused at level
-        // 2999.
-        bool isMaxLvel = (2990 <= unitInfo.m_Level && levelNum == 10) || (2999 <= unitInfo.m_Level);
+        // A 10-level batch is refused from 9 levels below the cap upward, and any upgrade is refused
+        // at the cap: 2999 for the hoster, 1999 for partners.
+        int maxLevel = typeID == HOSTER_ID ? 2999 : 1999;
+        bool isMaxLvel = (maxLevel - 9 <= unitInfo.m_Level && levelNum == 10) || (maxLevel <= unitInfo.m_Level);
         if (isMaxLvel == true) return false;
 
         ulong cost = GetUnitorLevelUpCost(typeID, unitInfo.m_Level, typeID == HOSTER_ID, levelNum);
@@ -1117,7 +1117,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
             m_UnlockHeroList.Add(unLockHeroInfo);
             // The ConsumeResource result is not checked here. Callers must verify affordability
             // first, for example with CheckUnitorStatus.
-            ConsumeResource(unLockHeroInfo.m_CostType, cost, GlobalDefine.UmengStatistics.UmengOutBuyCompanion);
+            ConsumeResource(m_UnlockFirstHeroIDList.Contains(typeID) ? GlobalDefine.eResourceType.Gold : unLockHeroInfo.m_CostType, cost, GlobalDefine.UmengStatistics.UmengOutBuyCompanion);
             if (EventDelegate.IsValid(OnUnitUnlock))
             {
                 EventDelegate.Execute(OnUnitUnlock);
@@ -1287,8 +1287,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     //清理系统调度接口数据
     public void Clear()
     {
-        // Clears the init flag, the upgrade flags and most listener lists. OnUnitLevelUp,
-        // OnHeroSleep and OnHeroUnlock are not cleared here.
+        // Clears the init flag, the upgrade flags and the listener lists.
         m_IsInited = false;
         m_Upgrading = false;
         m_ServerUpgrading = false;
@@ -1299,6 +1298,9 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
         OnReArrageHero.Clear();
         OnSleepInBattle.Clear();
         OnResourceUpdate.Clear();
+        OnUnitLevelUp.Clear();
+        OnHeroSleep.Clear();
+        OnHeroUnlock.Clear();
     }
 
     public List<EventDelegate<int>> OnReArrageHero = new List<EventDelegate<int>>();
@@ -1656,17 +1658,21 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     public void ChangeBuff(int oldAvatar, int newAvatar)
     {
         m_NewAvatarBuff = new BuffInfo();
-        _CreateNewBuffinfo(newAvatar, m_NewAvatarBuff);
-        _CreateNewBuffinfo(oldAvatar, m_OldAvatarBuff);
-        ZMDebug.Log("newBuff = " + m_NewAvatarBuff.m_BuffType + ", " + m_NewAvatarBuff.m_Value);
-        m_BuffLogic.AddBuff(m_NewAvatarBuff);
+        m_OldAvatarBuff = new BuffInfo();
+        _CreateNewBuffinfo(newAvatar, ref m_NewAvatarBuff);
+        _CreateNewBuffinfo(oldAvatar, ref m_OldAvatarBuff);
+        if (m_NewAvatarBuff != null)
+        {
+            ZMDebug.Log("newBuff = " + m_NewAvatarBuff.m_BuffType + ", " + m_NewAvatarBuff.m_Value);
+            m_BuffLogic.AddBuff(m_NewAvatarBuff);
+        }
         if (m_OldAvatarBuff != null)
         {
             m_BuffLogic.RemoveBuff(m_OldAvatarBuff);
         }
     }
 
-    void _CreateNewBuffinfo(int type, BuffInfo buffInfo)
+    void _CreateNewBuffinfo(int type, ref BuffInfo buffInfo)
     {
         switch (type)
         {
@@ -1772,7 +1778,8 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
 
     private void OnApplicationPause(bool pauseStatus)
     {
-        if (pauseStatus == true)
+        // The null check covers a pause that happens before InitData has created the logic objects.
+        if (pauseStatus == true && m_SpirtLogic != null)
         {
             ZMDebug.Log("=============== Game paused! ================");
             m_SpirtLogic.SyncChararctorEnergy();

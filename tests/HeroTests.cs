@@ -77,6 +77,20 @@ public class HeroTests
     }
 
     [Fact]
+    public void AHeroTheServerFlagsUnlockedIsUnlockedForTheGoldItsRowAsksFor()
+    {
+        Open();
+        // 20 costs diamonds; the login's hadBeenUnlocked flag puts it on this list.
+        Data.m_UnlockFirstHeroIDList.Add(20);
+        ulong gems = Data.m_Gems, cost = Data.GetUnitorLevelUpCost(20, 0);
+        Assert.Equal(1, Data.CheckUnitorStatus(20));
+        UnitInfo info;
+        Assert.True(Data.HeroLevelUp(20, out info));
+        Assert.Equal(1000000 - cost, Data.ownCoins);
+        Assert.Equal(gems, Data.m_Gems);
+    }
+
+    [Fact]
     public void FormationToggleMovesACompanionOutAndInAndAFullFormationWarns()
     {
         Open();
