@@ -97,10 +97,10 @@ public class AppContent {
     {
         try
         {
-            // The stream is never closed here, so the file handle stays open until finalization.
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             byte[] bytes = new byte[fs.Length];
             fs.Read(bytes, 0, (int)fs.Length);
+            fs.Close();
             // The 100x100 size is only a placeholder; LoadImage resizes the texture to the image's
             // real dimensions.
             Texture2D texture = new Texture2D(100, 100);

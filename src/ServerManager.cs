@@ -239,7 +239,7 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
         yield return www;
         if (false == string.IsNullOrEmpty(www.error))
         {
-            if ("/pvp/result/" == mLastPath)
+            if ("/pvp/result/" == path)
             {
                 if (null != PlayerData.Instance && null != PlayerData.Instance.m_PVPLogic)
                 {
@@ -395,6 +395,14 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
     private WWW _Pack2Get(string path, string jsData)
     {
         string data = "token=" + m_Token + "&connect_id="+m_ConnectID;
+        JsonData args = JsonMapper.ToObject(jsData);
+        foreach (string key in args.Keys)
+        {
+            if (key != "token" && key != "connect_id")
+            {
+                data += "&" + key + "=" + Uri.EscapeDataString(args[key].ToString());
+            }
+        }
         WWW www = new WWW(ServerManager.Instance.m_ServerRequestURL + path + "?" + data);
         return www;
     }

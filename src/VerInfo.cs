@@ -27,6 +27,11 @@ public class VerInfo : MonoBehaviour
 			// first set.
 			getLoginIn();													//获取登录方式
 		}
+		else if (_instance != this)
+		{
+			Destroy (gameObject);
+			return;
+		}
 		DontDestroyOnLoad (gameObject);
 	}
 	

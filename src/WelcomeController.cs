@@ -470,6 +470,7 @@ public class WelcomeController : MonoBehaviour
         //注销回掉 电信SDK在登录时注册的监听
         if (VerInfo.Instance.m_payType == VerInfo.payType.dangle || VerInfo.Instance.m_payType == VerInfo.payType.cc || VerInfo.Instance.m_payType == VerInfo.payType.huawei)
         {
+            SDK360Listener.onLogOut -= HandleonLogOut;
             SDK360Listener.onLogOut += HandleonLogOut;
         }
 
@@ -614,6 +615,11 @@ public class WelcomeController : MonoBehaviour
     {
         ZMDebug.Log("dbg LoginResult received");
         HandleonLoginIn(accessToken);
+    }
+
+    void OnDestroy()
+    {
+        SDK360Listener.onLogOut -= HandleonLogOut;
     }
 
     private void ReStart()
