@@ -81,7 +81,7 @@ public class SDK360Binding : SingletonMonoBehaviour<SDK360Binding>
         {
             InitAndroid();
         }
-        T ret = JavaContext.Call<T>(methodName, args);
+        T ret = JavaContext.Call<T>(methodName, JavaContext);
         ZMDebug.Log("dbg callandroid" + methodName + "=" + ret.ToString());
 
         return ret;

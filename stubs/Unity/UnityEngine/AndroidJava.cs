@@ -29,8 +29,7 @@ namespace UnityEngine
         public ReturnType Call<ReturnType>(string methodName, params object[] args)
         {
             object ret;
-            // These Java methods take no arguments: a call with any is to another signature, which the activity lacks.
-            switch (m_ClassName == Activity && args.Length == 0 ? methodName : "")
+            switch (m_ClassName == Activity ? methodName : "")
             {
                 case "getPackageName": ret = Engine.PackageName; break;
                 case "getSignature": ret = "unsigned"; break;
