@@ -46,9 +46,9 @@ public class BuyBackPackCapacity : MonoBehaviour
 
     private void buyConfirm()
     {
-        // Package 2 is bought only at exactly 9 slots; every other size buys package 1.
+        // Package 2 is bought from 9 slots up, at getPrice's 300; smaller sizes buy package 1.
         int mypackageid = 1;
-        if (SingletonMonoBehaviour<PlayerData>.Instance.m_BackPackCapacity == 9)
+        if (9 <= SingletonMonoBehaviour<PlayerData>.Instance.m_BackPackCapacity)
         {
             mypackageid = 2;
         }

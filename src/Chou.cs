@@ -105,6 +105,7 @@ public class Chou : MonoBehaviour {
 	//开启所有按钮 ..
 	void enablebuttons() {
 		closeBtn.gameObject.SetActive(true);
+		closeBG.GetComponent<Collider>().enabled = true;
 		choubtn1.GetComponent<UIButton>().isEnabled = true;
 		choubtn10.GetComponent<UIButton>().isEnabled = true;
 	}
@@ -113,6 +114,7 @@ public class Chou : MonoBehaviour {
 	void disableButtons()
 	{
 		closeBtn.gameObject.SetActive(false);
+		closeBG.GetComponent<Collider>().enabled = false;
 		choubtn1.GetComponent<UIButton>().isEnabled = false;
 		choubtn10.GetComponent<UIButton>().isEnabled = false;
 	}
@@ -285,9 +287,10 @@ public class Chou : MonoBehaviour {
 	//这个动作是用来给游戏物体加上刚体，方便物体自由下坠 ..
 	private void onmoveCompletehandler(GameObject bo)
 	{
-		// A Rigidbody makes the icon fall under gravity once its path ends; the copy is never
-		// destroyed here.
+		// A Rigidbody makes the icon fall under gravity once its path ends; the copy is destroyed
+		// after 2 s of falling.
 		bo.AddComponent<Rigidbody>();
+		Destroy(bo, 2f);
 	}
 
 	private void showWin10Handler()

@@ -296,7 +296,7 @@ public class FactionWarPanel : MonoBehaviour {
 				setupBossesIconColor (0);
 			}
 		}
-		else if (curSeverTime > m_Boss3EndTime) {
+		else if (curSeverTime >= m_Boss3EndTime) {
 			cdState = 0;
 			setupBossState (m_KO_Label1, m_WarState1, m_boss1State);
 			setupBossState (m_KO_Label2, m_WarState2, m_boss2State);

@@ -573,6 +573,7 @@ public class FactionWarPopup : MonoBehaviour {
             else { // time is up and no one win
 				m_BattleResult.gameObject.SetActive(true);
 				m_BattleResult.color = Color.white;
+                bossIsActive = false;
                 if( serverTime < challengeStartTime) {
                     m_BattleResult.text = "战斗未开始";
                 }

@@ -125,6 +125,7 @@ public class GamePlayUI : MonoBehaviour {
 	public float switchCountDown = -999f;
 	public float LastestTapTime = 0;
 	private int checkInterval = 0;
+	private int cheatCheckInterval = 0;
 	public DateTime m_GetRewardCD = DateTime.Now;
 	private List<Transform> tweeningTrans = new List<Transform>();
 	private int FirstTouchCount = 0;
@@ -656,13 +657,13 @@ public class GamePlayUI : MonoBehaviour {
 	}
 
 	void updateCheatChecks() {
-		if (0 < checkInterval) {
-			checkInterval--;
+		if (0 < cheatCheckInterval) {
+			cheatCheckInterval--;
 			return;
 		}
 		// The check for third-party software runs only after this counter has counted down, so it
 		// runs rarely rather than every frame.
-		checkInterval = 5120;
+		cheatCheckInterval = 5120;
 		if(Application.platform == RuntimePlatform.Android && SDK360Binding.IsNosafe()) {
 			Instance.showDialog(true, "系统检测到有非法第三方软件运行,\n请关闭该软件后再进入游戏。", () => {
 				PlayerData.QuitGame();
@@ -1413,13 +1414,13 @@ public class GamePlayUI : MonoBehaviour {
 	}
 		
 	/// <summary>
-	/// Continues the item tutorial only while the equipment detail popup is open and step five is
-	/// still unfinished.
+	/// Continues the item tutorial only while the equipment detail popup is open and the tutorial
+	/// waits for its closing (step 1 passed, step 4 not yet).
 	/// </summary>
 	public IEnumerator GetFirstItemStep3() {
 		yield return new WaitForSeconds(1f);
 		GameObject detail = GameObject.Find("EquipmentDetailPopup(Clone)");
-		if (detail != null && !SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[4] && FirstItem4 == null) {
+		if (detail != null && FirstItemStep4Ready && FirstItem4 == null) {
 			FirstItem5.SetActive(true);
 			TutorClsBtn.SetActive(true);
 		}

@@ -56,6 +56,7 @@ public class MailContent : MonoBehaviour {
 			{
 				(mIconList[i].gameObject).SetActive(false);
 			}
+			mTotalItemCount = 0;
 			
 			// The indexer throws if mID is not in the list; onOpenMail checks the key before this
 			// runs.
@@ -162,7 +163,7 @@ public class MailContent : MonoBehaviour {
 	{
 		// Each equipment piece needs an empty backpack slot, and the request is not sent until
 		// there is room.
-		if(ifItemInGifts && mTotalItemCount > EquipLogic.GetBackPackEmptySlots())
+		if(mTotalItemCount > EquipLogic.GetBackPackEmptySlots())
 		{
 			GamePlayUI.Instance.showDialog(false,"你背包里没有足够的空间：\n储存发放的装备\n需要" + mTotalItemCount + "个空格。", null,false,0f);
 			mCancelButtonGO.SetActive(true);

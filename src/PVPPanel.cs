@@ -58,7 +58,7 @@ public class PVPPanel : SuperPopupViewer
             challengeItems = tabPanel0.GetComponentsInChildren<UsrItem>();
         }
         if (bonusItems == null || bonusItems.Length == 0)
-            bonusItems = tabPanel0.GetComponentsInChildren<PvpBonuItem>();
+            bonusItems = tabPanel1.GetComponentsInChildren<PvpBonuItem>();
         if (rankingItems == null || rankingItems.Length == 0)
             rankingItems = tabPanel2.GetComponentsInChildren<UsrItem>();
         UIEventListener.Get(challengesBtn).onClick = onButtonClickHandler;
@@ -78,7 +78,7 @@ public class PVPPanel : SuperPopupViewer
         }
 
         dataUpDict.Clear();
-        canChallengeBtns = SingletonMonoBehaviour<PlayerData>.Instance.m_PVPLogic.m_CurrentChallengeCD > 0 &&
+        canChallengeBtns = SingletonMonoBehaviour<PlayerData>.Instance.m_PVPLogic.m_CurrentChallengeCD <= 0 &&
             SingletonMonoBehaviour<PlayerData>.Instance.m_PVPLogic.m_ChallengeTimes > 0;
         Array.ForEach(challengeItems, x => x.challengeAbled = canChallengeBtns);
         hosterLevellabel.text = SingletonMonoBehaviour<PlayerData>.Instance.m_PlayerName;

@@ -91,7 +91,7 @@ public class PurchaseBonus : MonoBehaviour
 
         JsonData docJson = ServerManager.Hash(new object[] { "gift_no", giftID });
         ZMDebug.Log(docJson.ToJson());
-        SingletonMonoBehaviour<ServerManager>.Instance.Post("/opevent/cumulative_Recharge_reward/",  validateGift, docJson);
+        SingletonMonoBehaviour<ServerManager>.Instance.Post("/opevent/cumulative_Recharge_reward/",  (backData) => { __giftID = giftID; validateGift(backData); }, docJson);
         SingletonMonoBehaviour<PlayerData>.Instance.m_PurchaseBonusCollectedList[giftID - 1] = true;
         Fireworks[giftID - 1].SetActive(true);
         CollectBtnsGrayCover[giftID - 1].SetActive(true);

@@ -234,6 +234,7 @@ public class SoldierItem : MonoBehaviour {
 				skillUnlock[i] = unInfo.m_Level >= skillData.m_UnlockLevel ?true : false;
 			}else{
 				skillList[i].data = null;
+				skillUnlock[i] = false;
 			}
 		}
 	}
@@ -352,15 +353,15 @@ public class SoldierItem : MonoBehaviour {
                         levelUpBtn10.gameObject.SetActive(true);
                     }
                     levelUpBtn10.isEnabled = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 10);
-					// From level 2991 a ten-level step would pass the 2999 cap, so no cost is
+					// From level 2990 a ten-level step would pass the 2999 cap, so no cost is
 					// shown.
-					if (unInfo.m_Level >= 2991)
+					if (unInfo.m_Level >= 2990)
 					{
                         levelUpBtn10.costlabel.text = "∞";
 					}
 					else
 					{
-                        levelUpBtn10.costlabel.text = GameTools.FormatNum(PlayerData.Instance.GetUnitorLevelUpCost(unInfo.m_TypeID, unInfo.m_Level, false, 10));
+                        levelUpBtn10.costlabel.text = GameTools.FormatNum(PlayerData.Instance.GetUnitorLevelUpCost(unInfo.m_TypeID, unInfo.m_Level, unInfo.m_TypeID == 50000, 10));
 					}
                     this.showLevelBtnTime = 5f;
                 }

@@ -100,6 +100,36 @@ public class MenuTests
     }
 
     [Fact]
+    public void ALettersEquipmentNeedsAFreeSlotWhereverItIsListedAndIsCountedOnceAView()
+    {
+        Enter();
+        TestGame.Until(() => TestGame.Active("UI Root/MailButton"));
+        TestGame.Tap("UI Root/MailButton");
+        // the equipment letter with its piece listed before its potions, and no free slot
+        System.Collections.Generic.Dictionary<int, int> goods = GamePlayUI.Instance.mMailManager.mMailList[2].mGoodsDictionary;
+        System.Collections.Generic.KeyValuePair<int, int>[] listed = System.Linq.Enumerable.ToArray(goods);
+        goods.Clear();
+        for (int i = listed.Length - 1; i >= 0; i--) goods.Add(listed[i].Key, listed[i].Value);
+        Data.m_BackPackCapacity = 0;
+        foreach (MailItem item in TestGame.Find(Mail + "List").GetComponentsInChildren<MailItem>())
+            if (item.mID == 2) UICamera.Tap(item.gameObject);
+        TestGame.Run(0.1f);
+        TestGame.Tap(Letter + "Accept");
+        TestGame.Run(1f);
+        Assert.True(GamePlayUI.Instance.mMailManager.mMailList.ContainsKey(2));
+        Assert.True(TestGame.Active(Letter + "Accept"));
+
+        // the same view drawn again still asks for one slot, which one free slot covers
+        Data.m_BackPackCapacity = 1;
+        int equipment = Data.m_EquipmentLogic.m_EquipmentList.Count;
+        MailContent view = TestGame.Find(Letter.TrimEnd('/')).GetComponent<MailContent>();
+        view.CreateIcons();
+        UICamera.Tap(view.mAcceptButtonGO);
+        TestGame.Until(() => !GamePlayUI.Instance.mMailManager.mMailList.ContainsKey(2));
+        Assert.Equal(equipment + 1, Data.m_EquipmentLogic.m_EquipmentList.Count);
+    }
+
+    [Fact]
     public void AReachedAchievementLevelPaysItsDiamondsOnceAndTheStatisticsReachTheServer()
     {
         Enter();
@@ -246,6 +276,18 @@ public class MenuTests
         TestGame.Tap(Menu + "Fold");
         TestGame.Run(0.5f);
         Assert.False(TestGame.Active(Menu + "Buttons/Achievements"));
+    }
+
+    [Fact]
+    public void TheBottomPanelFoldsFifteenSecondsAfterTheLastTab()
+    {
+        Enter();
+        TestGame.Run(5f);
+        TestGame.Tap("UI Root/BottomUI/Tabs/Tab1");
+        TestGame.Run(14f);
+        Assert.True(TestGame.Find("UI Root/BottomUI").transform.localPosition.y > -1000);
+        TestGame.Run(8f);
+        Assert.True(TestGame.Find("UI Root/BottomUI").transform.localPosition.y < -1000);
     }
 
     [Fact]

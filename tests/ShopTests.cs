@@ -74,6 +74,18 @@ public class ShopTests
     }
 
     [Fact]
+    public void ATapOnTheBackgroundDuringATenDrawLeavesItToGrantItsRewards()
+    {
+        Enter(1000, "UI Root/TopLeft Menu/Buttons/Lottery");
+        ulong coins = Data.ownCoins, potions = Potions, relics = Relics;
+        TestGame.Tap(Draw + "Draw10");
+        TestGame.Until(() => Data.m_Gems == 550UL);
+        TestGame.Tap(Draw + "BG");
+        TestGame.Until(() => TestGame.Active(Draw + "Win10/Close"));
+        Assert.True(Data.ownCoins + Potions + Relics > coins + potions + relics);
+    }
+
+    [Fact]
     public void TheTenDrawSummaryCountsThatDrawAloneNotTheSingleDrawsBeforeIt()
     {
         Enter(5000, "UI Root/TopLeft Menu/Buttons/Lottery");
