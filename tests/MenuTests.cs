@@ -307,6 +307,28 @@ public class MenuTests
     }
 
     [Fact]
+    public void TheItemTutorialPointsFromTheFirstWornItemToItsDetailAndThenToClosingIt()
+    {
+        // an account on level 5 past the first four steps, below the arena's level, whose first item drops
+        Enter(30);
+        ServerManager.Instance.Post("/synchronization/progress/", null, ServerManager.Hash("game_level", 5, "game_wave", 0, "cash", 0));
+        for (int i = 1; i <= 4; i++) ServerManager.Instance.Post("/tutorial/finished/", null, ServerManager.Hash("step", "Tutor" + i + "Finished"));
+        TestGame.EnterGame(Engine.AccountId);
+        EquipInfo item = Data.m_EquipmentLogic.DropEquip(false, 10, 107, 2, 0);
+        const string Tutor = "UI Root/Tutorials/";
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem1"));
+        TestGame.Tap("UI Root/BottomUI/Tabs/Tab2");
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem2"));
+        TestGame.Tap("UI Root/BottomUI/Panels/Panel2/Worn/Slot" + item.m_BodyID);
+        Assert.True(TestGame.Active(Tutor + "FirstItem3"));
+        TestGame.Tap("UI Root/BottomUI/Panels/Panel2/CurItemWindow/Detail");
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem5"), 5f);
+        TestGame.Tap("UI Root/UIPopups/EquipmentDetailPopup(Clone)/Close");
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem6"), 5f);
+        Assert.False(TestGame.Active(Tutor + "FirstItem5"));
+    }
+
+    [Fact]
     public void AnnouncementsPlayInTurnAndChatLinesCrossTheScreen()
     {
         Enter();
