@@ -100,6 +100,36 @@ public class MenuTests
     }
 
     [Fact]
+    public void ALettersEquipmentNeedsAFreeSlotWhereverItIsListedAndIsCountedOnceAView()
+    {
+        Enter();
+        TestGame.Until(() => TestGame.Active("UI Root/MailButton"));
+        TestGame.Tap("UI Root/MailButton");
+        // the equipment letter with its piece listed before its potions, and no free slot
+        System.Collections.Generic.Dictionary<int, int> goods = GamePlayUI.Instance.mMailManager.mMailList[2].mGoodsDictionary;
+        System.Collections.Generic.KeyValuePair<int, int>[] listed = System.Linq.Enumerable.ToArray(goods);
+        goods.Clear();
+        for (int i = listed.Length - 1; i >= 0; i--) goods.Add(listed[i].Key, listed[i].Value);
+        Data.m_BackPackCapacity = 0;
+        foreach (MailItem item in TestGame.Find(Mail + "List").GetComponentsInChildren<MailItem>())
+            if (item.mID == 2) UICamera.Tap(item.gameObject);
+        TestGame.Run(0.1f);
+        TestGame.Tap(Letter + "Accept");
+        TestGame.Run(1f);
+        Assert.True(GamePlayUI.Instance.mMailManager.mMailList.ContainsKey(2));
+        Assert.True(TestGame.Active(Letter + "Accept"));
+
+        // the same view drawn again still asks for one slot, which one free slot covers
+        Data.m_BackPackCapacity = 1;
+        int equipment = Data.m_EquipmentLogic.m_EquipmentList.Count;
+        MailContent view = TestGame.Find(Letter.TrimEnd('/')).GetComponent<MailContent>();
+        view.CreateIcons();
+        UICamera.Tap(view.mAcceptButtonGO);
+        TestGame.Until(() => !GamePlayUI.Instance.mMailManager.mMailList.ContainsKey(2));
+        Assert.Equal(equipment + 1, Data.m_EquipmentLogic.m_EquipmentList.Count);
+    }
+
+    [Fact]
     public void AReachedAchievementLevelPaysItsDiamondsOnceAndTheStatisticsReachTheServer()
     {
         Enter();
@@ -253,6 +283,18 @@ public class MenuTests
     }
 
     [Fact]
+    public void TheBottomPanelFoldsFifteenSecondsAfterTheLastTab()
+    {
+        Enter();
+        TestGame.Run(5f);
+        TestGame.Tap("UI Root/BottomUI/Tabs/Tab1");
+        TestGame.Run(14f);
+        Assert.True(TestGame.Find("UI Root/BottomUI").transform.localPosition.y > -1000);
+        TestGame.Run(8f);
+        Assert.True(TestGame.Find("UI Root/BottomUI").transform.localPosition.y < -1000);
+    }
+
+    [Fact]
     public void TheFirstTapOfANewPlayerShowsTheFirstStepAndClosingItReportsIt()
     {
         Enter(1);
@@ -266,6 +308,28 @@ public class MenuTests
         TestGame.EnterGame(Engine.AccountId);
         Assert.True(Data.m_TutorFinishedArray[0]);
         Assert.False(Data.m_TutorFinishedArray[1]);
+    }
+
+    [Fact]
+    public void TheItemTutorialPointsFromTheFirstWornItemToItsDetailAndThenToClosingIt()
+    {
+        // an account on level 5 past the first four steps, below the arena's level, whose first item drops
+        Enter(30);
+        ServerManager.Instance.Post("/synchronization/progress/", null, ServerManager.Hash("game_level", 5, "game_wave", 0, "cash", 0));
+        for (int i = 1; i <= 4; i++) ServerManager.Instance.Post("/tutorial/finished/", null, ServerManager.Hash("step", "Tutor" + i + "Finished"));
+        TestGame.EnterGame(Engine.AccountId);
+        EquipInfo item = Data.m_EquipmentLogic.DropEquip(false, 10, 107, 2, 0);
+        const string Tutor = "UI Root/Tutorials/";
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem1"));
+        TestGame.Tap("UI Root/BottomUI/Tabs/Tab2");
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem2"));
+        TestGame.Tap("UI Root/BottomUI/Panels/Panel2/Worn/Slot" + item.m_BodyID);
+        Assert.True(TestGame.Active(Tutor + "FirstItem3"));
+        TestGame.Tap("UI Root/BottomUI/Panels/Panel2/CurItemWindow/Detail");
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem5"), 5f);
+        TestGame.Tap("UI Root/UIPopups/EquipmentDetailPopup(Clone)/Close");
+        TestGame.Until(() => TestGame.Active(Tutor + "FirstItem6"), 5f);
+        Assert.False(TestGame.Active(Tutor + "FirstItem5"));
     }
 
     [Fact]
