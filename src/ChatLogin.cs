@@ -21,7 +21,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
 
     private string name;
 
-    public bool mIsdanmuClose = true;
+    public bool mIsdanmuOpen = true;
 
     /// <summary>
     /// Server-side room IDs indexed by VerInfo.m_chatRoomId; an id of 5 or more enters no room.
@@ -189,7 +189,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
         
         // EnterRoom's result arrives in onEnterRoom, which loads history; ActiveSession marks the
         // room as the current conversation.
-        GotyeStatusCode solverCode = api.EnterRoom(AppContent.room);
+        api.EnterRoom(AppContent.room);
         GamePlayUI.Instance.mChat.gameObject.SetActive(true);
         api.ActiveSession(AppContent.room);
 
@@ -302,10 +302,10 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
         // Plays the echoed message, which for text messages may do nothing.
         api.PlayMessage(message);
         chatShow.GetComponent<ChatShow>().AddMsgItem(message, false);
-        ZMDebug.Log("evtevan chatListen.mIsdanmuClose=111" + mIsdanmuClose);
-        // mIsdanmuClose mirrors the toggle value, so false clears the overlay and true posts the
+        ZMDebug.Log("evtevan chatListen.mIsdanmuOpen=111" + mIsdanmuOpen);
+        // mIsdanmuOpen mirrors the toggle value, so false clears the overlay and true posts the
         // line to it.
-        if (mIsdanmuClose == false)
+        if (mIsdanmuOpen == false)
         {
             GamePlayUI.Instance.CleanChatMessage();
            
@@ -411,7 +411,7 @@ public class ChatLogin : GotyeMonoBehaviour ,GotyeListener, LoginListener
        
     // Triggers onDownloadMediaInMessage, which plays the message once its media is local.
     api.DownloadMediaInMessage(message);
-        if (mIsdanmuClose == false)
+        if (mIsdanmuOpen == false)
         {
           
             GamePlayUI.Instance.CleanChatMessage();

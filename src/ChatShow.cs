@@ -53,10 +53,10 @@ public class ChatShow : GotyeMonoBehaviour {
         }
         else if(danmuBtn == button)
         {
-            // The toggle's value is copied straight into mIsdanmuClose; true means overlay
+            // The toggle's value is copied straight into mIsdanmuOpen; true means overlay
             // messages are shown.
-            chatListen.mIsdanmuClose = button.GetComponent<UIToggle>().value;
-            ZMDebug.Log("evtevan chatListen.mIsdanmuClose=" + chatListen.mIsdanmuClose);
+            chatListen.mIsdanmuOpen = button.GetComponent<UIToggle>().value;
+            ZMDebug.Log("evtevan chatListen.mIsdanmuOpen=" + chatListen.mIsdanmuOpen);
         }
 
     

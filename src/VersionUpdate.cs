@@ -16,7 +16,7 @@ public class VersionUpdate : MonoBehaviour {
         UIEventListener.Get(updatebtn).onClick = onHandler;
 	}
 
-    private void onHandler(GameObject bbbbb)
+    private void onHandler(GameObject button)
     {
         Application.OpenURL(url);
     }

@@ -6,12 +6,12 @@ using gotye;
 /// showing an overlay image meanwhile.
 /// </summary>
 public class VoiceSelector : MonoBehaviour {
-    private GotyeAPI IAPI;
+    private GotyeAPI api;
     public Texture aTexture;
-    bool isTalkint;
+    bool isTalking;
 	// Use this for initialization
 	void Start () {
-        IAPI = GotyeAPI.GetInstance();
+        api = GotyeAPI.GetInstance();
 	}
 
     void OnDestroy()
@@ -52,7 +52,7 @@ public class VoiceSelector : MonoBehaviour {
     void OnGUI()
     {
        
-        if (isTalkint)
+        if (isTalking)
         {
             
             // Square overlay one third of the screen width on each side, placed at one third of
@@ -66,33 +66,33 @@ public class VoiceSelector : MonoBehaviour {
 
     private void startTalk()
     {
-        isTalkint = true;
+        isTalking = true;
         if (AppContent.chatPageNowType == GotyeChatTargetType.GotyeChatTargetTypeUser)
         {
 
             Debug.Log("evtevan 私聊");
             // Recording is capped at 60000 ms, one minute; false asks for a recorded clip rather
             // than real-time voice.
-            IAPI.StartTalk(AppContent.user,GotyeWhineMode.GotyeWhineModeDefault,false,60000);
+            api.StartTalk(AppContent.user,GotyeWhineMode.GotyeWhineModeDefault,false,60000);
 
         }
         else if (AppContent.chatPageNowType == GotyeChatTargetType.GotyeChatTargetTypeRoom)
         {
             Debug.Log("evtevan 聊天室");
-            IAPI.StartTalk(AppContent.room, GotyeWhineMode.GotyeWhineModeDefault, false, 60000);
+            api.StartTalk(AppContent.room, GotyeWhineMode.GotyeWhineModeDefault, false, 60000);
 
         }
         else
         {
             Debug.Log("evtevan 群聊");
-            IAPI.StartTalk(AppContent.group, GotyeWhineMode.GotyeWhineModeDefault, false, 60000);
+            api.StartTalk(AppContent.group, GotyeWhineMode.GotyeWhineModeDefault, false, 60000);
 
         }
     }
     private void stopTalk()
     {
-        isTalkint = false;
+        isTalking = false;
         // The finished clip arrives in ChatLogin.onStopTalk, which sends it.
-        IAPI.StopTalk();
+        api.StopTalk();
     }
 }

@@ -111,7 +111,7 @@ public class ChatTests
     {
         OpenChat();
         TestGame.Tap("UI Root/Chat/Danmu");
-        Assert.False(GamePlayUI.Instance.GetComponent<ChatLogin>().mIsdanmuClose);
+        Assert.False(GamePlayUI.Instance.GetComponent<ChatLogin>().mIsdanmuOpen);
         Say("quiet", "no overlay");
         TestGame.Until(() => ChatText.Contains("quiet[-]:no overlay"));
         TestGame.Run(1f);
