@@ -52,14 +52,14 @@ public class MailManager : MonoBehaviour {
 			for(int i = 0; i < data.Count; ++i)
 			{
 				JsonData jd = data[i];
-				MailInfo id = new MailInfo();
-				id.mPlayerID = (int)jd["player_id"];
-				id.mID = (int)jd["id"];
-				id.mContent = (string)jd["content"];
-				id.mType = (int)jd["type"];
+				MailInfo mailInfo = new MailInfo();
+				mailInfo.mPlayerID = (int)jd["player_id"];
+				mailInfo.mID = (int)jd["id"];
+				mailInfo.mContent = (string)jd["content"];
+				mailInfo.mType = (int)jd["type"];
 
 				// Only type 2 mails carry goods; other types keep an empty dictionary.
-				if(id.mType == 2)
+				if(mailInfo.mType == 2)
 				{
 						JsonData jdGoods = jd["goods"];
 						if(jdGoods.IsArray)
@@ -70,36 +70,36 @@ public class MailManager : MonoBehaviour {
 							JsonData jdgd = jdGoods[j];
 							if((int)jdgd["item"] == 99)
 							{
-								id.mItemIds[iForItem] = (int)jdgd["id"];
-								id.mItemLevels[iForItem] = (int)jdgd["level"];
-								id.mItemQualitys[iForItem] = (int)jdgd["quality"];
-								id.mItemCosts[iForItem] = (int)jdgd["cost"];
+								mailInfo.mItemIds[iForItem] = (int)jdgd["id"];
+								mailInfo.mItemLevels[iForItem] = (int)jdgd["level"];
+								mailInfo.mItemQualitys[iForItem] = (int)jdgd["quality"];
+								mailInfo.mItemCosts[iForItem] = (int)jdgd["cost"];
 								// Equipment gets distinct keys 99, 100, and so on, so several
 								// pieces fit. A repeated non-equipment item id makes Add throw.
-								id.mGoodsDictionary.Add((int)jdgd["item"] + iForItem,(int)jdgd["count"]);
+								mailInfo.mGoodsDictionary.Add((int)jdgd["item"] + iForItem,(int)jdgd["count"]);
 								++iForItem;
 							}
 							else
 							{
-								id.mGoodsDictionary.Add((int)jdgd["item"],(int)jdgd["count"]);
+								mailInfo.mGoodsDictionary.Add((int)jdgd["item"],(int)jdgd["count"]);
 							}
 						}
 					}
 				}
 
-				id.mTitle = (string)jd["title"];
-				id.mCreateTime = (string)jd["createtime"];
-				id.mIsAccept = (bool)jd["is_accept"];
+				mailInfo.mTitle = (string)jd["title"];
+				mailInfo.mCreateTime = (string)jd["createtime"];
+				mailInfo.mIsAccept = (bool)jd["is_accept"];
 
 
 				// A mail already known by id is replaced, so repeated updates don't duplicate it.
-				if (mMailList.ContainsKey(id.mID))
+				if (mMailList.ContainsKey(mailInfo.mID))
 				{
-					mMailList[id.mID] = id;
+					mMailList[mailInfo.mID] = mailInfo;
 				}
 				else
 				{
-					mMailList.Add (id.mID, id);
+					mMailList.Add (mailInfo.mID, mailInfo);
 				}
 			}
 		}

@@ -397,7 +397,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
         m_StandHeroTypeIDList.Clear();
         // selected_partners is a JSON array. Its text is stripped of brackets and split on commas.
         // For example, "[3,7]" becomes 3 and 7.
-        string standHeroesString = loginData["selected_partners"].ToJson(); ;
+        string standHeroesString = loginData["selected_partners"].ToJson();
         standHeroesString = standHeroesString.Replace("[", string.Empty);
         standHeroesString = standHeroesString.Replace("]", string.Empty);
         m_StandHeroTypeIDList.AddRange(GameTools.SplitString(standHeroesString, ","));  /////////////
@@ -426,11 +426,11 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     /// Groups levels into buckets of ten for analytics. Levels 1 to 19 report "10", 37 reports
     /// "30", and 100 reports "100".
     /// </summary>
-    public string UmGameLevel(uint m_GameLevel)
+    public string UmGameLevel(uint level)
     {
         string l = "10";
-        if (m_GameLevel > 10)
-            l = ((m_GameLevel / 10) * 10).ToString();
+        if (level > 10)
+            l = ((level / 10) * 10).ToString();
         return l;
     }
 
@@ -453,7 +453,7 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
     {
         get
         {
-            SkillInfo reliveSkill = m_SkillLogic.GetSkillInfoByID(7);
+            SkillInfo reliveSkill = m_SkillLogic.GetSkillInfoByID(ConfManager.RELIVE_ID);
             return reliveSkill.m_Level;
         }
     }
@@ -1767,8 +1767,8 @@ public class PlayerData : SingletonMonoBehaviour<PlayerData>
         {
             // One more free draw is available once the current time is past the next free-draw
             // time, which is 24 h after the last draw.
-            int freeUsedCount = m_NextFreeDrawDatetime.CompareTo(ServerManager.Instance.now);
-            if (freeUsedCount < 0)
+            int nextFreeDrawVsNow = m_NextFreeDrawDatetime.CompareTo(ServerManager.Instance.now);
+            if (nextFreeDrawVsNow < 0)
             {
                 lotteryTimes += 1;
             }
