@@ -182,7 +182,7 @@ public static class GameTools
         {
             return 0f;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
         go.transform.position = pos;
         go.transform.rotation = rot;
         UnityEngine.Object.Destroy(go, VFX_LIFE_TIME);
@@ -196,7 +196,7 @@ public static class GameTools
         {
             return 0f;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
         if (0 != flag)
         {
             go.transform.parent = GamePlayUI.Instance.transform;
@@ -227,7 +227,7 @@ public static class GameTools
         {
             return;
         }
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
         go.transform.parent = parent;
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = offset;
@@ -263,7 +263,7 @@ public static class GameTools
     // 飘字由FlushLabel自己上飘并销毁
     private static FlushLabel createFlyLabel(GameObject prefab, Transform parent, ulong num, string info)
     {
-        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        GameObject go = UnityEngine.Object.Instantiate(prefab);
         go.transform.parent = parent;
         go.transform.localScale = Vector3.one;
         go.transform.localPosition = Vector3.zero;

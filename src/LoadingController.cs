@@ -11,7 +11,7 @@ public class LoadingController : MonoBehaviour {
 	void Start () {
 		
 		if(null != mLoadRoot)
-			(mLoadRoot.gameObject).SetActive(false);
+			mLoadRoot.gameObject.SetActive(false);
 		
 		// The ring stays hidden for the first second, so loads that remove this object sooner
 		// never display it.
@@ -22,8 +22,8 @@ public class LoadingController : MonoBehaviour {
 	{
 		yield return new WaitForSeconds( waitTimer );
 		
-		if(null != mLoadRoot && null != mLoadRoot)
-			(mLoadRoot.gameObject).SetActive(true);
+		if(null != mLoadRoot)
+			mLoadRoot.gameObject.SetActive(true);
 	}
 	
 	// Update is called once per frame

@@ -35,8 +35,7 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
 			{
 				return m_TestUDID;
 			}
-			string uid=SystemInfo.deviceUniqueIdentifier;
-			return uid;
+			return SystemInfo.deviceUniqueIdentifier;
 		}
 	}
 
@@ -47,8 +46,8 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
     {
         get 
 		{ 
-			TimeSpan di = DateTime.Now.Subtract(m_CurrentLocalDateTime);
-            return m_CurrentDateTime.Add(di);
+			TimeSpan elapsed = DateTime.Now.Subtract(m_CurrentLocalDateTime);
+            return m_CurrentDateTime.Add(elapsed);
 		}
         set
 		{ 
@@ -155,11 +154,11 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
 				int local_version_no = _MakeNo(VerInfo.Instance.m_Version);
                 if (local_version_no >= server_version_no)
                 {
-   					onResult(0);
+   					onResult((int)NetStatus.REQUEST_SUCCEED);
                 }
                 else
                 {
-                    onResult(1);
+                    onResult((int)NetStatus.REQEUST_FAIL);
                 }
 				return;
 			}
@@ -296,8 +295,8 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
 			}
 
 			//方便测试模拟数据用
-            bool isJonsStr = responsestr.IndexOf("{") >= 0;
-            JsonData data = isJonsStr ? JsonMapper.ToObject(responsestr) : _UnpackFromJson(responsestr);
+            bool isJsonStr = responsestr.IndexOf("{") >= 0;
+            JsonData data = isJsonStr ? JsonMapper.ToObject(responsestr) : _UnpackFromJson(responsestr);
             ZMDebug.Log(">>>" + data.ToJson());
 
             if (1 < m_Times && data.Keys.Contains("result"))
@@ -308,7 +307,7 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
                     string str = "此用户名已被使用\n\n请重新输入";
                     string prefabid = "Prefabs/ui/ServerMessagePopup";
                     GameObject prefab = Resources.Load(prefabid) as GameObject;
-                    GameObject go = (GameObject)Instantiate(prefab);
+                    GameObject go = Instantiate(prefab);
                     go.transform.parent = GameObject.Find("UI Root").transform;
                     go.transform.localScale = Vector3.one;
                     go.transform.localPosition = Vector3.zero;
@@ -383,8 +382,7 @@ public class ServerManager : SingletonMonoBehaviour<ServerManager>
 		
 		ZMDebug.Log("pack2Post:[" + path + "]");
 		
-		byte[] tarArray= System.Text.Encoding.UTF8.GetBytes(data);
-		byte[] pdata = tarArray;
+		byte[] pdata = System.Text.Encoding.UTF8.GetBytes(data);
         pdata = (pdata.Length <= 0) ? new Byte[1] : pdata;
 
         WWW www = new WWW(outpath, pdata);

@@ -173,7 +173,7 @@ public class SettingController : MonoBehaviour {
 			return;
 		}
 
-		GamePlayUI.Instance.OnShowExchangeInfoWindow(mExchangeSuccessInfoPrefabName, (JsonData)data["data"]);
+		GamePlayUI.Instance.OnShowExchangeInfoWindow(mExchangeSuccessInfoPrefabName, data["data"]);
 
 		// The popup destroys itself only on success; on error it stays open showing the message.
 		NGUITools.Destroy(gameObject);
