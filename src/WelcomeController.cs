@@ -61,7 +61,7 @@ public class WelcomeController : MonoBehaviour
     /// </summary>
     string m_PaltfromAccID;
 
-    bool m_IsFirstLunch=false;
+    bool m_IsFirstLaunch=false;
     /// <summary>
     /// 加载完成的时候消失
     /// </summary>
@@ -189,12 +189,12 @@ public class WelcomeController : MonoBehaviour
 
         if (!PlayerData.m_IsCreated)
         {
-            m_IsFirstLunch = true;
+            m_IsFirstLaunch = true;
             Application.LoadLevelAdditive("Config");
         }
         else
         {
-            m_IsFirstLunch = false;
+            m_IsFirstLaunch = false;
         }
         isLoading = true;
         /// do login , check user id and name 
@@ -222,10 +222,10 @@ public class WelcomeController : MonoBehaviour
         SDK360Listener.onLoginIn -= HandleonLoginIn;
         m_PaltfromAccID = usrinfo;
         ZMDebug.Log("dbg usrinfo received");
-        StartCoroutine(_Lunch());
+        StartCoroutine(_Launch());
     }
 
-    private IEnumerator _Lunch()
+    private IEnumerator _Launch()
     {
         yield return null;
         string channel = VerInfo.Instance.m_ChannelID;
@@ -284,7 +284,7 @@ public class WelcomeController : MonoBehaviour
 
         // 选择服务器
         m_VersionLabel.text = VerInfo.Instance.m_Version;
-        if (m_IsFirstLunch)
+        if (m_IsFirstLaunch)
         {
             SingletonMonoBehaviour<ServerManager>.Instance.CheckVersion((status) =>
                 {
@@ -425,7 +425,7 @@ public class WelcomeController : MonoBehaviour
                 m_SignButtonGO.SetActive(false);
             }
 
-            if (m_IsFirstLunch)
+            if (m_IsFirstLaunch)
             {
                 isLoading = false;
             }

@@ -9,7 +9,7 @@ public class StartTests
     {
         TestGame.Start("player-1");
         ServerManager.Instance.m_ServerRequestURL = "http://127.0.0.1:1";
-        // _Lunch runs only once the 360 sign-in stand-in's answer has reached WelcomeController.
+        // _Launch runs only once the 360 sign-in stand-in's answer has reached WelcomeController.
         TestGame.Until(() => TestGame.Out.ToString().Contains("当前签名：unsigned"));
         TestGame.Run(3f);
         Assert.Equal("Welcome", Application.loadedLevelName);
