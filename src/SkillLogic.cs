@@ -329,7 +329,7 @@ public class SkillLogic
             {
                 m_IsUpraging = true;
                 m_UpgradeTapTime = Time.time;
-                BridaVio.Log("upgrade tapped, time = " + m_UpgradeTapTime);
+                Debug.Log("upgrade tapped, time = " + m_UpgradeTapTime);
 
                 PlayerData.Instance.m_LastUpgradePlayerTime = Time.time;
                 PlayerData.Instance.m_ServerUpgradingPlayer = true;

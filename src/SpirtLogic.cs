@@ -119,7 +119,7 @@ public class SpirtLogic
 
     private void _OnSysncHPCallback(JsonData data)
     {
-        BridaVio.Log("syncSpirtHP Succ");
+        Debug.Log("syncSpirtHP Succ");
     }
 
     public void WakeUp(UnitInfo unitInfo)
@@ -138,7 +138,7 @@ public class SpirtLogic
             {
                 if (paras["result"].ToString().Equals("0"))
                 {
-                    BridaVio.Log(paras["result"].ToString());
+                    Debug.Log(paras["result"].ToString());
                     unitInfo.m_SpirtValue = unitInfo.m_HP;
                     unitInfo.m_NeedRecoveFull = false;
                     // The wake is handed on as the sleep is, so the hero's own skill buffs apply again

@@ -203,52 +203,52 @@ public class ZiplinController : MonoBehaviour
             // Coin rewards scale with the current level's monster coins: table value times that
             // amount.
             totalValue = (ulong)randomValue * topValue;
-            BridaVio.Log("eventType " + eventType + ", drop gold 1 ");
+            Debug.Log("eventType " + eventType + ", drop gold 1 ");
             SingletonMonoBehaviour<PlayerData>.Instance.AddCoins(totalValue);
         }
         else if (eventType == 2)
         {
             totalValue = (ulong)SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)eventType).m_Value;
             SingletonMonoBehaviour<PlayerData>.Instance.AddResource(GlobalDefine.eResourceType.Diamond, totalValue, GlobalDefine.UmengStatistics.UmengInAirshipDrop);
-            BridaVio.Log("eventType " + eventType + ", drop diamond 1 ");
+            Debug.Log("eventType " + eventType + ", drop diamond 1 ");
         }
         else if (eventType == 3)
         {
             randomValue = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)eventType).m_Value;
             topValue = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<LevelTable>(SingletonMonoBehaviour<PlayerData>.Instance.currentLevelID).m_MonsterCoins;
             totalValue = (ulong)randomValue * topValue;
-            BridaVio.Log("eventType " + eventType + ", drop gold 2 ");
+            Debug.Log("eventType " + eventType + ", drop gold 2 ");
             SingletonMonoBehaviour<PlayerData>.Instance.AddCoins(totalValue);
         }
         else if (eventType == 4)
         {
             totalValue = (ulong)SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)eventType).m_Value;
             SingletonMonoBehaviour<PlayerData>.Instance.AddResource(GlobalDefine.eResourceType.Diamond, totalValue, GlobalDefine.UmengStatistics.UmengInAirshipDrop);
-            BridaVio.Log("eventType " + eventType + ", drop diamond 2");
+            Debug.Log("eventType " + eventType + ", drop diamond 2");
         }
         else if (eventType == 5)
         {
             randomValue = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)eventType).m_Value;
             topValue = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<LevelTable>(SingletonMonoBehaviour<PlayerData>.Instance.currentLevelID).m_MonsterCoins;
             totalValue = (ulong)randomValue * topValue;
-            BridaVio.Log("eventType " + eventType + ", drop gold 3");
+            Debug.Log("eventType " + eventType + ", drop gold 3");
             SingletonMonoBehaviour<PlayerData>.Instance.AddCoins(totalValue);
         }
         else if (eventType == 6)
         {
             totalValue = (ulong)SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)eventType).m_Value;
             SingletonMonoBehaviour<PlayerData>.Instance.AddResource(GlobalDefine.eResourceType.Diamond, totalValue, GlobalDefine.UmengStatistics.UmengInAirshipDrop);
-            BridaVio.Log("eventType " + eventType + ", drop diamond 3");
+            Debug.Log("eventType " + eventType + ", drop diamond 3");
         }
         else
         {
-            BridaVio.Log("Warning: No ziplin event found!");
+            Debug.Log("Warning: No ziplin event found!");
         }
         
         // The server is told the chosen event and amount, while the reward has already been added
         // locally; the reply is only logged.
         LitJson.JsonData jdL = ServerManager.Hash(new object[] { "reward_type", eventType, "add_value", totalValue });
-        BridaVio.Log(jdL.ToJson());
+        Debug.Log(jdL.ToJson());
 
         SingletonMonoBehaviour<ServerManager>.Instance.Post("/reward/random_reward/", _ValidateEvent, jdL, true);
 
@@ -283,7 +283,7 @@ public class ZiplinController : MonoBehaviour
         {
             if (!data["result"].ToString().Equals("0"))
             {
-                BridaVio.Log("result = " + data["result"]);
+                Debug.Log("result = " + data["result"]);
             }
         }
     }
