@@ -38,7 +38,7 @@ public class MailContent : MonoBehaviour {
 	void Start () {
 		
 		UIEventListener.Get (mDeleteButtonGO) .onClick = OnDeleteBtn;
-		UIEventListener.Get (mReplyButtonGO) .onClick = OnReplayBtn;
+		UIEventListener.Get (mReplyButtonGO) .onClick = OnReplyBtn;
 		UIEventListener.Get (mAcceptButtonGO) .onClick = OnAcceptBtn;
 		UIEventListener.Get (mCancelButtonGO) .onClick = OnCancelBtn;
 		EquipLogic = SingletonMonoBehaviour<PlayerData>.Instance.m_EquipmentLogic;
@@ -54,28 +54,28 @@ public class MailContent : MonoBehaviour {
 			// are added.
 			for(int i = 0; i < mIconList.Count; ++i)
 			{
-				(mIconList[i].gameObject).SetActive(false);
+				mIconList[i].gameObject.SetActive(false);
 			}
 			mTotalItemCount = 0;
 			
 			// The indexer throws if mID is not in the list; onOpenMail checks the key before this
 			// runs.
-			MailInfo id = GamePlayUI.Instance.mMailManager.mMailList[mID];
+			MailInfo mail = GamePlayUI.Instance.mMailManager.mMailList[mID];
 			
-			if(null != id)
+			if(null != mail)
 			{
-				int iiInGifts = 0;
-				foreach (KeyValuePair<int, int> kvp in id.mGoodsDictionary)
+				int iconIndex = 0;
+				foreach (KeyValuePair<int, int> kvp in mail.mGoodsDictionary)
 				{
 					MailContentIcon mi = null;
-					if(iiInGifts < mIconList.Count)
+					if(iconIndex < mIconList.Count)
 					{
-						mi = mIconList[iiInGifts];
+						mi = mIconList[iconIndex];
 						mi.gameObject.SetActive(true);
 					}
 					else
 					{
-						GameObject giftItemGo = (GameObject)NGUITools.AddChild(
+						GameObject giftItemGo = NGUITools.AddChild(
 							mIconRoot.gameObject,
 							(GameObject)Resources.Load(mIconPrefabName));
 						mi = giftItemGo.GetComponent<MailContentIcon>();
@@ -108,15 +108,15 @@ public class MailContent : MonoBehaviour {
 					}
 					if(99 <= kvp.Key)
 					{
-						int iForItemPileStyle = kvp.Key - 99;
-						iconName = id.mItemIds[iForItemPileStyle].ToString();
+						int itemIndex = kvp.Key - 99;
+						iconName = mail.mItemIds[itemIndex].ToString();
 						// Equipment icons move 10 units down after 0.03 s, which is after the grid
 						// below has placed them.
 						StartCoroutine(move(mi.gameObject.transform));
 						ifItemInGifts = true;
 						mi.mCountLabel.text = string.Empty;
 						// The frame follows the item quality, so quality 3 gives "title_13_03".
-						mi.mIconItemFrame.spriteName = "title_13_0" + id.mItemQualitys[iForItemPileStyle].ToString();
+						mi.mIconItemFrame.spriteName = "title_13_0" + mail.mItemQualitys[itemIndex].ToString();
 						// Counts the equipment pieces that will need a free backpack slot on
 						// accept.
 						mTotalItemCount += 1;
@@ -125,14 +125,14 @@ public class MailContent : MonoBehaviour {
 					// on reused icons.
 					if (ifItemInGifts == false)
 					{
-						mi.mCountLabel.text = GameTools.FormatNum(kvp.Value).ToString();
+						mi.mCountLabel.text = GameTools.FormatNum(kvp.Value);
 						mi.mIconItemFrame.spriteName = string.Empty;
 					}
 
 					mi.mIconSprite.spriteName = iconName;
 					mi.mIconSprite.MakePixelPerfect();
 					
-					++iiInGifts;
+					++iconIndex;
 				}
 			}
 			
@@ -154,7 +154,7 @@ public class MailContent : MonoBehaviour {
 	{
 	}
 	
-	public void OnReplayBtn(GameObject go)
+	public void OnReplyBtn(GameObject go)
 	{
 		NGUITools.Destroy(gameObject);
 	}
@@ -238,7 +238,7 @@ public class MailContent : MonoBehaviour {
 				}
 				else if (item == 99)
 				{
-					EquipInfo info = EquipLogic.DropEquip(false, (int)jdd["level"],(int)jdd["id"],(int)jdd["quality"],(int)jdd["cost"]);
+					EquipLogic.DropEquip(false, (int)jdd["level"],(int)jdd["id"],(int)jdd["quality"],(int)jdd["cost"]);
 				}
 			}
 		}

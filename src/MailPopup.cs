@@ -50,11 +50,9 @@ public class MailPopup : MonoBehaviour {
 				}
 			}
 			
-			int index = 1;
-			
 			foreach(KeyValuePair<int,MailInfo> kvp in GamePlayUI.Instance.mMailManager.mMailList)
 			{
-				GameObject mailItemGO = (GameObject)NGUITools.AddChild(mMailListRoot.gameObject, (GameObject)Resources.Load(mMailItemPrefabName));
+				GameObject mailItemGO = NGUITools.AddChild(mMailListRoot.gameObject, (GameObject)Resources.Load(mMailItemPrefabName));
 				
 				MailItem mi = mailItemGO.GetComponent<MailItem>();
 				if(null != mi)
@@ -66,8 +64,6 @@ public class MailPopup : MonoBehaviour {
 					mi.mTitleLabel.text = kvp.Value.mTitle;
 					
 					UIEventListener.Get (mailItemGO) .onClick = onOpenMail;
-					
-					index++;
 				}
 			}
 			
@@ -96,22 +92,22 @@ public class MailPopup : MonoBehaviour {
 		}
 		
 		// Each open adds a new content view, destroyed on accept, reply or cancel.
-		GameObject mailContentGO = (GameObject)NGUITools.AddChild(mMailContentRoot.gameObject,  (GameObject)Resources.Load(mMailContentPrefabName));
+		GameObject mailContentGO = NGUITools.AddChild(mMailContentRoot.gameObject,  (GameObject)Resources.Load(mMailContentPrefabName));
 		
 		if(null != mailContentGO)
 		{
 			MailContent mc = mailContentGO.GetComponent<MailContent>();
 			
-			MailInfo id =  GamePlayUI.Instance.mMailManager.mMailList[mi.mID];
+			MailInfo mail =  GamePlayUI.Instance.mMailManager.mMailList[mi.mID];
 			
-			if(null != mc && null != id)
+			if(null != mc && null != mail)
 			{
 				// mID must be set before CreateIcons, which reads the mail by that key.
 				mc.mID = mi.mID;
 				
-				mc.mTitleLabel.text = id.mTitle;
+				mc.mTitleLabel.text = mail.mTitle;
 				
-				mc.mContentLabel.text = id.mContent;
+				mc.mContentLabel.text = mail.mContent;
 				
 				mc.CreateIcons();
 			}
