@@ -86,7 +86,7 @@ public class FactionWarPanel : MonoBehaviour {
 		ConfManager.Instance.PlayTapButtonSound(0);
 		
 		GameObject popupWindow = GamePlayUI.Instance.showPopup ("FactionWarPopup", null);
-		fwpScript = popupWindow.GetComponent ("FactionWarPopup") as FactionWarPopup;
+		fwpScript = popupWindow.GetComponent<FactionWarPopup>();
 		// The popup opens on the boss chosen by setupPanel for the active window, or the one last
 		// tapped in onCheckWarDetail.
 		fwpScript.m_boss_id = m_chanllengingBossId;
@@ -104,7 +104,7 @@ public class FactionWarPanel : MonoBehaviour {
 		ConfManager.Instance.PlayTapButtonSound (0);
 		
 		GameObject popupWindow = GamePlayUI.Instance.showPopup ("FactionWarPopup", null);
-		fwpScript = popupWindow.GetComponent ("FactionWarPopup") as FactionWarPopup;
+		fwpScript = popupWindow.GetComponent<FactionWarPopup>();
 		fwpScript.m_boss_id = m_chanllengingBossId;
 	}
 	
@@ -120,7 +120,7 @@ public class FactionWarPanel : MonoBehaviour {
 	public void RefreshData() {
 		
 		// Runs after the server answers; a null response leaves every field and label as it was.
-		ServerManager.NetResponseDelegate onPlayerLogin = (LitJson.JsonData paras) => {
+		ServerManager.NetResponseDelegate onBossList = (LitJson.JsonData paras) => {
 			if (paras != null) 
 			{
 				LitJson.JsonData form = paras["data"];
@@ -144,7 +144,7 @@ public class FactionWarPanel : MonoBehaviour {
 				m_Boss1EndTime =  GameTools.GetTimeStamp (GameTools.Parse2DateTime (boss1["endtime"].ToString ()));
 				// boss_status 1 means alive; any other value is treated as dead and shows the
 				// result instead of a countdown.
-				m_ifBoss1Alive = (int.Parse (boss1["boss_status"].ToString ()) == 1) ? true : false;
+				m_ifBoss1Alive = int.Parse (boss1["boss_status"].ToString ()) == 1;
 				m_Boss1CurHP = ulong.Parse (boss1["boss_hp"].ToString ());
 				m_Boss1MaxHP = ulong.Parse (boss1["boss_maxhp"].ToString ());
 				
@@ -158,7 +158,7 @@ public class FactionWarPanel : MonoBehaviour {
 				m_BossName2.text = boss2["boss_name"].ToString();
 				m_Boss2StartTime = GameTools.GetTimeStamp (GameTools.Parse2DateTime (boss2["begintime"].ToString ()));
 				m_Boss2EndTime =  GameTools.GetTimeStamp (GameTools.Parse2DateTime (boss2["endtime"].ToString ()));
-				m_ifBoss2Alive = (int.Parse (boss2["boss_status"].ToString ()) == 1) ? true : false;
+				m_ifBoss2Alive = int.Parse (boss2["boss_status"].ToString ()) == 1;
 				m_Boss2CurHP = ulong.Parse (boss2["boss_hp"].ToString ());
 				m_Boss2MaxHP = ulong.Parse (boss2["boss_maxhp"].ToString ());
 				
@@ -169,7 +169,7 @@ public class FactionWarPanel : MonoBehaviour {
 				m_BossName3.text = boss3["boss_name"].ToString();				
 				m_Boss3StartTime = GameTools.GetTimeStamp (GameTools.Parse2DateTime (boss3["begintime"].ToString ()));
 				m_Boss3EndTime =  GameTools.GetTimeStamp (GameTools.Parse2DateTime (boss3["endtime"].ToString ()));
-				m_ifBoss3Alive = (int.Parse (boss3["boss_status"].ToString ()) == 1) ? true : false;
+				m_ifBoss3Alive = int.Parse (boss3["boss_status"].ToString ()) == 1;
 				m_Boss3CurHP = ulong.Parse (boss3["boss_hp"].ToString ());
 				m_Boss3MaxHP = ulong.Parse (boss3["boss_maxhp"].ToString ());
 				
@@ -182,7 +182,7 @@ public class FactionWarPanel : MonoBehaviour {
 			}		
 		};
 		// The trailing true is passed through to ServerManager.Get; its meaning lives there.
-		SingletonMonoBehaviour<ServerManager>.Instance.Get ("/campsboss/list/", onPlayerLogin, null, true);
+		SingletonMonoBehaviour<ServerManager>.Instance.Get ("/campsboss/list/", onBossList, null, true);
 	}
 	
 	/// <summary>
@@ -195,8 +195,8 @@ public class FactionWarPanel : MonoBehaviour {
 		// Countdowns for bosses 2 and 3 are measured from m_StandardDate (the server_time_init
 		// value), whereas the live countdown below uses m_StandardDateNSec; these labels are
 		// filled once per setupPanel call and do not tick.
-		string cd1 = GameTools.Format2TimeStr((int)(m_Boss2StartTime - PlayerData.Instance.m_StandardDate)).ToString();
-		string cd2 = GameTools.Format2TimeStr((int)(m_Boss3StartTime - PlayerData.Instance.m_StandardDate)).ToString();
+		string cd1 = GameTools.Format2TimeStr((int)(m_Boss2StartTime - PlayerData.Instance.m_StandardDate));
+		string cd2 = GameTools.Format2TimeStr((int)(m_Boss3StartTime - PlayerData.Instance.m_StandardDate));
 		
 		curCDLabel = null;
 		// Joining is allowed only inside a boss window with no winner yet; every other branch
@@ -219,7 +219,7 @@ public class FactionWarPanel : MonoBehaviour {
 			
 			// If the boss dies early the window stays open, so the target is still set, but
 			// joining depends only on boss_kill_camps.
-			canJoinWar = (m_boss1State == 0) ? true : false;
+			canJoinWar = m_boss1State == 0;
 			
 			m_chanllengingBossId = m_boss1Id;
 			
@@ -249,7 +249,7 @@ public class FactionWarPanel : MonoBehaviour {
 		}
 		else if (curSeverTime >= m_Boss2StartTime && curSeverTime < m_Boss2EndTime) {
 			
-			canJoinWar = (m_boss2State == 0) ? true : false;
+			canJoinWar = m_boss2State == 0;
 			
 			m_chanllengingBossId = m_boss2Id;
 			
@@ -278,7 +278,7 @@ public class FactionWarPanel : MonoBehaviour {
 		}
 		else if (curSeverTime >= m_Boss3StartTime && curSeverTime < m_Boss3EndTime) {
 			
-			canJoinWar = (m_boss3State == 0) ? true : false;
+			canJoinWar = m_boss3State == 0;
 			
 			m_chanllengingBossId = m_boss3Id;			
 			

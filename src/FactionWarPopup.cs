@@ -84,7 +84,7 @@ public class FactionWarPopup : MonoBehaviour {
         UIEventListener.Get(m_BtnClose).onClick = onClose;
         UIEventListener.Get(m_BtnAttack).onClick = onAttack;
         UIEventListener.Get(m_BtnSkill).onClick = onUsingSkill;
-        refreshData();;
+        refreshData();
         GamePlayUI.Instance.closeChatShow();
     }
 
@@ -167,7 +167,7 @@ public class FactionWarPopup : MonoBehaviour {
             if(personalInfo.Count > 0) {
                 // Each skill level adds 10% damage. The cost text shows level * 10 (level 3 shows
                 // "+30%" and "30").
-                m_skillMulTimes.text = "所有dps + " + (int)(dmgMultipleTimes * 10) + "%";
+                m_skillMulTimes.text = "所有dps + " + dmgMultipleTimes * 10 + "%";
                 m_SkillCostDiamonds.text = "" + (dmgMultipleTimes * 10);
                 m_SkillLevel.text = "Level " + dmgMultipleTimes;
 
@@ -187,7 +187,7 @@ public class FactionWarPopup : MonoBehaviour {
 					m_PlayerStatusFrame.color = colorRed;
                 }
             } else {
-                m_skillMulTimes.text = "所有dps + " + (int)(dmgMultipleTimes * 10) + "%";
+                m_skillMulTimes.text = "所有dps + " + dmgMultipleTimes * 10 + "%";
                 m_SkillCostDiamonds.text = "" + (dmgMultipleTimes * 10);
                 m_SkillLevel.text = "Level " + dmgMultipleTimes;
                 m_AttackTimes.text = "战斗次数： " + "(无)";
@@ -332,8 +332,8 @@ public class FactionWarPopup : MonoBehaviour {
 			// Both values are timestamps on the same scale as m_StandardDateNSec. The countdown
 			// shows only once the fight has strictly begun and has not passed its end.
 			long leftTime = challengeOverTime - SingletonMonoBehaviour<PlayerData>.Instance.m_StandardDateNSec;
-			long leaftTimeOther = SingletonMonoBehaviour<PlayerData>.Instance.m_StandardDateNSec - challengBeginTime;
-			if( leftTime >= 0 && leaftTimeOther > 0)
+			long timeSinceBegin = SingletonMonoBehaviour<PlayerData>.Instance.m_StandardDateNSec - challengBeginTime;
+			if( leftTime >= 0 && timeSinceBegin > 0)
 			{
 				string leftTimeStr = GameTools.Format2TimeStr( (int)leftTime );
 				m_BossTimeCD.text = leftTimeStr;
@@ -450,7 +450,7 @@ public class FactionWarPopup : MonoBehaviour {
         SingletonMonoBehaviour<PlayerData>.Instance.mFactionWarSkillLevel = dmgMultipleTimes;
         
         
-        m_skillMulTimes.text = "所有dps + " + (int)(dmgMultipleTimes * 10) + "%";
+        m_skillMulTimes.text = "所有dps + " + dmgMultipleTimes * 10 + "%";
         m_SkillCostDiamonds.text = "" + (dmgMultipleTimes * 10);
         m_SkillLevel.text = "Level " + dmgMultipleTimes;
         

@@ -82,7 +82,7 @@ public class MenuController : MonoBehaviour {
 	}
 
 	private void checkPvpAllowance() {
-		bool display = ((PlayerData.Instance.m_PVPLogic.isPvpOpen ? false : true));
+		bool display = !PlayerData.Instance.m_PVPLogic.isPvpOpen;
 		pvpBtnGrayCover.SetActive(display);
 	}
 
@@ -95,8 +95,8 @@ public class MenuController : MonoBehaviour {
 			return;
 		// Positive while the next free draw is still in the future; zero or negative means a free
 		// draw is available now.
-		double timeSinceLastFreeDraw = PlayerData.Instance.m_NextFreeDrawDatetime.Subtract(  ServerManager.Instance.now).TotalSeconds;  
-		if( timeSinceLastFreeDraw <=0 ){
+		double timeToNextFreeDraw = PlayerData.Instance.m_NextFreeDrawDatetime.Subtract(  ServerManager.Instance.now).TotalSeconds;  
+		if( timeToNextFreeDraw <=0 ){
 			FreeLotterySign.SetActive(true);
 			NewStuffSign.SetActive(true);
 		}else{
@@ -110,23 +110,23 @@ public class MenuController : MonoBehaviour {
 
 	/// <summary>
 	/// Finds the first unclaimed login-gift day (status 0) and lights the badge only if that day
-	/// has been reached by m_LoginDays. If all seven are claimed, i1 stays 0 and day 0 is claimed,
+	/// has been reached by m_LoginDays. If all seven are claimed, firstUnclaimedDay stays 0 and day 0 is claimed,
 	/// so the badge stays off. Assumes m_LoginGiftStatuList holds at least seven entries.
 	/// </summary>
 	public void CheckNewEvent(){
-		int i1 = 0;
+		int firstUnclaimedDay = 0;
 		int i = 0;
 		for(int a = 0;a < 7; a += 1){
 			if(PlayerData.Instance.m_LoginGiftStatuList[a] == 0){
-				i1 = a;
+				firstUnclaimedDay = a;
 				break;
 			}else{
-				i1 = 0;
+				firstUnclaimedDay = 0;
 			}
 		}
 		for (int a=0; a<7; a+=1){
 			i = a;
-			if ((PlayerData.Instance.m_LoginDays-1 < i) || (PlayerData.Instance.m_LoginGiftStatuList[i] == 1) || (i1 != i)) 
+			if ((PlayerData.Instance.m_LoginDays-1 < i) || (PlayerData.Instance.m_LoginGiftStatuList[i] == 1) || (firstUnclaimedDay != i)) 
 			{
 				NewEventSign.SetActive(false);
 			} 
