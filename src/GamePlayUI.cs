@@ -682,8 +682,7 @@ public class GamePlayUI : MonoBehaviour {
 			if (SingletonMonoBehaviour<PlayerData>.Instance.ownCoins < showCoins) {
 				showCoins = SingletonMonoBehaviour<PlayerData>.Instance.ownCoins;
 			} else {
-				var addr = (ulong)GameMathf.Lerp(showCoins, SingletonMonoBehaviour<PlayerData>.Instance.ownCoins, tprogress);
-				showCoins = addr;
+				showCoins = (ulong)GameMathf.Lerp(showCoins, SingletonMonoBehaviour<PlayerData>.Instance.ownCoins, tprogress);
 			}
 			coinsLabel.text = GameTools.FormatNum(showCoins);
 			allCoinsLabel.text = GameTools.FormatNum(showCoins);
@@ -842,9 +841,7 @@ public class GamePlayUI : MonoBehaviour {
 				;
 			}else if(firstIn[i]){
 				UISprite sp = menuButtons[i].GetComponent<UISprite>();
-				float al = 0;
-				al = sp.alpha;
-				if(al >= 1f){
+				if(sp.alpha >= 1f){
 					TweenAlpha alpha_o = menuButtons[i].GetComponent<TweenAlpha>();
 					alpha_o.enabled = true;
 					alpha_o.ResetToBeginning();
@@ -1094,7 +1091,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 		// Runs the checks below once every 113 frames: the counter skips 112 frames, then runs and
 		// reloads.
-		checkInterval = 90 + 20 + 2;
+		checkInterval = 112;
 		PackFullWarningCheck();
 		tutorialCheck();
 		FoldBottomUI();
@@ -1151,7 +1148,7 @@ public class GamePlayUI : MonoBehaviour {
 		// becomes "Tutor3Finished".
 		if (-1 < curTutorNo && 7 > curTutorNo) {
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[curTutorNo] = true;
-			serverCommunitcation("Tutor" + (curTutorNo + 1) + "Finished");
+			reportTutorFinished("Tutor" + (curTutorNo + 1) + "Finished");
 		}
 		curTutorNo = -1;
 	}
@@ -1169,7 +1166,7 @@ public class GamePlayUI : MonoBehaviour {
 			//第一步，第一次进入游戏
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
-					serverCommunitcation("Tutor1Finished");
+					reportTutorFinished("Tutor1Finished");
 					FirstTouchTutor.SetActive(true);
 					closeAllPopup();
 					curTutorNo = 0;
@@ -1181,7 +1178,7 @@ public class GamePlayUI : MonoBehaviour {
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
 					if (SingletonMonoBehaviour<PlayerData>.Instance.ownCoins >= 6) {
-						serverCommunitcation("Tutor2Finished");
+						reportTutorFinished("Tutor2Finished");
 						First6Gold1.SetActive(true);
 						DraggingArea1.SetActive(false);
 						closeAllPopup();
@@ -1296,7 +1293,7 @@ public class GamePlayUI : MonoBehaviour {
 			First6Gold2.SetActive(false);
 			DraggingArea1.SetActive(true);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[1] = true;
-			serverCommunitcation("Tutor2Finished");
+			reportTutorFinished("Tutor2Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1332,7 +1329,7 @@ public class GamePlayUI : MonoBehaviour {
 		First60Gold8.SetActive(false);
 		DraggingArea2.SetActive(true);
 		SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[2] = true;
-		serverCommunitcation("Tutor3Finished");
+		reportTutorFinished("Tutor3Finished");
 		curTutorNo = -1;
 		TutorClsBtn.SetActive(false);
 	}
@@ -1360,7 +1357,7 @@ public class GamePlayUI : MonoBehaviour {
 		} else if (step == 3 && First800Gold4.activeSelf) {
 			First800Gold4.SetActive(false);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[3] = true;
-			serverCommunitcation("Tutor4Finished");
+			reportTutorFinished("Tutor4Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1395,7 +1392,7 @@ public class GamePlayUI : MonoBehaviour {
 		} else if (step == 7 && FirstItem8.activeSelf) {
 			FirstItem8.SetActive(false);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[4] = true;
-			serverCommunitcation("Tutor5Finished");
+			reportTutorFinished("Tutor5Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1447,7 +1444,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 		FirstPVP.SetActive(false);
 		SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[5] = true;
-		serverCommunitcation("Tutor6Finished");
+		reportTutorFinished("Tutor6Finished");
 		curTutorNo = -1;
 		TutorClsBtn.SetActive(false);
 	}
@@ -1469,7 +1466,7 @@ public class GamePlayUI : MonoBehaviour {
 		} else if (step == 2 && FirstPrestige3.activeSelf) {
 			FirstPrestige3.SetActive(false);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[6] = true;
-			serverCommunitcation("Tutor7Finished");
+			reportTutorFinished("Tutor7Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1503,8 +1500,7 @@ public class GamePlayUI : MonoBehaviour {
 	/// The tutorial counts as not prestiged while skill 7 is still at level 0.
 	/// </summary>
 	private bool ifNotPrestiged() {
-		bool ret = SingletonMonoBehaviour<PlayerData>.Instance.m_SkillLogic.GetSkillInfoByID(7).m_Level == 0 ? true : false;
-		return ret;
+		return SingletonMonoBehaviour<PlayerData>.Instance.m_SkillLogic.GetSkillInfoByID(7).m_Level == 0;
 	}
 
 	private void showSceneLootList() {
@@ -1541,9 +1537,9 @@ public class GamePlayUI : MonoBehaviour {
 		}
 	}
 
-	private void serverCommunitcation(string str) {
+	private void reportTutorFinished(string step) {
 		JsonData jsonObj = ServerManager.Hash(
-			"step", str
+			"step", step
 			);
 		ZMDebug.Log(jsonObj.ToJson());
 		SingletonMonoBehaviour<ServerManager>.Instance.Post("/tutorial/finished/", validateTutor, jsonObj);
