@@ -306,7 +306,7 @@ public class EquipmentPanel : MonoBehaviour {
 			// five label pairs.
 			for (int i = 0 ; i < 5 ; i ++) {
 					buffLabel[i].text = eInfo.m_BaseBuffList[i].m_Description;
-					float tempValue = (eInfo.m_UpgradedBuffList[i].m_Value);
+					float tempValue = eInfo.m_UpgradedBuffList[i].m_Value;
 					if (eInfo.m_BaseBuffList[i].m_BuffType == GlobalDefine.eBuffType.SkillCDRate
 					    || eInfo.m_BaseBuffList[i].m_BuffType == GlobalDefine.eBuffType.DmgReduceRate
 					    || eInfo.m_BaseBuffList[i].m_BuffType == GlobalDefine.eBuffType.LevelUpCostDownRate) {
@@ -358,9 +358,7 @@ public class EquipmentPanel : MonoBehaviour {
 
 		bool checkGambleCost () {
 				ulong gamblePrice = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<LevelTable>(SingletonMonoBehaviour<PlayerData>.Instance.currentLevelID).m_DrawEquipCost;
-				bool ifNoMoney = (gamblePrice > PlayerData.Instance.revialValue) ? true : false;
-
-				return ifNoMoney;
+				return gamblePrice > PlayerData.Instance.revialValue;
 		}
 
 		float getTotalBuffAddedValue (int type) {
@@ -438,11 +436,11 @@ public class EquipmentPanel : MonoBehaviour {
 
 		void refreshReplaceBtnText () {
 				int firstEmptyBackPackSlotNum = PlayerData.Instance.m_EquipmentLogic.GetFirstBackPackEmptySlot();
-				int weaponIDofSelectedBodyPartSlot = -1;
+				int bodyIDofSelectedSlot = -1;
 				// Slot numbers above 5 are backpack slots. For one of those, this records which
 				// body part the backpack item fits.
 				if (selectedSlotNum > 5 && equipIconList[selectedSlotNum].data != null) {
-						weaponIDofSelectedBodyPartSlot = equipIconList[selectedSlotNum].data.m_BodyID;
+						bodyIDofSelectedSlot = equipIconList[selectedSlotNum].data.m_BodyID;
 				}
 				if (currentItemInfo == null) {
 						ReplaceBtnGrayCover.SetActive(true);
@@ -454,7 +452,7 @@ public class EquipmentPanel : MonoBehaviour {
 						}
 				} else if (selectedSlotNum > 5 && currentItemInfo != null && currentItemInfo != equipIconList[selectedSlotNum].data) {
 						ReplaceBtnLabel.text = "替 换";
-						if (weaponIDofSelectedBodyPartSlot == currentItemInfo.m_BodyID) {
+						if (bodyIDofSelectedSlot == currentItemInfo.m_BodyID) {
 								ReplaceBtnGrayCover.SetActive(false);
 						} else {
 								ReplaceBtnGrayCover.SetActive(true);
@@ -466,7 +464,7 @@ public class EquipmentPanel : MonoBehaviour {
 						// something on that body part.
 						for (int i = 0 ; i < PlayerData.Instance.m_EquipmentLogic.m_EquipmentList.Count ; i ++)
 						{
-							if (PlayerData.Instance.m_EquipmentLogic.m_EquipmentList[i].m_BodyID == weaponIDofSelectedBodyPartSlot) {
+							if (PlayerData.Instance.m_EquipmentLogic.m_EquipmentList[i].m_BodyID == bodyIDofSelectedSlot) {
 								ReplaceBtnLabel.text = "替 换";
 							}
 						}

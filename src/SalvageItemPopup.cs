@@ -44,7 +44,7 @@ public class SalvageItemPopup : SuperPopupViewer {
 		epScript = GamePlayUI.Instance.epScript;
 		
 		DiamondCount.text = string.Empty + PlayerData.Instance.m_Gems;							// 显示钻石
-		ifItemFromBackPack = epScript.currentEquip.SlotNum > 5? true: false ;		// 判断是否来自背包
+		ifItemFromBackPack = epScript.currentEquip.SlotNum > 5;		// 判断是否来自背包
 		
 		
 		if (null != eInfo) 
@@ -119,12 +119,12 @@ public class SalvageItemPopup : SuperPopupViewer {
         // 服务器 
 
 
-        int rial = 1;
+        int useGem = 1;
 		PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.Diamond, (ulong)diamondCost, GlobalDefine.UmengStatistics.UmengOutItemSalvage);
-		rial = diamondCost;
+		useGem = diamondCost;
 
 		ZMDebug.Log("PlayerData.Instance.m_Gems = " + PlayerData.Instance.m_Gems);
-        logic.RequestServerSellItem(eInfo, rial);
+        logic.RequestServerSellItem(eInfo, useGem);
 		
 		
 		epScript.ResetRevial(fullRevial);
@@ -160,8 +160,8 @@ public class SalvageItemPopup : SuperPopupViewer {
 			return;
 		}
 		
-		int rial = 0;
-		logic.RequestServerSellItem(eInfo, rial);
+		int useGem = 0;
+		logic.RequestServerSellItem(eInfo, useGem);
 
 		
 		epScript.ResetRevial(partialRevial);
@@ -216,12 +216,12 @@ public class SalvageItemPopup : SuperPopupViewer {
         ulong rial = (ulong)logic.GetItemSalvagingRevial(eInfo, type);
         if (type == 0)
         {
-            partialRevial = (ulong)rial;
+            partialRevial = rial;
             ret = "分解" + eInfo.m_Name + "可获得\n" + rial + "重生币。";
         }
         else
         {
-            fullRevial = (ulong)rial;
+            fullRevial = rial;
             ret = "分解" + eInfo.m_Name + "可获得\n" + rial + "重生币。";
         }
         return ret;
