@@ -378,7 +378,7 @@ public class PVPPanel : SuperPopupViewer
     {
         if (null != m_GetPVPMedalGO)
         {
-            m_GetPVPMedalGO.GetComponent<UIButton>().isEnabled = (Time.time - GamePlayUI.Instance.lastClickPVPMedalTime >= 600) ? true : false;
+            m_GetPVPMedalGO.GetComponent<UIButton>().isEnabled = Time.time - GamePlayUI.Instance.lastClickPVPMedalTime >= 600;
         }
         bool can = false;
         bonusTimeslabel.text = GamePlayUI.Instance.m_GetRewardCD.CompareTo(SingletonMonoBehaviour<ServerManager>.Instance.now) >= 0 ? GameTools.Format2TimeStr(GamePlayUI.Instance.m_GetRewardCD.Subtract(SingletonMonoBehaviour<ServerManager>.Instance.now)) : string.Empty;

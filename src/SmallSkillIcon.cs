@@ -28,7 +28,7 @@ public class SmallSkillIcon : MonoBehaviour {
 			{
 					IconSprite.spriteName = data.m_Icon;
 				unlockLvlabel.text = string.Format("Lv {0}", data.m_UnlockLevel);
-					maskTrans.SetActive(uInfolevel >= data.m_UnlockLevel ? false : true);
+					maskTrans.SetActive(uInfolevel < data.m_UnlockLevel);
 			}
 			else
 			{

@@ -51,15 +51,15 @@ public class SoldierItem : MonoBehaviour {
     void Start () {
 		StatusSigns.m_WarningGO = GamePlayUI.Instance.CompanionFullWarning;
 
-        UIEventListener.Get((levelUpBtn1).gameObject).onClick  = levelUpHandler;
-        UIEventListener.Get((levelUpBtn10).gameObject).onClick = levelUpHandler;
-        StatusSigns.onStaus = onStautshandler;
+        UIEventListener.Get(levelUpBtn1.gameObject).onClick  = levelUpHandler;
+        UIEventListener.Get(levelUpBtn10.gameObject).onClick = levelUpHandler;
+        StatusSigns.onStaus = onStatusHandler;
         UIEventListener.Get(this.gameObject).onClick = onShowHeroDetail;
         levelUpBtn1.gameObject.SetActive(true);
         levelUpBtn10.gameObject.SetActive(false);
 	}
 
-	void onStautshandler(int nowSta){
+	void onStatusHandler(int nowSta){
         GamePlayUI.Instance.RegisterLastTap();
 		// unInfo is dereferenced here before the null check on the next line, so this handler
 		// needs a hero already set.
@@ -82,9 +82,9 @@ public class SoldierItem : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// ff is true when the list is being switched by filter; then the ×10 button stays hidden.
+	/// isSwitch is true when the list is being switched by filter; then the ×10 button stays hidden.
 	/// </summary>
-	public void setData(UnitInfo ifo, bool ff = false){
+	public void setData(UnitInfo ifo, bool isSwitch = false){
 		if(ifo == null){
 			return;
 		}
@@ -109,7 +109,7 @@ public class SoldierItem : MonoBehaviour {
 		restypeSp.gameObject.SetActive(true);
 		var dpsIncreament = PlayerData.Instance.GetUnitorAtkIncreament(unInfo.m_Level + 1, unInfo.m_TypeID == 50000);
 		// The next-level gain is passed through the same doubling rule used for shown DPS.
-		dpsIncreament = (ulong)Calculator.CalculateDoubleDPS(dpsIncreament, unInfo.m_TypeID);; 
+		dpsIncreament = (ulong)Calculator.CalculateDoubleDPS(dpsIncreament, unInfo.m_TypeID); 
 		if( unInfo.m_Level >=2999 ){
 			nextDpsLabel.text = "--";
 			buttonLabel.text = "满  级";
@@ -159,7 +159,7 @@ public class SoldierItem : MonoBehaviour {
             
 
             levelUpBtn1.isEnabled = true;
-            if (ff)
+            if (isSwitch)
             {
                 levelUpBtn10.gameObject.SetActive(false);
             }
@@ -188,7 +188,7 @@ public class SoldierItem : MonoBehaviour {
 			}
 		}
         // Run after StatusSigns.status is set so the sleep overlay matches the new status.
-        onStautshandler(StatusSigns.status);
+        onStatusHandler(StatusSigns.status);
         // A hero that must fully recover swaps the level-up button for the wake-up button until
         // energy reaches HP.
         if (unInfo.m_SpirtValue < unInfo.m_HP && unInfo.m_NeedRecoveFull)
@@ -231,7 +231,7 @@ public class SoldierItem : MonoBehaviour {
 				skillList[i].data = skillData;
 				// A skill counts as unlocked once the hero's level reaches the skill's unlock
 				// level.
-				skillUnlock[i] = unInfo.m_Level >= skillData.m_UnlockLevel ?true : false;
+				skillUnlock[i] = unInfo.m_Level >= skillData.m_UnlockLevel;
 			}else{
 				skillList[i].data = null;
 				skillUnlock[i] = false;
@@ -308,9 +308,9 @@ public class SoldierItem : MonoBehaviour {
     void levelUpHandler(GameObject button)
     {
         GamePlayUI.Instance.RegisterLastTap();
-        int statuc = PlayerData.Instance.CheckUnitorStatus(unInfo.m_TypeID);
+        int status = PlayerData.Instance.CheckUnitorStatus(unInfo.m_TypeID);
         // Level-up is refused for status 0 and -1; the ×10 button is hidden and its timer cleared.
-        if (statuc <= 0)
+        if (status <= 0)
         {
             levelUpBtn10.gameObject.SetActive(false);
             this.showLevelBtnTime = 0;
@@ -325,7 +325,7 @@ public class SoldierItem : MonoBehaviour {
         int oldLevel = unInfo.m_Level;
 		// unInfo is replaced both by the out parameter and again in the callback, which also
 		// refreshes the whole panel.
-		bool sucess = PlayerData.Instance.HeroLevelUp(unInfo.m_TypeID, out unInfo, value, delegate(UnitInfo uinfo)
+		bool success = PlayerData.Instance.HeroLevelUp(unInfo.m_TypeID, out unInfo, value, delegate(UnitInfo uinfo)
         {
             unInfo = uinfo;
             bool cancostlevelUp1 = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 1);
@@ -336,7 +336,7 @@ public class SoldierItem : MonoBehaviour {
             
         });
 		// Unlocking a hero also sends it to battle when a formation slot is free.
-		if(statuc == GlobalDefine.INT_ONE){
+		if(status == GlobalDefine.INT_ONE){
             bool enableaddbat = PlayerData.Instance.heroInBattleCount < SingletonMonoBehaviour<FightController>.Instance.formations.Length;
             if(enableaddbat){
 				PlayerData.Instance.SetHeroInBattle(unInfo.m_TypeID,true);
@@ -376,7 +376,7 @@ public class SoldierItem : MonoBehaviour {
 		if(oldLevel > 0){
 			disablebutton(button);
 		}
-        if (sucess)
+        if (success)
         {
             GameTools.PlayUIvfx(ConfManager.Instance.m_EffectCompanionUpgradeGO, this.AvatarTrans, 3f, new Vector3(0f, 0f, 0f));
             
