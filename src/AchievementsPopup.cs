@@ -24,7 +24,7 @@ public class AchievementPlate : MonoBehaviour
 	/// <summary>
 	/// Thresholds for the five levels, filled by Calculator.CheckCurrentAchievementProgress.
 	/// </summary>
-	public ulong[]						lvNums						=	new ulong[5];
+	public ulong[]						lvNums						=	new ulong[GlobalDefine.AchievementNum];
 	
 	private void Start () {
 		UIEventListener.Get (RewardBtn).onClick = onCollectReward;
@@ -32,10 +32,10 @@ public class AchievementPlate : MonoBehaviour
 	
 	public void Init()
 	{
-		AchievementTable			ms_table						=	SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<AchievementTable>((uint)Type);
+		AchievementTable			table						=	SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<AchievementTable>((uint)Type);
 		
-		Icon.spriteName												=	ms_table.m_Icon;
-		Name.text													=	ms_table.m_Name;
+		Icon.spriteName												=	table.m_Icon;
+		Name.text													=	table.m_Name;
 		
 		CurNumber													=	Calculator.DoStatistics(true, (GlobalDefine.Statistics)Type, 0);
 		
@@ -60,7 +60,7 @@ public class AchievementPlate : MonoBehaviour
 			+ GameTools.FormatNum(lvNums[aimLevel]);
 		
 		// This amount is what validateEvent adds once the server accepts the claim.
-		RewardDiamondNum											=	(ulong)ms_table.m_RewardInfoArray[aimLevel].m_Type;
+		RewardDiamondNum											=	(ulong)table.m_RewardInfoArray[aimLevel].m_Type;
 		DiamondNum.text												=	""+RewardDiamondNum;
 		
 		setBtns(reachedLevel);
@@ -133,7 +133,7 @@ public class AchievementPlate : MonoBehaviour
 		
 		// The reward button appears only when more levels are completed than reached. At five the
 		// whole row button hides and claims stop.
-		if(reachedLv < 5)
+		if(reachedLv < GlobalDefine.AchievementNum)
 		{
 			if(canGet > reachedLv)
 			{
@@ -141,7 +141,7 @@ public class AchievementPlate : MonoBehaviour
 				readyToCollectLevel									=	canGet;
 			}
 		} else
-		if(reachedLv >= 5)
+		if(reachedLv >= GlobalDefine.AchievementNum)
 		{
 			WholeBtn.SetActive(false);
 			readyToCollectLevel										=	0;
@@ -166,8 +166,8 @@ public class AchievementsPopup : MonoBehaviour {
 		for(int i = 0; i < APScripts.Length; i ++)
 		{
 			toStatistics 											= 	SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<AchievementTable>((uint)i).m_Variablename;
-			GlobalDefine.Statistics	get_val 						= 	(GlobalDefine.Statistics)Enum.Parse(typeof(GlobalDefine.Statistics),toStatistics);
-			APScripts[i].Type 										=	(int)get_val;
+			GlobalDefine.Statistics	statistic 						= 	(GlobalDefine.Statistics)Enum.Parse(typeof(GlobalDefine.Statistics),toStatistics);
+			APScripts[i].Type 										=	(int)statistic;
 			APScripts[i].Init ();
 		}
 		

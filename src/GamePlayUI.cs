@@ -1522,7 +1522,7 @@ public class GamePlayUI : MonoBehaviour {
 
 		int showct = 0;
 		ItemDropTable itemTable = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<ItemDropTable>((uint)scenelootId);
-		for (int i = 0; i < 7; i++) {
+		for (int i = 0; i < GlobalDefine.ItemDropNum; i++) {
 			if (itemTable.m_EquipInfoArray[i].m_LevelID <= (long)levelindex) {
 				int equipId = itemTable.m_EquipInfoArray[i].m_ID;
 				SceneLootIcon[showct].gameObject.SetActive(true);
@@ -1774,7 +1774,7 @@ public class GamePlayUI : MonoBehaviour {
 		bool ret = false;
 		int currProgress = Calculator.GetAchievementProgress((GlobalDefine.Statistics)type);
 		int accordNum = Calculator.CheckCurrentAchievementProgress(null, 9999, type);
-		if (currProgress < 5) {
+		if (currProgress < GlobalDefine.AchievementNum) {
 			if (accordNum > currProgress) {
 				SingletonMonoBehaviour<ConfManager>.Instance.m_TopLeftMenuGO.GetComponent<MenuController>().NewAchieveSign.SetActive(true);
 				SingletonMonoBehaviour<ConfManager>.Instance.m_TopLeftMenuGO.GetComponent<MenuController>().NewStuffSign.SetActive(true);
