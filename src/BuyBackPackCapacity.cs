@@ -52,8 +52,7 @@ public class BuyBackPackCapacity : MonoBehaviour
         {
             mypackageid = 2;
         }
-        LitJson.JsonData jsonData = null;
-        jsonData = ServerManager.Hash("package", mypackageid);
+        LitJson.JsonData jsonData = ServerManager.Hash("package", mypackageid);
         // The reply goes to validateBuy; the dialog stays open until a success reply arrives.
         SingletonMonoBehaviour<ServerManager>.Instance.Post("/player/buy_package/", validateBuy, jsonData, true);
     }
@@ -66,7 +65,7 @@ public class BuyBackPackCapacity : MonoBehaviour
             // for the capacity before the increase.
             SingletonMonoBehaviour<PlayerData>.Instance.ConsumeResource(GlobalDefine.eResourceType.Diamond, (ulong)getPrice(), GlobalDefine.UmengStatistics.UmengOutBuyBackPackCapacity);
             // Capacity is raised after the charge, so getPrice above still saw the old size.
-            SingletonMonoBehaviour<PlayerData>.Instance.m_BackPackCapacity += (int)3;
+            SingletonMonoBehaviour<PlayerData>.Instance.m_BackPackCapacity += 3;
             GamePlayUI.Instance.PackFullWarningCheck();
             GameObject showPopUp = GamePlayUI.Instance.showPopup("PurchaseSuccessPopup", null);
             // The success popup removes itself after one second.

@@ -36,7 +36,7 @@ public class CampBossResultPopup : SuperPopupViewer
             failTrans.gameObject.SetActive(true);
         }
 
-        infoTxt.text = string.Format("本轮战斗已结束");
+        infoTxt.text = "本轮战斗已结束";
     }
 
 	// Update is called once per frame

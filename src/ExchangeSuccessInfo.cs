@@ -44,13 +44,13 @@ public class ExchangeSuccessInfo : MonoBehaviour
             {
                 for (int i = 0; i < data.Count; ++i)
                 {
-                    LitJson.JsonData _item = data[i];
+                    LitJson.JsonData item = data[i];
 
                     // Credits the resource as each icon is built; calling this twice with the same
                     // data credits it twice.
-                    SingletonMonoBehaviour<PlayerData>.Instance.AddResource((GlobalDefine.eResourceType)((int)_item["item"]), (ulong)((int)_item["count"]), GlobalDefine.UmengStatistics.UmengInGiftDiamond);
+                    SingletonMonoBehaviour<PlayerData>.Instance.AddResource((GlobalDefine.eResourceType)((int)item["item"]), (ulong)((int)item["count"]), GlobalDefine.UmengStatistics.UmengInGiftDiamond);
 
-                    int fromType = (int)_item["item"];
+                    int fromType = (int)item["item"];
 
                     string spriteStr = string.Empty;
 
@@ -105,7 +105,7 @@ public class ExchangeSuccessInfo : MonoBehaviour
                     }
                     
                     mci.mIconSprite.spriteName = spriteStr;
-                    mci.mCountLabel.text = ((int)_item["count"]).ToString();
+                    mci.mCountLabel.text = ((int)item["count"]).ToString();
 					mci.mIconSprite.MakePixelPerfect();
                 }
 

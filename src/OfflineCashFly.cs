@@ -54,16 +54,16 @@ public class OfflineCashFly : MonoBehaviour {
 		}
 		isFlying = true;
 		TargetPos = GamePlayUI.Instance.coinsPosition;
-		Vector3 finalz = new Vector3();
+		Vector3 midPos = new Vector3();
 
 		// Middle waypoint: halfway across in x plus a random extra of 0 to 2 times that, and 80%
-		// of the way in y. Example: start (0,0), target (100,200), ff 1 gives (100,160).
+		// of the way in y. Example: start (0,0), target (100,200), randomFactor 1 gives (100,160).
 		float diff = (TargetPos.x - mTrans.localPosition.x) * 0.5f;
 		float diffy=(TargetPos.y - mTrans.localPosition.y) * 0.8f;
-		float ff = Random.Range(0f, 2f);
-		finalz.x=mTrans.localPosition.x+diff+ff*diff;
-		finalz.y=mTrans.localPosition.y+diffy;
-		Vector3[] paths=new Vector3[]{transform.localPosition,finalz,TargetPos};
+		float randomFactor = Random.Range(0f, 2f);
+		midPos.x=mTrans.localPosition.x+diff+randomFactor*diff;
+		midPos.y=mTrans.localPosition.y+diffy;
+		Vector3[] paths=new Vector3[]{transform.localPosition,midPos,TargetPos};
 		//change the local position to world position
 		for(int i=0;i<paths.Length;i++) {
 			// The path points are local to the parent; iTween's path here takes world space.

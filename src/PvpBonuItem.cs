@@ -28,15 +28,15 @@ public class PvpBonuItem : MonoBehaviour
 
         int effectType = item.m_EffectType;
         int currentLevelID = (int)SingletonMonoBehaviour<PlayerData>.Instance.currentLevelID;
-        var value = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<LevelTable>((uint)currentLevelID);
+        var levelTable = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<LevelTable>((uint)currentLevelID);
         if (effectType == 4)
         {
-            income = income * value.m_MonsterCoins;
+            income = income * levelTable.m_MonsterCoins;
             DescLabel2.text = "增加" + GameTools.FormatNum(income) + "金币";
         }
         else if (effectType == 3)
         {
-            income = income * value.m_Recycle;
+            income = income * levelTable.m_Recycle;
             DescLabel2.text = "增加" + GameTools.FormatNum(income) + "重生币";
         }
     }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;  
-using System.Collections;
 using ZMTool;
 using static GlobalDefine;
 
@@ -23,13 +22,13 @@ public class ShopEx : MonoBehaviour
 		}
 	}
 	
-	void _SetPromotionMask(bool info)
+	void _SetPromotionMask(bool active)
 	{
 		foreach(Transform promotionMask in mPromotionMaskList)
 		{
 			if(promotionMask != null)
 			{
-				promotionMask.gameObject.SetActive(info);
+				promotionMask.gameObject.SetActive(active);
 			}
 		}
 	}
