@@ -67,7 +67,7 @@ public class AbilityItem : MonoBehaviour {
 		nextEffectLabel.text = "+" + GameTools.FormatNum(PlayerData.Instance.GetUnitorAtkIncreament(level + 1, true));
 		upNextLvCostLabel.text = GameTools.FormatNum(PlayerData.Instance.GetUnitorLevelUpCost(PlayerData.HOSTER_ID, level, true, 1));
 		levelUpBtn.isEnabled = true;
-		levelUpBtn.loadingStaus = !PlayerData.Instance.CheckCanLevelUpMore(PlayerData.HOSTER_ID, 1);
+		levelUpBtn.loadingStatus = !PlayerData.Instance.CheckCanLevelUpMore(PlayerData.HOSTER_ID, 1);
 	}
 
 	void refreshSkill() {
@@ -90,7 +90,7 @@ public class AbilityItem : MonoBehaviour {
 		// 2-可升级 1-可解锁 0-金币不足 -1-等级不够
 		int status = PlayerData.Instance.m_SkillLogic.CheckSkillStatus(abilityID);
 		levelUpBtn.isEnabled = status != -1;
-		levelUpBtn.loadingStaus = status == 0;
+		levelUpBtn.loadingStatus = status == 0;
 	}
 
 	void refreshRelive() {

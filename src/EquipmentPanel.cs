@@ -80,7 +80,7 @@ public class EquipmentPanel : MonoBehaviour {
 
 				currentItemInfo = null;
 
-				GamePlayUI.Instance.newEquipmentAvaible = false;
+				GamePlayUI.Instance.newEquipmentAvailable = false;
 				Refresh(false);
 		}
 
@@ -163,9 +163,9 @@ public class EquipmentPanel : MonoBehaviour {
 				// The new-item flag is set only for a dropped item that arrives while the panel is
 				// hidden or moved off screen below y -1000.
 				if (!dropItem || (GamePlayUI.Instance.epScript.gameObject.activeSelf && GamePlayUI.Instance.bottomUITrans.transform.localPosition.y > -1000)) {
-						GamePlayUI.Instance.newEquipmentAvaible = false;
+						GamePlayUI.Instance.newEquipmentAvailable = false;
 				} else if (dropItem) {
-						GamePlayUI.Instance.newEquipmentAvaible = true;
+						GamePlayUI.Instance.newEquipmentAvailable = true;
 				}
 		}
 

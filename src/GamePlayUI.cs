@@ -212,7 +212,7 @@ public class GamePlayUI : MonoBehaviour {
 
 		herosCanUp = false;
 		abilityCanUp = false;
-		newEquipmentAvaible = false;
+		newEquipmentAvailable = false;
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnAbilityUnlock, () => UpdateAbilities());
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnReLive, onReliveHandler);
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnVsModeChanged, HandlerOnVsMode);
@@ -359,7 +359,7 @@ public class GamePlayUI : MonoBehaviour {
 		get { return newHintList[1].gameObject.activeSelf; }
 	}
 	
-	public bool newEquipmentAvaible{
+	public bool newEquipmentAvailable{
 		set { newHintList[2].gameObject.SetActive(value); }
 		get { return newHintList[2].gameObject.activeSelf; }
 	}
@@ -629,7 +629,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 	}
 	
-	private float showduation = 0f;
+	private float showDuration = 0f;
 	void Update () {
 		if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.WindowsEditor) { // 捕获Esc消息
 			if (Input.GetKeyDown(KeyCode.Escape)) {
@@ -676,8 +676,8 @@ public class GamePlayUI : MonoBehaviour {
 	void refreshcoins(){
 		// Eases the displayed coins toward the real total by lerping with a factor that grows by
 		// deltaTime on every step. For example, showing 100 with 200 owned at factor 0.5 gives
-		// 150. Steps are spaced at least 0.01 s apart by showduation.
-		if (isRefreshCoin && showCoins != SingletonMonoBehaviour<PlayerData>.Instance.ownCoins && showduation <= 0) {
+		// 150. Steps are spaced at least 0.01 s apart by showDuration.
+		if (isRefreshCoin && showCoins != SingletonMonoBehaviour<PlayerData>.Instance.ownCoins && showDuration <= 0) {
 			// A drop in coins (spending) is shown at once, not animated.
 			if (SingletonMonoBehaviour<PlayerData>.Instance.ownCoins < showCoins) {
 				showCoins = SingletonMonoBehaviour<PlayerData>.Instance.ownCoins;
@@ -686,7 +686,7 @@ public class GamePlayUI : MonoBehaviour {
 			}
 			coinsLabel.text = GameTools.FormatNum(showCoins);
 			allCoinsLabel.text = GameTools.FormatNum(showCoins);
-			showduation = 0.01f;
+			showDuration = 0.01f;
 			tprogress += Time.deltaTime;
 			
 			if (showCoins == SingletonMonoBehaviour<PlayerData>.Instance.ownCoins) {
@@ -696,7 +696,7 @@ public class GamePlayUI : MonoBehaviour {
 			tprogress = 0.5f;
 			isRefreshCoin = false;
 		}
-		showduation -= Time.deltaTime;
+		showDuration -= Time.deltaTime;
 	}
 		
 	void refreshChallengeBossStatus() {
@@ -883,7 +883,7 @@ public class GamePlayUI : MonoBehaviour {
 			DiamondSprite.SetActive(false);
 			revialCountLabel.text = string.Empty + SingletonMonoBehaviour<PlayerData>.Instance.revialValue;
 
-			Instance.newEquipmentAvaible = false;
+			Instance.newEquipmentAvailable = false;
 			StartCoroutine(GetFirstItemStep2());
 		} else {
 			if (idx == 0) {
@@ -1122,7 +1122,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 	}
 
-	public void RefrestResoucesDisplay() {
+	public void RefreshResourcesDisplay() {
 		//1刷新金币
 		coinsLabel.text = GameTools.FormatNum(SingletonMonoBehaviour<PlayerData>.Instance.ownCoins);
 		allCoinsLabel.text = GameTools.FormatNum(SingletonMonoBehaviour<PlayerData>.Instance.ownCoins);
@@ -1669,13 +1669,13 @@ public class GamePlayUI : MonoBehaviour {
 								if(ja[ki].Keys.Contains("content")) {
 									// Each content is queued together with its play count.
 									// Broadcasts and BroadcastPlaytimes must stay the same length,
-									// because BroadcastmentPlay dequeues one of each as a pair.
+									// because PlayBroadcast dequeues one of each as a pair.
 									Broadcasts.Enqueue(ja[ki]["content"].ToString());
 									BroadcastPlaytimes.Enqueue(int.Parse(ja[ki]["count"].ToString()));
 								}
 							}
 							if(ifPlayNow) {
-								BroadcastmentPlay();
+								PlayBroadcast();
 							}
 						} else {
 							ZMDebug.LogWarning("Got no broadcast message!!!");
@@ -1684,12 +1684,12 @@ public class GamePlayUI : MonoBehaviour {
 					});
 				lastBroadcastCheckTime = Time.time;
 			} else {
-				BroadcastmentPlay();
+				PlayBroadcast();
 			}
 		}
 	}
 
-	public void BroadcastmentPlay() {
+	public void PlayBroadcast() {
 		if (Broadcasts.Count > 0) {
 			if (IfBroadcasting == false){
 				// Only one announcement plays at a time. IfBroadcasting stays true until it is

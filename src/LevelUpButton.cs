@@ -8,7 +8,7 @@ public class LevelUpButton : MonoBehaviour {
 	public ulong gold;
 	
 	
-	private bool _loadingStaus = false;
+	private bool _loadingStatus = false;
 
 	private bool _isEnabled = true;
 	
@@ -27,7 +27,7 @@ public class LevelUpButton : MonoBehaviour {
 			return _isEnabled;
 		}set
 		{
-			loadingStaus = false;
+			loadingStatus = false;
 			_isEnabled = value;
 			GetComponent<Collider>().enabled = value;	
 			activeTrans.SetActive(_isEnabled);
@@ -35,18 +35,18 @@ public class LevelUpButton : MonoBehaviour {
 		}
 	}
 	
-	public bool loadingStaus
+	public bool loadingStatus
 	{
-		get{return _loadingStaus;}
+		get{return _loadingStatus;}
 		set
 		{
 			// Setting the same value again does nothing. Loading shows the sprite gray with clicks
 			// blocked; clearing it shows red and clickable.
-			if(_loadingStaus == value)
+			if(_loadingStatus == value)
 				return;
 			
-			_loadingStaus = value;
-			if(_loadingStaus)
+			_loadingStatus = value;
+			if(_loadingStatus)
 			{
 				GetComponent<Collider>().enabled = false;
 				activeTrans.SetActive(true);

@@ -87,7 +87,7 @@ public class PurchaseBonus : MonoBehaviour
         resourceTye = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EquipmentsTable>((uint)itemID).m_EffectType;
         SingletonMonoBehaviour<PlayerData>.Instance.AddResource((eResourceType)resourceTye, amount, UmengStatistics.uNull);
         
-        GamePlayUI.Instance.RefrestResoucesDisplay();
+        GamePlayUI.Instance.RefreshResourcesDisplay();
 
         JsonData docJson = ServerManager.Hash(new object[] { "gift_no", giftID });
         ZMDebug.Log(docJson.ToJson());

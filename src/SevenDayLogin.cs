@@ -90,7 +90,7 @@ public class SevenDayLogin : MonoBehaviour
         SingletonMonoBehaviour<PlayerData>.Instance.AddResource((eResourceType)itemID, (ulong)GiftValues[num], UmengStatistics.UmengInEvent7DayLogin);
         if (itemID == (int)eResourceType.Coin)
             GamePlayUI.Instance.isRefreshCoin = true;
-        GamePlayUI.Instance.RefrestResoucesDisplay();
+        GamePlayUI.Instance.RefreshResourcesDisplay();
         
         JsonData docJson = ServerManager.Hash(new object[] { "gift_no", index });
         ZMDebug.Log(docJson.ToJson());

@@ -200,9 +200,9 @@ public class SoldierItem : MonoBehaviour {
             levelUpBtn1.gameObject.SetActive(true);
             if(unInfo.m_Level > 0){
                 bool  cancost = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 1);
-                levelUpBtn1.loadingStaus = !cancost;
+                levelUpBtn1.loadingStatus = !cancost;
                 bool cancost10 = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 10);
-                levelUpBtn10.loadingStaus = !cancost10;
+                levelUpBtn10.loadingStatus = !cancost10;
             }
         }
 
@@ -266,9 +266,9 @@ public class SoldierItem : MonoBehaviour {
                 wakeUpButton.gameObject.SetActive(false);
                 levelUpBtn1.gameObject.SetActive(true);
                 bool  cancost = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 1);
-                levelUpBtn1.loadingStaus = !cancost;
+                levelUpBtn1.loadingStatus = !cancost;
                 bool cancost10 = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 10);
-                levelUpBtn10.loadingStaus = !cancost10;
+                levelUpBtn10.loadingStatus = !cancost10;
             }
 		}
 	}
@@ -301,8 +301,8 @@ public class SoldierItem : MonoBehaviour {
 	void disablebutton(GameObject button){
 		// Both buttons go into the loading state until the level-up callback re-checks
 		// affordability.
-		levelUpBtn1.loadingStaus = true;
-		levelUpBtn10.loadingStaus = true;
+		levelUpBtn1.loadingStatus = true;
+		levelUpBtn10.loadingStatus = true;
 	}
 
     void levelUpHandler(GameObject button)
@@ -329,9 +329,9 @@ public class SoldierItem : MonoBehaviour {
         {
             unInfo = uinfo;
             bool cancostlevelUp1 = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 1);
-            levelUpBtn1.loadingStaus = !cancostlevelUp1;
+            levelUpBtn1.loadingStatus = !cancostlevelUp1;
             bool cancostlevelUp10 = PlayerData.Instance.CheckCanLevelUpMore(unInfo.m_TypeID, 10);
-            levelUpBtn10.loadingStaus = !cancostlevelUp10;
+            levelUpBtn10.loadingStatus = !cancostlevelUp10;
            NGUITools.FindInParents<SoldierPanel>(gameObject).Refresh(false);
             
         });
