@@ -234,12 +234,12 @@ public class Chou : MonoBehaviour {
 		}
 		else
 		{
-			int taritmeid = int.Parse(backChouData[0]["itemid"].ToString());
+			int targetItemId = int.Parse(backChouData[0]["itemid"].ToString());
 			ulong itmVal = ulong.Parse(backChouData[0]["value"].ToString());
-			addResource(taritmeid, itmVal);
+			addResource(targetItemId, itmVal);
 			// If the reward id matches no cell, FindIndex gives -1 and the spin simply stops one
 			// cell earlier.
-			int tarIdx = choucells.FindIndex((x) =>{ return x.resTypeID == taritmeid; });
+			int tarIdx = choucells.FindIndex((x) =>{ return x.resTypeID == targetItemId; });
 			//让奖励币转4-5圈 ..
 			int num = tarIdx + Random.Range(4, 6) * choucells.Count;
 			int idx = 0;

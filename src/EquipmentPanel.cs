@@ -482,7 +482,7 @@ public class EquipmentPanel : MonoBehaviour {
 				PlayerData.Instance.AddResource(GlobalDefine.eResourceType.Revial, revialPlus, GlobalDefine.UmengStatistics.uNull);
 				GamePlayUI.Instance.revialCountLabel.text = "" + PlayerData.Instance.revialValue;
 		}
-		public Transform SavlagePEOrigin;
+		public Transform SalvagePEOrigin;
 
 		void onBackPack (GameObject btn) {
 				WindowsControl(2);

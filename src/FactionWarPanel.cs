@@ -13,7 +13,7 @@ public class FactionWarPanel : MonoBehaviour {
 	
 	public UILabel m_LabelJoinWar;
 	
-	private int m_chanllengingBossId;
+	private int m_challengingBossId;
 	
 	public UILabel m_BossName1;
 	public UILabel m_BossName2;
@@ -89,23 +89,23 @@ public class FactionWarPanel : MonoBehaviour {
 		fwpScript = popupWindow.GetComponent<FactionWarPopup>();
 		// The popup opens on the boss chosen by setupPanel for the active window, or the one last
 		// tapped in onCheckWarDetail.
-		fwpScript.m_boss_id = m_chanllengingBossId;
+		fwpScript.m_boss_id = m_challengingBossId;
 	}
 	
 	void onCheckWarDetail(GameObject btn) {
 		// Any sender that is neither boss 1 nor boss 2 is treated as boss 3.
 		if (m_Boss1 == btn)
-			m_chanllengingBossId = m_boss1Id;
+			m_challengingBossId = m_boss1Id;
 		else if (m_Boss2 == btn)
-			m_chanllengingBossId = m_boss2Id;
+			m_challengingBossId = m_boss2Id;
 		else
-			m_chanllengingBossId = m_boss3Id;
+			m_challengingBossId = m_boss3Id;
 			
 		ConfManager.Instance.PlayTapButtonSound (0);
 		
 		GameObject popupWindow = GamePlayUI.Instance.showPopup ("FactionWarPopup", null);
 		fwpScript = popupWindow.GetComponent<FactionWarPopup>();
-		fwpScript.m_boss_id = m_chanllengingBossId;
+		fwpScript.m_boss_id = m_challengingBossId;
 	}
 	
 	void onButtonIntro(GameObject btn) {
@@ -190,7 +190,7 @@ public class FactionWarPanel : MonoBehaviour {
 	/// target (cdState 1 to start, 2 to end, 0 none), join permission and highlighted portrait.
 	/// </summary>
 	void setupPanel() {
-		long curSeverTime = PlayerData.Instance.m_StandardDateNSec;
+		long curServerTime = PlayerData.Instance.m_StandardDateNSec;
 		
 		// Countdowns for bosses 2 and 3 are measured from m_StandardDate (the server_time_init
 		// value), whereas the live countdown below uses m_StandardDateNSec; these labels are
@@ -205,7 +205,7 @@ public class FactionWarPanel : MonoBehaviour {
 		
 		// The branches assume start1 < end1 <= start2 < end2 <= start3 < end3; the first matching
 		// window decides which label counts down and which boss the join button targets.
-		if (curSeverTime < m_Boss1StartTime) {
+		if (curServerTime < m_Boss1StartTime) {
 			curCDLabel = m_WarState1;
 			cdState = 1;
 			nextTimeStamp = m_Boss1StartTime;
@@ -215,13 +215,13 @@ public class FactionWarPanel : MonoBehaviour {
 			
 			setupBossesIconColor (0);
 		}
-		else if (curSeverTime >= m_Boss1StartTime && curSeverTime < m_Boss1EndTime) {
+		else if (curServerTime >= m_Boss1StartTime && curServerTime < m_Boss1EndTime) {
 			
 			// If the boss dies early the window stays open, so the target is still set, but
 			// joining depends only on boss_kill_camps.
 			canJoinWar = m_boss1State == 0;
 			
-			m_chanllengingBossId = m_boss1Id;
+			m_challengingBossId = m_boss1Id;
 			
 			if (m_ifBoss1Alive) {
 				curCDLabel = m_WarState1;
@@ -238,7 +238,7 @@ public class FactionWarPanel : MonoBehaviour {
 			m_WarState2.text = cd1;
 			m_WarState3.text = cd2;
 		}
-		else if (curSeverTime >= m_Boss1EndTime && curSeverTime < m_Boss2StartTime) {
+		else if (curServerTime >= m_Boss1EndTime && curServerTime < m_Boss2StartTime) {
 			setupBossState (m_KO_Label1, m_WarState1, m_boss1State);
 			curCDLabel = m_WarState2;
 			cdState = 1;
@@ -247,11 +247,11 @@ public class FactionWarPanel : MonoBehaviour {
 			m_WarState3.text = cd2;
 			setupBossesIconColor (0);
 		}
-		else if (curSeverTime >= m_Boss2StartTime && curSeverTime < m_Boss2EndTime) {
+		else if (curServerTime >= m_Boss2StartTime && curServerTime < m_Boss2EndTime) {
 			
 			canJoinWar = m_boss2State == 0;
 			
-			m_chanllengingBossId = m_boss2Id;
+			m_challengingBossId = m_boss2Id;
 			
 			setupBossState (m_KO_Label1, m_WarState1, m_boss1State);
 			if (m_ifBoss2Alive) {
@@ -268,7 +268,7 @@ public class FactionWarPanel : MonoBehaviour {
 
 			m_WarState3.text = cd2;
 		}
-		else if (curSeverTime >= m_Boss2EndTime && curSeverTime < m_Boss3StartTime) {
+		else if (curServerTime >= m_Boss2EndTime && curServerTime < m_Boss3StartTime) {
 			setupBossState (m_KO_Label1, m_WarState1, m_boss1State);
 			setupBossState (m_KO_Label2, m_WarState2, m_boss2State);
 			curCDLabel = m_WarState3;
@@ -276,11 +276,11 @@ public class FactionWarPanel : MonoBehaviour {
 			nextTimeStamp = m_Boss3StartTime;
 			setupBossesIconColor (0);
 		}
-		else if (curSeverTime >= m_Boss3StartTime && curSeverTime < m_Boss3EndTime) {
+		else if (curServerTime >= m_Boss3StartTime && curServerTime < m_Boss3EndTime) {
 			
 			canJoinWar = m_boss3State == 0;
 			
-			m_chanllengingBossId = m_boss3Id;			
+			m_challengingBossId = m_boss3Id;			
 			
 			setupBossState (m_KO_Label1, m_WarState1, m_boss1State);
 			setupBossState (m_KO_Label2, m_WarState2, m_boss2State);
@@ -296,7 +296,7 @@ public class FactionWarPanel : MonoBehaviour {
 				setupBossesIconColor (0);
 			}
 		}
-		else if (curSeverTime >= m_Boss3EndTime) {
+		else if (curServerTime >= m_Boss3EndTime) {
 			cdState = 0;
 			setupBossState (m_KO_Label1, m_WarState1, m_boss1State);
 			setupBossState (m_KO_Label2, m_WarState2, m_boss2State);

@@ -70,7 +70,7 @@ public class FactionWarPopup : MonoBehaviour {
     private Color colorBlue = Color.blue;
 	private Color colorRed = new Color(1,0.588f,0.588f);
     long challengeOverTime;
-    long challengBeginTime;
+    long challengeBeginTime;
     private int nextAttackTime;
     private int playerFaction;
     
@@ -239,7 +239,7 @@ public class FactionWarPopup : MonoBehaviour {
         // exception.
         m_SliderBossHP.value = (float)currentBossHP/(float)maxBossHP;
         challengeOverTime = GameTools.GetTimeStamp(challengeEndTime);
-        challengBeginTime = GameTools.GetTimeStamp(challengeStartTime);
+        challengeBeginTime = GameTools.GetTimeStamp(challengeStartTime);
         m_BossName.text = bossName;
 
         createBossAvatar();
@@ -332,7 +332,7 @@ public class FactionWarPopup : MonoBehaviour {
 			// Both values are timestamps on the same scale as m_StandardDateNSec. The countdown
 			// shows only once the fight has strictly begun and has not passed its end.
 			long leftTime = challengeOverTime - SingletonMonoBehaviour<PlayerData>.Instance.m_StandardDateNSec;
-			long timeSinceBegin = SingletonMonoBehaviour<PlayerData>.Instance.m_StandardDateNSec - challengBeginTime;
+			long timeSinceBegin = SingletonMonoBehaviour<PlayerData>.Instance.m_StandardDateNSec - challengeBeginTime;
 			if( leftTime >= 0 && timeSinceBegin > 0)
 			{
 				string leftTimeStr = GameTools.Format2TimeStr( (int)leftTime );

@@ -9,7 +9,7 @@ public class OptionToolPanel : MonoBehaviour {
 	public GameObject pvpBtn;
 	public GameObject pvpBtnGrayCover;
 
-	public Transform contaienr;
+	public Transform container;
 	// Use this for initialization
 	void Start () {
 		UIEventListener.Get(pvpBtn).onClick = onClickhandler;
@@ -29,11 +29,11 @@ public class OptionToolPanel : MonoBehaviour {
 	void handlerVsModeChange(){
 		GlobalDefine.VSMode modeId = PlayerData.Instance.vsMode;
 		if (modeId == GlobalDefine.VSMode.PVE ){
-			contaienr.gameObject.SetActive(true);
+			container.gameObject.SetActive(true);
 			pvpBtnGrayCover.SetActive(false);
 		}else{
 			pvpBtnGrayCover.SetActive(true);
-			contaienr.gameObject.SetActive(false);
+			container.gameObject.SetActive(false);
 		}
 	}
 

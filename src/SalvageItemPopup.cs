@@ -134,7 +134,7 @@ public class SalvageItemPopup : SuperPopupViewer {
 		resetWeaponPanel();
 		
 		// 分解后效果
-		GameTools.PlayUIvfx(ConfManager.Instance.m_EffectSalvageItemGO, epScript.SavlagePEOrigin, 5f);
+		GameTools.PlayUIvfx(ConfManager.Instance.m_EffectSalvageItemGO, epScript.SalvagePEOrigin, 5f);
 		AudioManager.Instance.PlayAudio(GlobalDefine.AudioType.CollectRelic);
 		
 		// 引导添加 										分解装备发送事件给引导管理
@@ -171,7 +171,7 @@ public class SalvageItemPopup : SuperPopupViewer {
 		resetWeaponPanel();
 		
 		// 分解后效果
-		GameTools.PlayUIvfx(ConfManager.Instance.m_EffectSalvageItemGO, epScript.SavlagePEOrigin, 5f);
+		GameTools.PlayUIvfx(ConfManager.Instance.m_EffectSalvageItemGO, epScript.SalvagePEOrigin, 5f);
 		AudioManager.Instance.PlayAudio(GlobalDefine.AudioType.CollectRelic);
 		
 		// 引导添加 										分解装备发送事件给引导管理

@@ -28,7 +28,7 @@ public class SoldierPanel : MonoBehaviour {
 	int reliveCount = 0;
 	bool newHintShowed = false;
 
-	Vector3 scrollPostion; 
+	Vector3 scrollPosition; 
 	Vector2 scrollOffset; 
 	// Used this for storing intial scroll postion of hero listing.
 	private int filterTypeID = 0;
@@ -49,7 +49,7 @@ public class SoldierPanel : MonoBehaviour {
 		
 		EventDelegate.Add(PlayerData.Instance.OnReLive, this.onReliveHandler);
 		EventDelegate.Add(PlayerData.Instance.OnUnitLevelUp, this.onUnitLevelUpHandler);
-		EventDelegate.Add<int>(PlayerData.Instance.OnSleepInBattle, this.onEnerSleepMode);
+		EventDelegate.Add<int>(PlayerData.Instance.OnSleepInBattle, this.onEnterSleepMode);
 
 		// Both handlers listen on OnResourceUpdate; a gold change triggers Refresh from each, so
 		// it runs twice.
@@ -57,7 +57,7 @@ public class SoldierPanel : MonoBehaviour {
 		                                               this.onDiamondChangeHandler);
         Array.ForEach(typeList, x => x.onChange.Add(new EventDelegate(typeChangehandler)));
         // Scroll start is saved so a filter switch can return the list to the top.
-        scrollPostion = scrollViewer.transform.localPosition;
+        scrollPosition = scrollViewer.transform.localPosition;
 		scrollOffset = scrollViewer.panel.clipOffset;
 
         
@@ -74,7 +74,7 @@ public class SoldierPanel : MonoBehaviour {
 
 		//Listing the heroes to the scroll view.
 
-		scrollViewer.transform.localPosition = scrollPostion;
+		scrollViewer.transform.localPosition = scrollPosition;
         //Panel Position.
 
 		scrollViewer.panel.clipOffset = scrollOffset;
@@ -85,7 +85,7 @@ public class SoldierPanel : MonoBehaviour {
 
     }
 
-    void onEnerSleepMode(int typeid)
+    void onEnterSleepMode(int typeid)
     {
         onUnitLevelUpHandler();
     }
@@ -147,7 +147,7 @@ public class SoldierPanel : MonoBehaviour {
 		}
 
         int [] sortlist = SingletonMonoBehaviour<ConfManager>.Instance.GetAllUnitIDArray(this.filterTypeID);
-            bool hasCantUp = false;
+            bool hasUnlockable = false;
 
             // Rows beyond the number of heroes in the filter are hidden; heroes beyond the row
             // count are not shown.
@@ -166,7 +166,7 @@ public class SoldierPanel : MonoBehaviour {
 
                     if (status == GlobalDefine.INT_ONE)
                     {
-                        hasCantUp = true;
+                        hasUnlockable = true;
                     }
                 }
                 else
@@ -178,7 +178,7 @@ public class SoldierPanel : MonoBehaviour {
             // The "heroes can be unlocked" hint is set only from the first Refresh.
             if (!newHintShowed)
             {
-                GamePlayUI.Instance.herosCanUp = hasCantUp;
+                GamePlayUI.Instance.herosCanUp = hasUnlockable;
                 newHintShowed = true;
             }
 
