@@ -9,7 +9,7 @@ public class FlushLabel : MonoBehaviour {
     public string info;
     private Vector3 targetPos;
 
-    public float positionDuraion = 0.75f;
+    public float positionDuration = 0.75f;
     public float alphaDuration = 2.0f;
 
     // Use this for initialization
@@ -24,14 +24,14 @@ public class FlushLabel : MonoBehaviour {
         }
         // Floats the label 300 units upward while it fades toward 0.2 alpha over a longer time.
         targetPos = transform.localPosition + Vector3.up * 300;
-        TweenPosition.Begin(this.gameObject, positionDuraion, targetPos);
+        TweenPosition.Begin(this.gameObject, positionDuration, targetPos);
         TweenAlpha.Begin(this.gameObject, alphaDuration, 0.2f);
     }
 
     // Update is called once per frame
     void Update () {
         // The position tween ends at targetPos, so the label is destroyed after about
-        // positionDuraion, before the fade finishes.
+        // positionDuration, before the fade finishes.
         if(Vector3.Distance(this.transform.localPosition, targetPos) < 5) {
             Destroy(this.gameObject);
         }

@@ -1101,8 +1101,8 @@ public class GamePlayUI : MonoBehaviour {
 
 	//判断如果背包中没有空余格子，则显示背包已满提示。
 	public void PackFullWarningCheck() {
-		int ecs = SingletonMonoBehaviour<PlayerData>.Instance.m_EquipmentLogic.GetFirstBackPackEmptySlot();
-		if(ecs == -1) {
+		int firstEmptySlot = SingletonMonoBehaviour<PlayerData>.Instance.m_EquipmentLogic.GetFirstBackPackEmptySlot();
+		if(firstEmptySlot == -1) {
 			epScript.PackFullWarning.SetActive(true);
 		} else {
 			epScript.PackFullWarning.SetActive(false);
@@ -1621,9 +1621,9 @@ public class GamePlayUI : MonoBehaviour {
 	}
 
 	public void CleanChatMessage() {
-		for (int in_i = 0; in_i < BroadcastsChatList.Count; in_i++) {
-			if (BroadcastsChatList[in_i].Count > 0) {
-				BroadcastsChatList[in_i].Clear();
+		for (int i = 0; i < BroadcastsChatList.Count; i++) {
+			if (BroadcastsChatList[i].Count > 0) {
+				BroadcastsChatList[i].Clear();
 			}
 		}
 	}
@@ -1638,16 +1638,16 @@ public class GamePlayUI : MonoBehaviour {
 	}
 
 	public void PlayChatMessageList() {
-		for (int in_i = 0; in_i < BroadcastsChatList.Count; in_i++) {
-			if (BroadcastsChatList[in_i].Count > 0 && !broadcastChat.IfBroadcasting[in_i]) {
+		for (int i = 0; i < BroadcastsChatList.Count; i++) {
+			if (BroadcastsChatList[i].Count > 0 && !broadcastChat.IfBroadcasting[i]) {
 				bool endflag = false;
 				// More than nine waiting messages sets endflag on the line being played. Line i
 				// scrolls at speed 200 + 50·i.
-				if (BroadcastsChatList[in_i].Count > 9) {
+				if (BroadcastsChatList[i].Count > 9) {
 					endflag = true;
 				}
-				broadcastChat.Play(broadcastChat.ChatLabel[in_i],BroadcastsChatList[in_i].Dequeue(), 1, 200 + in_i*50, in_i, endflag);
-				broadcastChat.IfBroadcasting[in_i] = true;
+				broadcastChat.Play(broadcastChat.ChatLabel[i],BroadcastsChatList[i].Dequeue(), 1, 200 + i*50, i, endflag);
+				broadcastChat.IfBroadcasting[i] = true;
 			}
 		}
 	}

@@ -25,12 +25,12 @@ public class SevenDayLogin : MonoBehaviour
         btnCol = Buttons[0].GetComponent<UISprite>().color;
         GiftValues.Clear();
 
-        for (int type = 0; type < 7; ++type)
+        for (int day = 0; day < 7; ++day)
         {
-            ZMDebug.Log(type + ", collectDay:LoginGiftStatus" + collectDay + ":" + SingletonMonoBehaviour<PlayerData>.Instance.m_LoginGiftStatuList[type]);
-            if (SingletonMonoBehaviour<PlayerData>.Instance.m_LoginGiftStatuList[type] == 0)
+            ZMDebug.Log(day + ", collectDay:LoginGiftStatus" + collectDay + ":" + SingletonMonoBehaviour<PlayerData>.Instance.m_LoginGiftStatuList[day]);
+            if (SingletonMonoBehaviour<PlayerData>.Instance.m_LoginGiftStatuList[day] == 0)
             {
-                collectDay = type;
+                collectDay = day;
                 break;
             }
             else

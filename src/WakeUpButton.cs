@@ -31,8 +31,8 @@ public class WakeUpButton : MonoBehaviour
         if (unInfo == null)
             return;
 
-        float ncount = unInfo.m_HP - unInfo.m_SpirtValue;
-        if (ncount <= 0)
+        float missingSpirit = unInfo.m_HP - unInfo.m_SpirtValue;
+        if (missingSpirit <= 0)
         {
             resumeLabel.text = string.Empty;
         }
@@ -42,7 +42,7 @@ public class WakeUpButton : MonoBehaviour
         }
         else 
         {
-            resumeLabel.text = GameTools.Format2TimeStr((int)(ncount / unInfo.m_AddHP));
+            resumeLabel.text = GameTools.Format2TimeStr((int)(missingSpirit / unInfo.m_AddHP));
         }
 	}
 
