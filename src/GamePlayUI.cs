@@ -1227,7 +1227,7 @@ public class GamePlayUI : MonoBehaviour {
 				}
 			}
 		} else if (!SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[5]
-		          && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= 40) {
+		          && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= ConfManager.PVP_LIMIT_LEVEL) {
 			//第六步
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
@@ -1242,7 +1242,7 @@ public class GamePlayUI : MonoBehaviour {
 				}
 			}
 		} else if (!SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[6] 
-		           && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= 80) {
+		           && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= ConfManager.RELIVE_LEVEL_MAX) {
 			//第七步
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
@@ -1500,7 +1500,7 @@ public class GamePlayUI : MonoBehaviour {
 	/// The tutorial counts as not prestiged while skill 7 is still at level 0.
 	/// </summary>
 	private bool ifNotPrestiged() {
-		return SingletonMonoBehaviour<PlayerData>.Instance.m_SkillLogic.GetSkillInfoByID(7).m_Level == 0;
+		return SingletonMonoBehaviour<PlayerData>.Instance.m_SkillLogic.GetSkillInfoByID(ConfManager.RELIVE_ID).m_Level == 0;
 	}
 
 	private void showSceneLootList() {

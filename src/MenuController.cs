@@ -164,7 +164,7 @@ public class MenuController : MonoBehaviour {
 
 	void onPvPClicked(GameObject button) {
 		// Level 40 gate; below it the click does nothing.
-		if (PlayerData.Instance.mainHeroInfo.m_Level >= 40) {
+		if (PlayerData.Instance.mainHeroInfo.m_Level >= ConfManager.PVP_LIMIT_LEVEL) {
 			GamePlayUI.Instance.showPopup<PVPPanel>("PVP");     
 			ConfManager.Instance.m_TopLeftMenuGO.SetActive(false);
 			GamePlayUI.Instance.SceneLootList.SetActive(false);

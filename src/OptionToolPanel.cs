@@ -38,7 +38,7 @@ public class OptionToolPanel : MonoBehaviour {
 	}
 
 	private void onClickhandler(GameObject button){
-		if (PlayerData.Instance.mainHeroInfo.m_Level >= 40) {
+		if (PlayerData.Instance.mainHeroInfo.m_Level >= ConfManager.PVP_LIMIT_LEVEL) {
 			GamePlayUI.Instance.showPopup<PVPPanel>("PVP");     
 		}
 	}

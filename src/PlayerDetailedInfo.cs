@@ -35,7 +35,7 @@ public class PlayerDetailedInfo : MonoBehaviour {
 		// Level is shown as at least 1 even if the stored level is 0.
 		PlayerGuild.text = "Lv.[00FF30]" + Mathf.Max(1, (int)PlayerData.Instance.mainHeroInfo.m_Level) +"[-]";
 		// Rebirth count is taken from skill ID 7's level.
-		PlayerPrestageTimes.text = "重生[00FF30]" + Mathf.Max(0, PlayerData.Instance.m_SkillLogic.GetSkillInfoByID(7).m_Level) + "[-]次";
+		PlayerPrestageTimes.text = "重生[00FF30]" + Mathf.Max(0, PlayerData.Instance.m_SkillLogic.GetSkillInfoByID(ConfManager.RELIVE_ID).m_Level) + "[-]次";
 		
 		ulong enemyHP = Calculator.CalculatePVPBossHP((uint)(int)PlayerData.Instance.mainHeroInfo.m_Level,true);
 		PlayerHP.text = "" + GameTools.FormatNum(enemyHP); 

@@ -105,9 +105,9 @@ public class SoldierItem : MonoBehaviour {
 		// A locked hero (level 0 or less) shows its own unlock cost icon; otherwise the cost is in
 		// coins.
 		restypeSp.spriteName = (int)unInfo.m_Level <= 0 ?PlayerData.Instance.GetLevelUpCostSpriteName(unInfo) : "coin";
-		ulong upNextlevelCost = PlayerData.Instance.GetUnitorLevelUpCost(unInfo.m_TypeID, unInfo.m_Level, unInfo.m_TypeID == 50000, 1);
+		ulong upNextlevelCost = PlayerData.Instance.GetUnitorLevelUpCost(unInfo.m_TypeID, unInfo.m_Level, unInfo.m_TypeID == PlayerData.HOSTER_ID, 1);
 		restypeSp.gameObject.SetActive(true);
-		var dpsIncreament = PlayerData.Instance.GetUnitorAtkIncreament(unInfo.m_Level + 1, unInfo.m_TypeID == 50000);
+		var dpsIncreament = PlayerData.Instance.GetUnitorAtkIncreament(unInfo.m_Level + 1, unInfo.m_TypeID == PlayerData.HOSTER_ID);
 		// The next-level gain is passed through the same doubling rule used for shown DPS.
 		dpsIncreament = (ulong)Calculator.CalculateDoubleDPS(dpsIncreament, unInfo.m_TypeID); 
 		if( unInfo.m_Level >=2999 ){
@@ -361,7 +361,7 @@ public class SoldierItem : MonoBehaviour {
 					}
 					else
 					{
-                        levelUpBtn10.costlabel.text = GameTools.FormatNum(PlayerData.Instance.GetUnitorLevelUpCost(unInfo.m_TypeID, unInfo.m_Level, unInfo.m_TypeID == 50000, 10));
+                        levelUpBtn10.costlabel.text = GameTools.FormatNum(PlayerData.Instance.GetUnitorLevelUpCost(unInfo.m_TypeID, unInfo.m_Level, unInfo.m_TypeID == PlayerData.HOSTER_ID, 10));
 					}
                     this.showLevelBtnTime = 5f;
                 }

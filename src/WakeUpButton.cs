@@ -36,7 +36,7 @@ public class WakeUpButton : MonoBehaviour
         {
             resumeLabel.text = string.Empty;
         }
-        else if (unInfo != null && unInfo.m_TypeID == 50000)
+        else if (unInfo != null && unInfo.m_TypeID == PlayerData.HOSTER_ID)
         {
             resumeLabel.text = "离线一小时\n后可恢复满";
         }
