@@ -48,7 +48,7 @@ public class HeroDetailPopup: SuperPopupViewer
 		UInfo = this._data as UnitInfo;
 		Name.text = UInfo.m_Name;
 		Level.text = UInfo.m_Level + "";
-		DPS.text = GameTools.FormatNum((ulong)UInfo.dpsShow) + "";
+		DPS.text = GameTools.FormatNum((ulong)UInfo.dpsShow);
 		Avatar.spriteName =  "hero" + UInfo.m_TypeID;
 		Description.text = UInfo.m_Description;
 		// Assumes exactly seven skills: m_SkillArray and every skill list must hold at least seven

@@ -99,7 +99,7 @@ public class SoldierItem : MonoBehaviour {
 		refreshSpirtValue();
 		nameLabel.text = unInfo.m_Name;
 		iconSp.spriteName = "hero"+unInfo.m_TypeID.ToString();
-		dpsLabel.text = "DPS:" + GameTools.FormatNum((ulong)unInfo.dpsShow) + "";
+		dpsLabel.text = "DPS:" + GameTools.FormatNum((ulong)unInfo.dpsShow);
 		// Level display is capped at 2999, the same level treated as maximum below.
 		levelLabel.text = string.Format("Lv.[0EF000]{0}[-]",Mathf.Clamp(unInfo.m_Level, 0, 2999));
 		// A locked hero (level 0 or less) shows its own unlock cost icon; otherwise the cost is in
