@@ -212,7 +212,7 @@ public class GamePlayUI : MonoBehaviour {
 
 		herosCanUp = false;
 		abilityCanUp = false;
-		newEquipmentAvaible = false;
+		newEquipmentAvailable = false;
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnAbilityUnlock, () => UpdateAbilities());
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnReLive, onReliveHandler);
 		EventDelegate.Add(SingletonMonoBehaviour<PlayerData>.Instance.OnVsModeChanged, HandlerOnVsMode);
@@ -359,7 +359,7 @@ public class GamePlayUI : MonoBehaviour {
 		get { return newHintList[1].gameObject.activeSelf; }
 	}
 	
-	public bool newEquipmentAvaible{
+	public bool newEquipmentAvailable{
 		set { newHintList[2].gameObject.SetActive(value); }
 		get { return newHintList[2].gameObject.activeSelf; }
 	}
@@ -629,7 +629,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 	}
 	
-	private float showduation = 0f;
+	private float showDuration = 0f;
 	void Update () {
 		if(Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.WindowsEditor) { // 捕获Esc消息
 			if (Input.GetKeyDown(KeyCode.Escape)) {
@@ -676,18 +676,17 @@ public class GamePlayUI : MonoBehaviour {
 	void refreshcoins(){
 		// Eases the displayed coins toward the real total by lerping with a factor that grows by
 		// deltaTime on every step. For example, showing 100 with 200 owned at factor 0.5 gives
-		// 150. Steps are spaced at least 0.01 s apart by showduation.
-		if (isRefreshCoin && showCoins != SingletonMonoBehaviour<PlayerData>.Instance.ownCoins && showduation <= 0) {
+		// 150. Steps are spaced at least 0.01 s apart by showDuration.
+		if (isRefreshCoin && showCoins != SingletonMonoBehaviour<PlayerData>.Instance.ownCoins && showDuration <= 0) {
 			// A drop in coins (spending) is shown at once, not animated.
 			if (SingletonMonoBehaviour<PlayerData>.Instance.ownCoins < showCoins) {
 				showCoins = SingletonMonoBehaviour<PlayerData>.Instance.ownCoins;
 			} else {
-				var addr = (ulong)GameMathf.Lerp(showCoins, SingletonMonoBehaviour<PlayerData>.Instance.ownCoins, tprogress);
-				showCoins = addr;
+				showCoins = (ulong)GameMathf.Lerp(showCoins, SingletonMonoBehaviour<PlayerData>.Instance.ownCoins, tprogress);
 			}
 			coinsLabel.text = GameTools.FormatNum(showCoins);
 			allCoinsLabel.text = GameTools.FormatNum(showCoins);
-			showduation = 0.01f;
+			showDuration = 0.01f;
 			tprogress += Time.deltaTime;
 			
 			if (showCoins == SingletonMonoBehaviour<PlayerData>.Instance.ownCoins) {
@@ -697,7 +696,7 @@ public class GamePlayUI : MonoBehaviour {
 			tprogress = 0.5f;
 			isRefreshCoin = false;
 		}
-		showduation -= Time.deltaTime;
+		showDuration -= Time.deltaTime;
 	}
 		
 	void refreshChallengeBossStatus() {
@@ -842,9 +841,7 @@ public class GamePlayUI : MonoBehaviour {
 				;
 			}else if(firstIn[i]){
 				UISprite sp = menuButtons[i].GetComponent<UISprite>();
-				float al = 0;
-				al = sp.alpha;
-				if(al >= 1f){
+				if(sp.alpha >= 1f){
 					TweenAlpha alpha_o = menuButtons[i].GetComponent<TweenAlpha>();
 					alpha_o.enabled = true;
 					alpha_o.ResetToBeginning();
@@ -886,7 +883,7 @@ public class GamePlayUI : MonoBehaviour {
 			DiamondSprite.SetActive(false);
 			revialCountLabel.text = string.Empty + SingletonMonoBehaviour<PlayerData>.Instance.revialValue;
 
-			Instance.newEquipmentAvaible = false;
+			Instance.newEquipmentAvailable = false;
 			StartCoroutine(GetFirstItemStep2());
 		} else {
 			if (idx == 0) {
@@ -1094,7 +1091,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 		// Runs the checks below once every 113 frames: the counter skips 112 frames, then runs and
 		// reloads.
-		checkInterval = 90 + 20 + 2;
+		checkInterval = 112;
 		PackFullWarningCheck();
 		tutorialCheck();
 		FoldBottomUI();
@@ -1104,8 +1101,8 @@ public class GamePlayUI : MonoBehaviour {
 
 	//判断如果背包中没有空余格子，则显示背包已满提示。
 	public void PackFullWarningCheck() {
-		int ecs = SingletonMonoBehaviour<PlayerData>.Instance.m_EquipmentLogic.GetFirstBackPackEmptySlot();
-		if(ecs == -1) {
+		int firstEmptySlot = SingletonMonoBehaviour<PlayerData>.Instance.m_EquipmentLogic.GetFirstBackPackEmptySlot();
+		if(firstEmptySlot == -1) {
 			epScript.PackFullWarning.SetActive(true);
 		} else {
 			epScript.PackFullWarning.SetActive(false);
@@ -1125,7 +1122,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 	}
 
-	public void RefrestResoucesDisplay() {
+	public void RefreshResourcesDisplay() {
 		//1刷新金币
 		coinsLabel.text = GameTools.FormatNum(SingletonMonoBehaviour<PlayerData>.Instance.ownCoins);
 		allCoinsLabel.text = GameTools.FormatNum(SingletonMonoBehaviour<PlayerData>.Instance.ownCoins);
@@ -1151,7 +1148,7 @@ public class GamePlayUI : MonoBehaviour {
 		// becomes "Tutor3Finished".
 		if (-1 < curTutorNo && 7 > curTutorNo) {
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[curTutorNo] = true;
-			serverCommunitcation("Tutor" + (curTutorNo + 1) + "Finished");
+			reportTutorFinished("Tutor" + (curTutorNo + 1) + "Finished");
 		}
 		curTutorNo = -1;
 	}
@@ -1169,7 +1166,7 @@ public class GamePlayUI : MonoBehaviour {
 			//第一步，第一次进入游戏
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
-					serverCommunitcation("Tutor1Finished");
+					reportTutorFinished("Tutor1Finished");
 					FirstTouchTutor.SetActive(true);
 					closeAllPopup();
 					curTutorNo = 0;
@@ -1181,7 +1178,7 @@ public class GamePlayUI : MonoBehaviour {
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
 					if (SingletonMonoBehaviour<PlayerData>.Instance.ownCoins >= 6) {
-						serverCommunitcation("Tutor2Finished");
+						reportTutorFinished("Tutor2Finished");
 						First6Gold1.SetActive(true);
 						DraggingArea1.SetActive(false);
 						closeAllPopup();
@@ -1230,7 +1227,7 @@ public class GamePlayUI : MonoBehaviour {
 				}
 			}
 		} else if (!SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[5]
-		          && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= 40) {
+		          && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= ConfManager.PVP_LIMIT_LEVEL) {
 			//第六步
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
@@ -1245,7 +1242,7 @@ public class GamePlayUI : MonoBehaviour {
 				}
 			}
 		} else if (!SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[6] 
-		           && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= 80) {
+		           && (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= ConfManager.RELIVE_LEVEL_MAX) {
 			//第七步
 			if (ifNotPrestiged() || SingletonMonoBehaviour<ConfManager>.Instance.retestTutorial) {
 				if (noTutorActived()) {
@@ -1296,7 +1293,7 @@ public class GamePlayUI : MonoBehaviour {
 			First6Gold2.SetActive(false);
 			DraggingArea1.SetActive(true);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[1] = true;
-			serverCommunitcation("Tutor2Finished");
+			reportTutorFinished("Tutor2Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1332,7 +1329,7 @@ public class GamePlayUI : MonoBehaviour {
 		First60Gold8.SetActive(false);
 		DraggingArea2.SetActive(true);
 		SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[2] = true;
-		serverCommunitcation("Tutor3Finished");
+		reportTutorFinished("Tutor3Finished");
 		curTutorNo = -1;
 		TutorClsBtn.SetActive(false);
 	}
@@ -1360,7 +1357,7 @@ public class GamePlayUI : MonoBehaviour {
 		} else if (step == 3 && First800Gold4.activeSelf) {
 			First800Gold4.SetActive(false);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[3] = true;
-			serverCommunitcation("Tutor4Finished");
+			reportTutorFinished("Tutor4Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1395,7 +1392,7 @@ public class GamePlayUI : MonoBehaviour {
 		} else if (step == 7 && FirstItem8.activeSelf) {
 			FirstItem8.SetActive(false);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[4] = true;
-			serverCommunitcation("Tutor5Finished");
+			reportTutorFinished("Tutor5Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1447,7 +1444,7 @@ public class GamePlayUI : MonoBehaviour {
 		}
 		FirstPVP.SetActive(false);
 		SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[5] = true;
-		serverCommunitcation("Tutor6Finished");
+		reportTutorFinished("Tutor6Finished");
 		curTutorNo = -1;
 		TutorClsBtn.SetActive(false);
 	}
@@ -1469,7 +1466,7 @@ public class GamePlayUI : MonoBehaviour {
 		} else if (step == 2 && FirstPrestige3.activeSelf) {
 			FirstPrestige3.SetActive(false);
 			SingletonMonoBehaviour<PlayerData>.Instance.m_TutorFinishedArray[6] = true;
-			serverCommunitcation("Tutor7Finished");
+			reportTutorFinished("Tutor7Finished");
 			curTutorNo = -1;
 			TutorClsBtn.SetActive(false);
 		}
@@ -1503,8 +1500,7 @@ public class GamePlayUI : MonoBehaviour {
 	/// The tutorial counts as not prestiged while skill 7 is still at level 0.
 	/// </summary>
 	private bool ifNotPrestiged() {
-		bool ret = SingletonMonoBehaviour<PlayerData>.Instance.m_SkillLogic.GetSkillInfoByID(7).m_Level == 0 ? true : false;
-		return ret;
+		return SingletonMonoBehaviour<PlayerData>.Instance.m_SkillLogic.GetSkillInfoByID(ConfManager.RELIVE_ID).m_Level == 0;
 	}
 
 	private void showSceneLootList() {
@@ -1526,7 +1522,7 @@ public class GamePlayUI : MonoBehaviour {
 
 		int showct = 0;
 		ItemDropTable itemTable = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<ItemDropTable>((uint)scenelootId);
-		for (int i = 0; i < 7; i++) {
+		for (int i = 0; i < GlobalDefine.ItemDropNum; i++) {
 			if (itemTable.m_EquipInfoArray[i].m_LevelID <= (long)levelindex) {
 				int equipId = itemTable.m_EquipInfoArray[i].m_ID;
 				SceneLootIcon[showct].gameObject.SetActive(true);
@@ -1541,9 +1537,9 @@ public class GamePlayUI : MonoBehaviour {
 		}
 	}
 
-	private void serverCommunitcation(string str) {
+	private void reportTutorFinished(string step) {
 		JsonData jsonObj = ServerManager.Hash(
-			"step", str
+			"step", step
 			);
 		ZMDebug.Log(jsonObj.ToJson());
 		SingletonMonoBehaviour<ServerManager>.Instance.Post("/tutorial/finished/", validateTutor, jsonObj);
@@ -1625,9 +1621,9 @@ public class GamePlayUI : MonoBehaviour {
 	}
 
 	public void CleanChatMessage() {
-		for (int in_i = 0; in_i < BroadcastsChatList.Count; in_i++) {
-			if (BroadcastsChatList[in_i].Count > 0) {
-				BroadcastsChatList[in_i].Clear();
+		for (int i = 0; i < BroadcastsChatList.Count; i++) {
+			if (BroadcastsChatList[i].Count > 0) {
+				BroadcastsChatList[i].Clear();
 			}
 		}
 	}
@@ -1642,16 +1638,16 @@ public class GamePlayUI : MonoBehaviour {
 	}
 
 	public void PlayChatMessageList() {
-		for (int in_i = 0; in_i < BroadcastsChatList.Count; in_i++) {
-			if (BroadcastsChatList[in_i].Count > 0 && !broadcastChat.IfBroadcasting[in_i]) {
+		for (int i = 0; i < BroadcastsChatList.Count; i++) {
+			if (BroadcastsChatList[i].Count > 0 && !broadcastChat.IfBroadcasting[i]) {
 				bool endflag = false;
 				// More than nine waiting messages sets endflag on the line being played. Line i
 				// scrolls at speed 200 + 50·i.
-				if (BroadcastsChatList[in_i].Count > 9) {
+				if (BroadcastsChatList[i].Count > 9) {
 					endflag = true;
 				}
-				broadcastChat.Play(broadcastChat.ChatLabel[in_i],BroadcastsChatList[in_i].Dequeue(), 1, 200 + in_i*50, in_i, endflag);
-				broadcastChat.IfBroadcasting[in_i] = true;
+				broadcastChat.Play(broadcastChat.ChatLabel[i],BroadcastsChatList[i].Dequeue(), 1, 200 + i*50, i, endflag);
+				broadcastChat.IfBroadcasting[i] = true;
 			}
 		}
 	}
@@ -1673,13 +1669,13 @@ public class GamePlayUI : MonoBehaviour {
 								if(ja[ki].Keys.Contains("content")) {
 									// Each content is queued together with its play count.
 									// Broadcasts and BroadcastPlaytimes must stay the same length,
-									// because BroadcastmentPlay dequeues one of each as a pair.
+									// because PlayBroadcast dequeues one of each as a pair.
 									Broadcasts.Enqueue(ja[ki]["content"].ToString());
 									BroadcastPlaytimes.Enqueue(int.Parse(ja[ki]["count"].ToString()));
 								}
 							}
 							if(ifPlayNow) {
-								BroadcastmentPlay();
+								PlayBroadcast();
 							}
 						} else {
 							ZMDebug.LogWarning("Got no broadcast message!!!");
@@ -1688,12 +1684,12 @@ public class GamePlayUI : MonoBehaviour {
 					});
 				lastBroadcastCheckTime = Time.time;
 			} else {
-				BroadcastmentPlay();
+				PlayBroadcast();
 			}
 		}
 	}
 
-	public void BroadcastmentPlay() {
+	public void PlayBroadcast() {
 		if (Broadcasts.Count > 0) {
 			if (IfBroadcasting == false){
 				// Only one announcement plays at a time. IfBroadcasting stays true until it is
@@ -1778,7 +1774,7 @@ public class GamePlayUI : MonoBehaviour {
 		bool ret = false;
 		int currProgress = Calculator.GetAchievementProgress((GlobalDefine.Statistics)type);
 		int accordNum = Calculator.CheckCurrentAchievementProgress(null, 9999, type);
-		if (currProgress < 5) {
+		if (currProgress < GlobalDefine.AchievementNum) {
 			if (accordNum > currProgress) {
 				SingletonMonoBehaviour<ConfManager>.Instance.m_TopLeftMenuGO.GetComponent<MenuController>().NewAchieveSign.SetActive(true);
 				SingletonMonoBehaviour<ConfManager>.Instance.m_TopLeftMenuGO.GetComponent<MenuController>().NewStuffSign.SetActive(true);

@@ -31,18 +31,18 @@ public class WakeUpButton : MonoBehaviour
         if (unInfo == null)
             return;
 
-        float ncount = unInfo.m_HP - unInfo.m_SpirtValue;
-        if (ncount <= 0)
+        float missingSpirit = unInfo.m_HP - unInfo.m_SpirtValue;
+        if (missingSpirit <= 0)
         {
             resumeLabel.text = string.Empty;
         }
-        else if (unInfo != null && unInfo.m_TypeID == 50000)
+        else if (unInfo != null && unInfo.m_TypeID == PlayerData.HOSTER_ID)
         {
             resumeLabel.text = "离线一小时\n后可恢复满";
         }
         else 
         {
-            resumeLabel.text = GameTools.Format2TimeStr((int)(ncount / unInfo.m_AddHP));
+            resumeLabel.text = GameTools.Format2TimeStr((int)(missingSpirit / unInfo.m_AddHP));
         }
 	}
 
