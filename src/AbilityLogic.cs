@@ -43,8 +43,8 @@ public class AbilityLogic
 		// Id 0 raises the hero level instead of a skill and has no coin check here.
 		if (abilityID == 0)//升级主角等级
 		{
-			SingletonMonoBehaviour<PlayerData>.Instance.HeroLevelUp(50000);
-			int heroNow=(int)SingletonMonoBehaviour<PlayerData>.Instance.GetUnitInfoByID (50000).m_Level;
+			SingletonMonoBehaviour<PlayerData>.Instance.HeroLevelUp(PlayerData.HOSTER_ID);
+			int heroNow=(int)SingletonMonoBehaviour<PlayerData>.Instance.GetUnitInfoByID (PlayerData.HOSTER_ID).m_Level;
 			paras = ServerManager.Hash(
 				"skill_id",0,
 				"to_level",heroNow);
@@ -63,7 +63,7 @@ public class AbilityLogic
 
 		// Skill 7 levels up without any coin check or cost. The relive notice fires only after the
 		// server confirms.
-		if (abilityID == 7) //复活
+		if (abilityID == ConfManager.RELIVE_ID) //复活
 		{
             abilityInfo.m_Level++;
             paras = ServerManager.Hash(

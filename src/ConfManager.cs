@@ -64,7 +64,7 @@ public class ConfManager : SingletonMonoBehaviour<ConfManager> {
 		get {
 			if (m_HosterInfo == null)
 			{
-				m_HosterInfo = TablesManager.Instance.GetUnitInfoByID(50000u);
+				m_HosterInfo = TablesManager.Instance.GetUnitInfoByID(PlayerData.HOSTER_ID);
 			}
 
 			return m_HosterInfo;
@@ -113,7 +113,7 @@ public class ConfManager : SingletonMonoBehaviour<ConfManager> {
             {
                 // ID 50000 is the host unit and is kept out of hero lists; GetUnitInfoByID and
                 // hosterInfo serve it separately.
-                if (kv.Key != 50000u)
+                if (kv.Key != PlayerData.HOSTER_ID)
                 {
                     m_HeroIDList.Add((int)kv.Key);
                     m_HeroCategoryDictionary[(int)kv.Key] = (int)kv.Value.m_HeroType;
@@ -128,7 +128,7 @@ public class ConfManager : SingletonMonoBehaviour<ConfManager> {
 		if (filterID == 0)
 		{
 			tempList = new List<int>(PlayerData.Instance.GetUnlockHeroIDList(false));
-			tempList = tempList.FindAll( x => x != 50000);
+			tempList = tempList.FindAll( x => x != PlayerData.HOSTER_ID);
 		}
 		else
 		{
@@ -154,7 +154,7 @@ public class ConfManager : SingletonMonoBehaviour<ConfManager> {
 
 	public UnitInfo GetUnitInfoByID(int typeID)
 	{
-        if (typeID == 50000)
+        if (typeID == PlayerData.HOSTER_ID)
         {
             return this.hosterInfo;
         }

@@ -128,7 +128,7 @@ public class EquipmentLogic
 		{
 			equipInfo.m_BaseBuffList[0].m_Data			= ( buffID % 30 );
 			
-			buffID										= 16;
+			buffID										= (int)GlobalDefine.eBuffType.PartnerSelfDPSRate;
 		}
 		
 		equipInfo.m_BaseBuffList[0].m_BuffType				= (GlobalDefine.eBuffType) buffID;
@@ -1221,7 +1221,7 @@ public class EquipmentLogic
 	
 	public int	GetBuffType( int buffType, EquipInfo equipInfo, int buffID )
 	{
-		if( 16 == buffType )
+		if( (int)GlobalDefine.eBuffType.PartnerSelfDPSRate == buffType )
 		{
 			buffType	= equipInfo.m_BaseBuffList[buffID].m_Data + 30;
 		}
@@ -1242,7 +1242,7 @@ public class EquipmentLogic
 		{
 			data			= ( preType % 30 );
 			
-			retVal			= 16;
+			retVal			= (int)GlobalDefine.eBuffType.PartnerSelfDPSRate;
 		}
 		
 		return retVal;

@@ -76,7 +76,7 @@ public class PVPLogic
         {
             // The arena unlocks at hero level 40. Below that, Update returns early, so the
             // cooldown does not tick.
-            return (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= 40;
+            return (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= ConfManager.PVP_LIMIT_LEVEL;
         }
     }
 
@@ -479,15 +479,15 @@ public class PVPLogic
     /// </summary>
     public string GetPvpAvatar(int pvpAvatar)
     {
-        if (pvpAvatar == 5)
+        if (pvpAvatar == PlayerData.PVP_AVATAR_DALUOSI)
         {
             return "pvpicon02";
         }
-        else if (pvpAvatar == 6)
+        else if (pvpAvatar == PlayerData.PVP_AVATAR_WUYAOWANG)
         {
             return "pvpicon01";
         }
-        else if (pvpAvatar == 70)
+        else if (pvpAvatar == PlayerData.PVP_AVATAR_MEIMO)
         {
             return "pvpicon03";
         }

@@ -63,7 +63,7 @@ public class SkillLogic
                 continue;
             // Skill 7 is always looked up with level -1 cast to uint, which is uint.MaxValue, the
             // same key GetSkillInfoByID uses for an unlearned skill.
-            SkillInfo skillInfo = TablesManager.Instance.GetHeroSkillInfoBySkillIDAndSkillLevel((uint)id, (uint)((id == 7) ? -1 : level));
+            SkillInfo skillInfo = TablesManager.Instance.GetHeroSkillInfoBySkillIDAndSkillLevel((uint)id, (uint)((id == ConfManager.RELIVE_ID) ? -1 : level));
 
             if (null == skillInfo)
                 continue;
@@ -128,7 +128,7 @@ public class SkillLogic
     /// </summary>
     public void ClearUnlockSkills()
     {
-        SkillInfo thunderChopSkillInfo = this.m_UnlockSkillList.Find(x => x.m_ID == 7);
+        SkillInfo thunderChopSkillInfo = this.m_UnlockSkillList.Find(x => x.m_ID == ConfManager.RELIVE_ID);
         this.m_UnlockSkillList.Clear();
         if (null != thunderChopSkillInfo)
         {
@@ -314,7 +314,7 @@ public class SkillLogic
             if (2999 <= lastLv || 2999 < lastLv + lvNum)
                 return false;
             // 计算升级所需金币
-            ulong cost = PlayerData.Instance.GetUnitorLevelUpCost(skillInfo.m_TypeID, (int)skillInfo.m_Level, (skillInfo.m_TypeID == 50000), lvNum);
+            ulong cost = PlayerData.Instance.GetUnitorLevelUpCost(skillInfo.m_TypeID, (int)skillInfo.m_Level, (skillInfo.m_TypeID == PlayerData.HOSTER_ID), lvNum);
             if (!PlayerData.Instance.CheckResourceEnough(GlobalDefine.eResourceType.Gold, cost))
             {
                 return false;
@@ -358,7 +358,7 @@ public class SkillLogic
 
         // Skill 7 goes up one level with no cost check or table copy; only the level is posted to
         // the server.
-        if (id == 7)
+        if (id == ConfManager.RELIVE_ID)
         {
             skillInfo_.m_Level ++;
             postJson = ServerManager.Hash("skill_id", id, "to_level", skillInfo_.m_Level);

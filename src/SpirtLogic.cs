@@ -101,7 +101,7 @@ public class SpirtLogic
         {
             SpirtLogicUnit spirtLogicUnit = this.m_SpirtLogicUnitList[i];
             int toIndex = spirtLogicUnit.m_UnitInfo.m_TypeID - 1;
-            if (spirtLogicUnit.m_UnitInfo.m_TypeID == 50000)
+            if (spirtLogicUnit.m_UnitInfo.m_TypeID == PlayerData.HOSTER_ID)
             {
                 partnersHP[20] = spirtLogicUnit.m_UnitInfo.m_SpirtValue;
                 sleeps[20] = (spirtLogicUnit.m_UnitInfo.m_NeedRecoveFull ? 1 : 0);
@@ -172,7 +172,7 @@ public class SpirtLogicUnit
         int heroTypeID = unitInfo.m_TypeID;
         bool isIntBattle = PlayerData.Instance.IsHeroInBattle(heroTypeID);
         //主角不会回复
-        if (heroTypeID == 50000)
+        if (heroTypeID == PlayerData.HOSTER_ID)
         {
             isIntBattle = true;
         }

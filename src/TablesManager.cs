@@ -328,7 +328,7 @@ public class TablesManager : SingletonMonoBehaviour<TablesManager> {
             if (30 < buffTypeID && 40 > buffTypeID)
             {
                 buffData = buffTypeID % 30 + 1;
-                buffTypeID = 16;
+                buffTypeID = (int)GlobalDefine.eBuffType.PartnerSelfDPSRate;
             }
             buffInfo.m_BuffType = (GlobalDefine.eBuffType)buffTypeID;
             buffInfo.m_Data = buffData;

@@ -66,7 +66,7 @@ public class UnitInfo {
             float baseValue = 1 + SingletonMonoBehaviour<PlayerData>.Instance.mCampBossBuffLevel * buff;
 
             double adps;
-            if (this.m_TypeID == 50000)
+            if (this.m_TypeID == PlayerData.HOSTER_ID)
             {
                 adps = Calculator.CalculateRealTapAtk((int)m_Level, false) * baseValue;
             }

@@ -310,7 +310,7 @@ public class Unitor : MonoBehaviour
     private void _MissleAttack()
     {
         GameTools.PlayVfx(m_AttackVFXGO, transform.position);
-        Missle missle = SingletonMonoBehaviour<ConfManager>.Instance.Clone<Missle>("Prefabs/missles/" + m_UnitInfo.m_BulletID.ToString(), SingletonMonoBehaviour<FightController>.Instance.containerTF);
+        Missle missle = SingletonMonoBehaviour<ConfManager>.Instance.Clone<Missle>(Consts.MisslePath + m_UnitInfo.m_BulletID.ToString(), SingletonMonoBehaviour<FightController>.Instance.containerTF);
         missle.transform.localPosition = firePosition;
         // The target is raised by a random height so missiles spread over the monster's body.
         missle.m_TargetPos = SingletonMonoBehaviour<FightController>.Instance.monster.transform.localPosition + Vector3.up * Random.Range(1.2f, 2.1f);
