@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine;
 using LitJson;
 
 public class Calculator
@@ -75,9 +74,9 @@ public class Calculator
         int ID = 0;
         int minLevel;
         int maxRanWeight = 0;
-        int[] listIDArray = new int[(int)GlobalDefine.ItemDropNum];
-        int[] needLevelArray = new int[(int)GlobalDefine.ItemDropNum];
-        int[] weightBorders = new int[(int)GlobalDefine.ItemDropNum + 2];
+        int[] listIDArray = new int[GlobalDefine.ItemDropNum];
+        int[] needLevelArray = new int[GlobalDefine.ItemDropNum];
+        int[] weightBorders = new int[GlobalDefine.ItemDropNum + 2];
 
         weightBorders[0] = 0;
         weightBorders[1] = 0;
@@ -87,7 +86,7 @@ public class Calculator
         // Weights accumulate into cumulative borders. Example with isBuy true and weights 30, 50,
         // 20: borders become 0, 30, 80, 100, and a roll of 45 falls in [30, 80), giving slot 1.
         // With isBuy false the same weights land one slot later: 0, 0, 30, 80, 100.
-        for (int i = 0; i < (int)GlobalDefine.ItemDropNum; i++)
+        for (int i = 0; i < GlobalDefine.ItemDropNum; i++)
         {
             ID = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)dropListID).m_EquipInfoArray[i].m_ID;
             listIDArray[i] = ID;
@@ -97,7 +96,7 @@ public class Calculator
             // Entries whose m_ID is -1 or whose required level exceeds levelID add no weight and
             // leave their border at 0, so the search below never picks them as long as they come
             // after the eligible entries.
-            if (ID != -1 && (long)levelID >= needLevelArray[i])
+            if (ID != -1 && levelID >= needLevelArray[i])
             {
                 int pow = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)dropListID).m_EquipInfoArray[i].m_Pow;
 
@@ -193,7 +192,7 @@ public class Calculator
         double baseDPS = PlayerData.Instance.GetUnitorBaseDPS(level, false);
 
         float hcInit = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
-        baseDPS *= (double)hcInit;
+        baseDPS *= hcInit;
 
         int buffVal = 0;
         buffVal += PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.PartnerSelfDPSRate, typeID);
@@ -211,7 +210,7 @@ public class Calculator
     public static double CalculateDoubleDPS(double baseDPS, int typeID)
     {
         float hcInit = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
-        baseDPS *= (double)hcInit;
+        baseDPS *= hcInit;
 
         int buffVal = 0;
         buffVal += PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.PartnerSelfDPSRate, typeID);
@@ -516,7 +515,7 @@ public class Calculator
         int id = 0;
         bool contains = false;
 
-        for (int i = 0; i < (int)GlobalDefine.ItemDropNum; i++)
+        for (int i = 0; i < GlobalDefine.ItemDropNum; i++)
         {
             id = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_ID;
             str += (id + ", ");
@@ -540,16 +539,16 @@ public class Calculator
         uint levelID = PlayerData.Instance.currentLevelID;
         int ID = 0;
         int maxRanWeight = 0;
-        int[] listIDArray = new int[(int)GlobalDefine.ItemDropNum];
-        int[] weightBorders = new int[(int)GlobalDefine.ItemDropNum + 2];
+        int[] listIDArray = new int[GlobalDefine.ItemDropNum];
+        int[] weightBorders = new int[GlobalDefine.ItemDropNum + 2];
         weightBorders[0] = 0;
         weightBorders[1] = 0;
 
         maxRanWeight += weightBorders[1];
         int minLevel;
-        int[] needLevelArray = new int[(int)GlobalDefine.ItemDropNum];
+        int[] needLevelArray = new int[GlobalDefine.ItemDropNum];
 
-        for (int i = 0; i < (int)GlobalDefine.ItemDropNum; i++)
+        for (int i = 0; i < GlobalDefine.ItemDropNum; i++)
         {
             ID = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_ID;
             if (ID == -1)
@@ -560,7 +559,7 @@ public class Calculator
             listIDArray[i] = ID;
             minLevel = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_LevelID;
             needLevelArray[i] = minLevel;
-            if (ID != -1 && (long)levelID >= needLevelArray[i])
+            if (ID != -1 && levelID >= needLevelArray[i])
             {
                 int pow = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_Pow;
 
@@ -631,7 +630,7 @@ public class Calculator
             else if (((int)GlobalDefine.Statistics.TotalTapTimes <= (int)dataType) && (getOrSet == false)) // total
             {
                 UInt64 total = BigInteger.UlongAdd(m_TotalArray[(int)dataType], num);
-                UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[(int)GlobalDefine.AchievementNum - 1].m_Value;
+                UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[GlobalDefine.AchievementNum - 1].m_Value;
 
                 if (total > target)
                 {
@@ -645,7 +644,7 @@ public class Calculator
         }
         else // get
         {
-            UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[(int)GlobalDefine.AchievementNum - 1].m_Value;
+            UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[GlobalDefine.AchievementNum - 1].m_Value;
             // Reads also cap the stored value, since values loaded through InitializeStatistics
             // are not capped.
             if (m_TotalArray[(int)dataType] > target)
@@ -719,7 +718,7 @@ public class Calculator
 
         // A stored progress above AchievementNum is reported as invalid and clamped for the
         // caller, but it is not corrected in storage.
-        int maxProgress = (int)GlobalDefine.AchievementNum;
+        int maxProgress = GlobalDefine.AchievementNum;
         if (val > maxProgress)
         {
             ZMDebug.LogWarning("!!! Wrong data: " + dataType + " = " + val + " !!!");
@@ -751,16 +750,16 @@ public class Calculator
 
         if (lvNums == null)
         {
-            lvNums = new UInt64[(int)GlobalDefine.AchievementNum];
+            lvNums = new UInt64[GlobalDefine.AchievementNum];
         }
-        for (int i = 0; i < (int)GlobalDefine.AchievementNum; i++)
+        for (int i = 0; i < GlobalDefine.AchievementNum; i++)
         {
             lvNums[i] = TablesManager.Instance.GetTableByID<AchievementTable>((uint)type).m_RewardInfoArray[i].m_Value;
         }
 
         int result = 0;
         bool flagConfirmed = false;
-        for (int i = 0; i < (int)GlobalDefine.AchievementNum; i++)
+        for (int i = 0; i < GlobalDefine.AchievementNum; i++)
         {
             int smallNum = 0;
             smallNum = Mathf.Max(0, i - 1);
@@ -778,9 +777,9 @@ public class Calculator
                 result = i;
                 flagConfirmed = true;
             }
-            else if (curNumber >= lvNums[(int)GlobalDefine.AchievementNum - 1])
+            else if (curNumber >= lvNums[GlobalDefine.AchievementNum - 1])
             {
-                result = (int)GlobalDefine.AchievementNum;
+                result = GlobalDefine.AchievementNum;
                 flagConfirmed = true;
             }
 

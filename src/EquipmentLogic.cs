@@ -1166,8 +1166,8 @@ public class EquipmentLogic
 
 		for( int i=0 ; i<6 ; ++i )
 		{
-			setsInfo.m_SetUpgradedBuffList[i].m_BuffType	= (GlobalDefine.eBuffType)setTable.m_EffInfoArray[(uint)(i)].m_Type;
-			setsInfo.m_SetUpgradedBuffList[i].m_Value 		= (int)( setTable.m_EffInfoArray[(uint)(i)].m_Value * qualRate );
+			setsInfo.m_SetUpgradedBuffList[i].m_BuffType	= (GlobalDefine.eBuffType)setTable.m_EffInfoArray[i].m_Type;
+			setsInfo.m_SetUpgradedBuffList[i].m_Value 		= (int)( setTable.m_EffInfoArray[i].m_Value * qualRate );
 		}
 	}
 	

@@ -62,7 +62,7 @@ public class MainHero : Unitor {
 				this.m_SleepLoadTime = this.m_SleepLoadTime + Time.deltaTime;
 				
 				if (lasTime <= this.m_SleepEffectTime && this.m_SleepLoadTime > this.m_SleepEffectTime) {
-					GameTools.PlayVfx ((ConfManager.Instance).m_EffectSleepPrefabGO, this.transform.position);
+					GameTools.PlayVfx (ConfManager.Instance.m_EffectSleepPrefabGO, this.transform.position);
 					this.m_SleepEffectTime = UnityEngine.Random.Range (8.0f, 10.0f);
 					this.m_SleepLoadTime = 0.0f;
 				}
@@ -175,7 +175,7 @@ public class MainHero : Unitor {
 			float _time = _stateInfo.normalizedTime;
 			// normalizedTime keeps growing across loops, so only the fraction is kept: 2.3 gives
 			// 0.3.
-			return _time = _time - (int)_time;
+			return _time - (int)_time;
 		}
 	}
 	
@@ -192,7 +192,7 @@ public class MainHero : Unitor {
 			AnimatorStateInfo _stateInfo = this.m_AnimtorShader.GetCurrentAnimatorStateInfo (0);
 			
 			float _time = _stateInfo.normalizedTime;
-			return _time = _time - (int)_time;
+			return _time - (int)_time;
 		}
 	}
 	

@@ -147,7 +147,7 @@ public class MonsterUnitor : MonoBehaviour {
 				float e = 1 - Mathf.Min (this.m_AttackLength, Time.time - m_LastTime) / this.m_AttackLength;
 				this.m_LastTime = Time.time;
 				this.m_Animtor.speed = 1f + e * 0.7f;
-				this.m_Animtor.Play ("attack", 0, (float)Mathf.Max (0.0f, e - 0.2f));
+				this.m_Animtor.Play ("attack", 0, Mathf.Max (0.0f, e - 0.2f));
 			}
 			
 			// Monster ID 70 uses the female noise, all others the male one.

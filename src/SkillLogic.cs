@@ -555,7 +555,7 @@ public class SkillLogic
                             ulong damage = (ulong)Calculator.CalculateRealTapAtk((int)PlayerData.Instance.mainHeroInfo.m_Level, true);
                             damage *= (ulong)skillInfo.effectValue0;
                             monsterUnitor.BeAttack(damage, true, 0);
-                            string stateFlyLabelKey = (0f >= (float)damage) ?
+                            string stateFlyLabelKey = (0f >= damage) ?
                                 "闪避" : null;
 
                             GameTools.AddFlyLabel(damage, 4, 1, stateFlyLabelKey);
@@ -633,7 +633,7 @@ public class SkillLogic
                                     skillAimTrans.gameObject.SetActive(false);
                                 }
                             }
-                            else if (time >= skillInfo.buffValue0 * 1)
+                            else if (time >= skillInfo.buffValue0)
                             {
                                 newTime = 0;
                                 stage_ = 0;
@@ -650,7 +650,7 @@ public class SkillLogic
                 case GlobalDefine.eSkillEffectType.Powering:
                     if (dataDic.ContainsKey("buff") == false)
                     {
-                        BuffInfo buffInfo = TablesManager.Instance.GetBuffInfoByID((uint)2);
+                        BuffInfo buffInfo = TablesManager.Instance.GetBuffInfoByID((uint)GlobalDefine.eBuffType.HeroDPSRate);
                         buffInfo.m_Value = 0;
                         dataDic["buff"] = buffInfo;
                     }

@@ -252,7 +252,7 @@ public class Unitor : MonoBehaviour
         ulong hitValue = m_UnitInfo.attackPower;
         int critalValue = Calculator.CritalValue();
         float critalPermillage = GameMathf.Permillage(critalValue);
-        double critalHitValue = (double)hitValue;
+        double critalHitValue = hitValue;
         // Critical chance is a permillage; a crit scales the unit up, tints it red and shows a
         // crit text, all undone in _TSComplete when the scale tween ends.
         if (GameMathf.RandomOn(critalPermillage))
