@@ -31,7 +31,7 @@ public class SkillLogic
     /// Set when a hero upgrade starts and cleared by _ClientUpgradePlayer, so a second tap in the
     /// same call chain is refused.
     /// </summary>
-    private bool m_IsUpraging;
+    private bool m_IsUpgrading;
     private bool m_ServerUpgrading;
     private float m_UpgradeTapTime;
 
@@ -49,7 +49,7 @@ public class SkillLogic
     {
         this.m_UnlockSkillList.Clear();
         EventDelegate.Add(PlayerData.Instance.OnSleepInBattle, OnSleepinBattleHandler);
-        EventDelegate.Add(PlayerData.Instance.OnReArrageHero, OnBattleStutsHandler);
+        EventDelegate.Add(PlayerData.Instance.OnReArrageHero, OnBattleStatusHandler);
 
         foreach (JsonData itemJson in data)
         {
@@ -98,7 +98,7 @@ public class SkillLogic
         this._ApplySkillBuffs(this.m_UnlockSkillList, typeID);
     }
 
-    private void OnBattleStutsHandler(int typeID)
+    private void OnBattleStatusHandler(int typeID)
     {
         this._ApplySkillBuffs(this.m_UnlockSkillList, typeID);
     }
@@ -128,11 +128,11 @@ public class SkillLogic
     /// </summary>
     public void ClearUnlockSkills()
     {
-        SkillInfo thunderChopSkillInfo = this.m_UnlockSkillList.Find(x => x.m_ID == ConfManager.RELIVE_ID);
+        SkillInfo reliveSkillInfo = this.m_UnlockSkillList.Find(x => x.m_ID == ConfManager.RELIVE_ID);
         this.m_UnlockSkillList.Clear();
-        if (null != thunderChopSkillInfo)
+        if (null != reliveSkillInfo)
         {
-            this.m_UnlockSkillList.Add(thunderChopSkillInfo);
+            this.m_UnlockSkillList.Add(reliveSkillInfo);
         }
     }
 
@@ -185,16 +185,16 @@ public class SkillLogic
     /// 应用技能的Buff
     /// </summary>
     /// <param name="skillInfoList"></param>
-    private void _ApplySkillBuffs(List<SkillInfo> skillInfoList, int insightID = -1)
+    private void _ApplySkillBuffs(List<SkillInfo> skillInfoList, int heroTypeID = -1)
     {
         for (int i = 0; i < skillInfoList.Count; i++)
         {
             SkillInfo skillInfo = skillInfoList[i];
             if (skillInfo.m_EffectType0 == GlobalDefine.eSkillEffectType.UpProp && skillInfo.m_Type == (int)GlobalDefine.eSkillType.Buff)
             {
-                if( insightID != -1 )
+                if( heroTypeID != -1 )
                 {
-                    UnitInfo unitInfo = PlayerData.Instance.GetUnitInfoByID(insightID);
+                    UnitInfo unitInfo = PlayerData.Instance.GetUnitInfoByID(heroTypeID);
                     if (Array.IndexOf(unitInfo.m_SkillArray,skillInfo.m_ID) < 0)
                         continue;
 
@@ -207,7 +207,7 @@ public class SkillLogic
                         {
                             PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.m_CachedBuff);
                         } else {
-                            skillInfo.m_CachedBuff = PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.effectValue0, skillInfo.buffValue0, insightID);
+                            skillInfo.m_CachedBuff = PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.effectValue0, skillInfo.buffValue0, heroTypeID);
                         }
                     } else {
                         if (null != skillInfo.m_CachedBuff)
@@ -219,7 +219,7 @@ public class SkillLogic
                 }
                 else
                 {
-                    skillInfo.m_CachedBuff = PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.effectValue0, skillInfo.buffValue0, insightID);
+                    skillInfo.m_CachedBuff = PlayerData.Instance.m_BuffLogic.AddBuff(skillInfo.effectValue0, skillInfo.buffValue0, heroTypeID);
                 }
 
             }
@@ -307,27 +307,27 @@ public class SkillLogic
         // 外功升级
         if (id == 0)
         {
-            UnitInfo skillInfo = PlayerData.Instance.mainHeroInfo;
+            UnitInfo heroInfo = PlayerData.Instance.mainHeroInfo;
             int lastLv = (int)PlayerData.Instance.mainHeroInfo.m_Level;
             // The hero level is capped at 2999; e.g. level 2990 with lvNum 10 is refused because
             // 3000 > 2999.
             if (2999 <= lastLv || 2999 < lastLv + lvNum)
                 return false;
             // 计算升级所需金币
-            ulong cost = PlayerData.Instance.GetUnitorLevelUpCost(skillInfo.m_TypeID, (int)skillInfo.m_Level, (skillInfo.m_TypeID == PlayerData.HOSTER_ID), lvNum);
+            ulong cost = PlayerData.Instance.GetUnitorLevelUpCost(heroInfo.m_TypeID, (int)heroInfo.m_Level, (heroInfo.m_TypeID == PlayerData.HOSTER_ID), lvNum);
             if (!PlayerData.Instance.CheckResourceEnough(GlobalDefine.eResourceType.Gold, cost))
             {
                 return false;
             }
 
             //判断是否有角色正在升级，客户端防作弊
-            if (m_IsUpraging)
+            if (m_IsUpgrading)
             {
                 return false;
             }
             else
             {
-                m_IsUpraging = true;
+                m_IsUpgrading = true;
                 m_UpgradeTapTime = Time.time;
                 BridaVio.Log("upgrade tapped, time = " + m_UpgradeTapTime);
 
@@ -349,19 +349,19 @@ public class SkillLogic
 
         // 判断是否为解锁的技能
         // 寻找到的技能信息即为当前最高技能级别
-        SkillInfo skillInfo_ = this.m_UnlockSkillList.Find(x => x.m_ID == id);
-        if (null == skillInfo_)
+        SkillInfo skillInfo = this.m_UnlockSkillList.Find(x => x.m_ID == id);
+        if (null == skillInfo)
         {
-            skillInfo_ = this.GetSkillInfoByID(id);
-            this.m_UnlockSkillList.Add(skillInfo_);
+            skillInfo = this.GetSkillInfoByID(id);
+            this.m_UnlockSkillList.Add(skillInfo);
         }
 
         // Skill 7 goes up one level with no cost check or table copy; only the level is posted to
         // the server.
         if (id == ConfManager.RELIVE_ID)
         {
-            skillInfo_.m_Level ++;
-            postJson = ServerManager.Hash("skill_id", id, "to_level", skillInfo_.m_Level);
+            skillInfo.m_Level ++;
+            postJson = ServerManager.Hash("skill_id", id, "to_level", skillInfo.m_Level);
             ServerManager.Instance.Post("/upgrade/skill/", null, postJson, true);
 
             PlayerData.Instance.OnReliveNotice();
@@ -370,8 +370,8 @@ public class SkillLogic
 
         // Throws if there is no next-level row, for example when the skill is already at its top
         // level.
-        SkillInfo skillInfo2 = TablesManager.Instance.GetHeroSkillInfoBySkillIDAndSkillLevel((uint)id, (uint)(skillInfo_.m_Level + 1));
-        ulong curCost = skillInfo2.m_UpCost;
+        SkillInfo nextSkillInfo = TablesManager.Instance.GetHeroSkillInfoBySkillIDAndSkillLevel((uint)id, (uint)(skillInfo.m_Level + 1));
+        ulong curCost = nextSkillInfo.m_UpCost;
         if (curCost > PlayerData.Instance.ownCoins)
         {
             return false;
@@ -379,13 +379,13 @@ public class SkillLogic
 
         // Copies the next-level row into the shared entry, so every holder of this reference sees
         // the new level.
-        skillInfo_.CopyFrom(skillInfo2);
+        skillInfo.CopyFrom(nextSkillInfo);
         // 通知技能改变，应用Buff
-        PlayerData.Instance.AbilityUpdateNotice(skillInfo_.m_ID);
+        PlayerData.Instance.AbilityUpdateNotice(skillInfo.m_ID);
 
         PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.Gold, curCost, GlobalDefine.UmengStatistics.uNull);
 
-        postJson = ServerManager.Hash("skill_id", id, "to_level", skillInfo_.m_Level);
+        postJson = ServerManager.Hash("skill_id", id, "to_level", skillInfo.m_Level);
         ServerManager.Instance.Post("/upgrade/skill/", null, postJson, true);
 
         return true;
@@ -599,10 +599,10 @@ public class SkillLogic
                         }
 
                         Transform skillAimTrans = dataDic["trans"] as Transform;
-                        int stage_ = (int)dataDic["stage"];
+                        int aimStage = (int)dataDic["stage"];
                         float time = (float)dataDic["time"];
                         float newTime = time + deltaTime;
-                        if (0 == stage_)
+                        if (0 == aimStage)
                         {
 
                             // 瞄准时初始化第一次
@@ -621,10 +621,10 @@ public class SkillLogic
                                 // The phase clock restarts at 0 so that the next phase's
                                 // first-frame branch runs.
                                 newTime = 0;
-                                stage_ = 1;
+                                aimStage = 1;
                             }
                         }
-                        else if (1 == stage_)
+                        else if (1 == aimStage)
                         {
                             if (0 >= time)
                             {
@@ -636,12 +636,12 @@ public class SkillLogic
                             else if (time >= skillInfo.buffValue0)
                             {
                                 newTime = 0;
-                                stage_ = 0;
+                                aimStage = 0;
                             }
                         }
 
                         dataDic["time"] = newTime;
-                        dataDic["stage"] = stage_;
+                        dataDic["stage"] = aimStage;
                     }
                     break;
 
@@ -729,7 +729,7 @@ public class SkillLogic
     {
         unitInfo.m_Level = ((int)unitInfo.m_Level + lvNum);
         PlayerData.Instance.ConsumeResource(GlobalDefine.eResourceType.Gold, lvupCost, GlobalDefine.UmengStatistics.uNull);
-        this.m_IsUpraging = false;
+        this.m_IsUpgrading = false;
 
     }
 
