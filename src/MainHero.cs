@@ -58,10 +58,10 @@ public class MainHero : Unitor {
 				
 				// The sleep effect plays each time the accumulated time crosses a random 8 to 10 s
 				// threshold, then the count restarts from zero.
-				float lasTime = this.m_SleepLoadTime;
+				float lastLoadTime = this.m_SleepLoadTime;
 				this.m_SleepLoadTime = this.m_SleepLoadTime + Time.deltaTime;
 				
-				if (lasTime <= this.m_SleepEffectTime && this.m_SleepLoadTime > this.m_SleepEffectTime) {
+				if (lastLoadTime <= this.m_SleepEffectTime && this.m_SleepLoadTime > this.m_SleepEffectTime) {
 					GameTools.PlayVfx (ConfManager.Instance.m_EffectSleepPrefabGO, this.transform.position);
 					this.m_SleepEffectTime = UnityEngine.Random.Range (8.0f, 10.0f);
 					this.m_SleepLoadTime = 0.0f;
@@ -218,34 +218,34 @@ public class MainHero : Unitor {
 	
 	
 	/// <summary>
-	/// Runs for tt whole seconds (180.0 gives 180 one-second rounds). A hit lands whenever more
+	/// Runs for whole seconds (180.0 gives 180 one-second rounds). A hit lands whenever more
 	/// than 0.07 s has built up and a monster exists, then ends with the "cc" trigger and a 0.8 s
 	/// wait before the overlay is destroyed.
 	/// </summary>
-	IEnumerator waitSkillDelay (Animator yfsAnima, float tt) {
+	IEnumerator waitSkillDelay (Animator yfsAnima, float seconds) {
 		float time;
-		float time2 = 0;
-		int tc = (int)tt;
-		while (tc-- > 0) {
+		float sinceHit = 0;
+		int rounds = (int)seconds;
+		while (rounds-- > 0) {
 			time = 0;
 			while (1.0f > time) {
 				
-				if (0.07f < time2 && null != FightController.Instance.monster) {
+				if (0.07f < sinceHit && null != FightController.Instance.monster) {
 					
 					ulong preAtk = this.m_RealTapAttack;
 					this.m_RealTapAttack = (ulong)Calculator.CalculateRealTapAtk ((int)this.m_UnitInfo.m_Level, true);
-					float lss = 1.0f;
+					float labelScale = 1.0f;
 					// The label is enlarged to 1.5 only when this hit beats the previous one; the
 					// first hit, with preAtk 0, stays at 1.
 					if (preAtk != 0 && this.m_RealTapAttack > preAtk) {
-						lss = 1.5f;
+						labelScale = 1.5f;
 					}
-					GameTools.AddFlyLabel (this.m_RealTapAttack, lss, 20f);
+					GameTools.AddFlyLabel (this.m_RealTapAttack, labelScale, 20f);
 					FightController.Instance.monster.BeAttack (this.m_RealTapAttack, true);
 					
-					time2 = 0.0f;
+					sinceHit = 0.0f;
 				}
-				time2 += Time.deltaTime;
+				sinceHit += Time.deltaTime;
 				
 				time = time + Time.deltaTime;
 				yield return 0.0f;
@@ -321,11 +321,11 @@ public class MainHero : Unitor {
 
 		FightController.Instance.monster.BeAttack (this.m_RealTapAttack, true);
 
-		float lss = 1.0f;
+		float labelScale = 1.0f;
 		if (preAtk != 0 && this.m_RealTapAttack > preAtk || attack != null) {
-			lss = 1.5f;
+			labelScale = 1.5f;
 		}
-		GameTools.AddFlyLabel (this.m_RealTapAttack, lss, 20f, attack);
+		GameTools.AddFlyLabel (this.m_RealTapAttack, labelScale, 20f, attack);
 
 	}
 	

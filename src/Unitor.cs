@@ -105,14 +105,14 @@ public class Unitor : MonoBehaviour
     private IEnumerator _Start()
     {
         float delayShow = 0.4f;
-        float tt = 0f;
+        float elapsed = 0f;
         // The intro lasts until both the show delay and the attack delay have passed, e.g. a delay
         // of 1.5 ends it at 1.5s and a delay of 0.2 ends it at 0.4s.
-        float maxf = Mathf.Max(delayShow, m_AttackDelay);
+        float introTime = Mathf.Max(delayShow, m_AttackDelay);
         while (true)
         {
-            tt += Time.deltaTime;
-            if (tt >= m_AttackDelay && -1 == m_Stage)
+            elapsed += Time.deltaTime;
+            if (elapsed >= m_AttackDelay && -1 == m_Stage)
             {
                 m_LoadTime = 0f;
                 // Attacking starts only once the model is visible; if the attack delay ends first,
@@ -120,20 +120,20 @@ public class Unitor : MonoBehaviour
                 if (m_Animtor.gameObject.activeSelf) m_Stage = 0;
             }
             // 出场攻击
-            if (tt >= delayShow)
+            if (elapsed >= delayShow)
             {
                 m_Animtor.gameObject.SetActive(true);
-                if (tt >= m_AttackDelay && -1 == m_Stage) m_Stage = 0;
+                if (elapsed >= m_AttackDelay && -1 == m_Stage) m_Stage = 0;
             }
             // 出场攻击后相应特效
-            if (tt >= maxf)
+            if (elapsed >= introTime)
             {
-                MeleeWeaponTrail[] mwts = GetComponentsInChildren<MeleeWeaponTrail>();
-                if (null != mwts)
+                MeleeWeaponTrail[] trails = GetComponentsInChildren<MeleeWeaponTrail>();
+                if (null != trails)
                 {
                     // Weapon trails are switched on only after the intro, so the hidden model
                     // leaves no trail while it appears.
-                    System.Array.ForEach(mwts, x => x.Emit = true);
+                    System.Array.ForEach(trails, x => x.Emit = true);
                 }
                 break;
             }
@@ -204,9 +204,9 @@ public class Unitor : MonoBehaviour
                 {
                     // The previous timer value is kept so the sleep effect fires only on the frame
                     // the timer crosses the threshold, then a new 8 to 10s wait starts.
-                    float sLoadTime = m_SleepLoadTime;
+                    float lastLoadTime = m_SleepLoadTime;
                     m_SleepLoadTime += Time.deltaTime;
-                    if (sLoadTime <= m_SleepEffectTime && m_SleepLoadTime > m_SleepEffectTime) 
+                    if (lastLoadTime <= m_SleepEffectTime && m_SleepLoadTime > m_SleepEffectTime) 
                     {
                         GameTools.PlayVfx(SingletonMonoBehaviour<ConfManager>.Instance.m_EffectSleepPrefabGO, transform.position);
                         m_SleepEffectTime = Random.Range(8f, 10f);
