@@ -20,8 +20,8 @@ public class BuffInfo
     /// </summary>
     public BuffInfo Clone()
     {
-        BuffInfo buffInfo_ = new BuffInfo();
-        GameTools.CopyObjectValue(this ,buffInfo_);
-        return buffInfo_;
+        BuffInfo clone = new BuffInfo();
+        GameTools.CopyObjectValue(this ,clone);
+        return clone;
     }
 }

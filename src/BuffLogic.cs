@@ -160,10 +160,10 @@ public class BuffLogic
     }
 
     // 用于非 "自己类型"  的 buff
-    public int GetBuffValue(GlobalDefine.eBuffType buffType, int buffType2 = -1)
+    public int GetBuffValue(GlobalDefine.eBuffType buffType, int data = -1)
     {
         int value 	= 0;
-        int key 	= _GetKeyID(buffType, buffType2);
+        int key 	= _GetKeyID(buffType, data);
         
         if(m_BuffValueDictionary.ContainsKey(key))
         {
@@ -175,10 +175,10 @@ public class BuffLogic
 
 
     // 用于 "自己类型"  的 buff
-    public int GetSeflBuffValue(GlobalDefine.eBuffType buffType, int buffType2 = -1)
+    public int GetSelfBuffValue(GlobalDefine.eBuffType buffType, int data = -1)
     {
         int value = 0;
-        int key = _GetKeyID(buffType, buffType2);
+        int key = _GetKeyID(buffType, data);
 
         if (m_SelfBuffValueDictionary.ContainsKey(key))
         {

@@ -31,7 +31,7 @@ public class Calculator
         int hpRateUp;
 
         if (isSelf)
-            hpRateUp = PlayerData.Instance.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.HPRate);
+            hpRateUp = PlayerData.Instance.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.HPRate);
         else
             hpRateUp = PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.HPRate);
 
@@ -191,8 +191,8 @@ public class Calculator
     {
         double baseDPS = PlayerData.Instance.GetUnitorBaseDPS(level, false);
 
-        float hcInit = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
-        baseDPS *= hcInit;
+        float propModify = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
+        baseDPS *= propModify;
 
         int buffVal = 0;
         buffVal += PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.PartnerSelfDPSRate, typeID);
@@ -209,8 +209,8 @@ public class Calculator
 
     public static double CalculateDoubleDPS(double baseDPS, int typeID)
     {
-        float hcInit = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
-        baseDPS *= hcInit;
+        float propModify = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
+        baseDPS *= propModify;
 
         int buffVal = 0;
         buffVal += PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.PartnerSelfDPSRate, typeID);
@@ -267,15 +267,15 @@ public class Calculator
 
         if (isCrital)
         {
-            int curVal = CritalValue();
-            float curRate = GameMathf.Permillage(curVal);
+            int critChanceValue = CritalValue();
+            float critChance = GameMathf.Permillage(critChanceValue);
 
-            bool crit = GameMathf.RandomOn(curRate);
+            bool crit = GameMathf.RandomOn(critChance);
 
             if (crit)
             {
-                double curRateIn = CritalRate();
-                dps *= curRateIn;
+                double critMultiplier = CritalRate();
+                dps *= critMultiplier;
 
                 // Critical hits are counted here both in the per-level counter and in the
                 // achievement totals.
@@ -320,7 +320,7 @@ public class Calculator
     public static int AvoidRate(bool isSelf = false)
     {
         if (isSelf)
-            return PlayerData.Instance.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.AvoidRate);
+            return PlayerData.Instance.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.AvoidRate);
         else
             return PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.AvoidRate);
     }
@@ -328,7 +328,7 @@ public class Calculator
     public static int ReduceRate(bool isSelf = false)
     {
         if (isSelf)
-            return PlayerData.Instance.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.DmgReduceRate);
+            return PlayerData.Instance.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.DmgReduceRate);
         else
             return PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.DmgReduceRate);
     }
@@ -347,13 +347,13 @@ public class Calculator
 
     public static double CritalRate()
     {
-        int finalInit = (int)TablesManager.Instance.GetTableByID<GlobaConfTable>(6).m_Value;
+        int baseMultiplier = (int)TablesManager.Instance.GetTableByID<GlobaConfTable>(6).m_Value;
 
         int buff = PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.CritalValue);
 
         // A permille buff is scaled by 10 before being added to the base multiplier. Example: a
         // buff of 100 gives 0.1 * 10 = 1, so a base of 2 becomes 3 times the damage.
-        return (double)finalInit + GameMathf.Permillage(buff) * 10f;
+        return (double)baseMultiplier + GameMathf.Permillage(buff) * 10f;
     }
 
     // 计算挑战CD
@@ -381,7 +381,7 @@ public class Calculator
     /// Draws a normal value using the Marsaglia polar method; pairs with e == 0 are rejected so the
     /// logarithm below stays finite.
     /// </summary>
-    public static float NormalDistribution(float mean1, float sigma1, float max, float min)
+    public static float NormalDistribution(float mean, float sigma, float max, float min)
     {
         #region 标准差计算正态分布值
 
@@ -400,18 +400,18 @@ public class Calculator
  
         #endregion
 
-        float randomSigned = result * sigma1;
+        float randomSigned = result * sigma;
         int numTries;
 
         // Values outside [min, max] are shrunk by 5% per try for at most 10 tries. After that the
         // value is returned even if it is still out of range, so the result is not strictly
         // clamped.
-        for (numTries = 10; numTries > 0 && (randomSigned > (max - mean1) || randomSigned < (min - mean1)); numTries--, randomSigned *= 0.95f)
+        for (numTries = 10; numTries > 0 && (randomSigned > (max - mean) || randomSigned < (min - mean)); numTries--, randomSigned *= 0.95f)
         {
 
         }
 
-        randomSigned += mean1;
+        randomSigned += mean;
         return randomSigned;
     }
     #endregion
@@ -695,10 +695,10 @@ public class Calculator
         );
         JsonData request = ServerManager.Hash("syncData", syncData);
         SingletonMonoBehaviour<ServerManager>.Instance.Post("/achievement/synchronous/",
-                                                            new ServerManager.NetResponseDelegate(_OnPartnerCallback), request, true);
+                                                            new ServerManager.NetResponseDelegate(_OnPostStatisticsCallback), request, true);
     }
 
-    private static void _OnPartnerCallback(JsonData data)
+    private static void _OnPostStatisticsCallback(JsonData data)
     {
         // Success is only logged; a failed or null response is ignored and nothing is retried.
         if (data != null && data["result"].ToString().Equals("0"))

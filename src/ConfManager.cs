@@ -264,15 +264,15 @@ public class ConfManager : SingletonMonoBehaviour<ConfManager> {
 	//CreateMonster
 	public MonsterUnitor CreateMonster(int id, Transform container)
 	{
-		MonsterUnitor tmp = m_MonsterList.Find( x => x.monsterID == id);
+		MonsterUnitor monsterPrefab = m_MonsterList.Find( x => x.monsterID == id);
 
-        // An unknown id is only logged; tmp.gameObject below then throws on null.
-        if (null == tmp)
+        // An unknown id is only logged; monsterPrefab.gameObject below then throws on null.
+        if (null == monsterPrefab)
         {
             ZMDebug.LogError("monsterID:[" + id + "]");
         }
 
-		return this.Clone<MonsterUnitor> (tmp.gameObject, container);
+		return this.Clone<MonsterUnitor> (monsterPrefab.gameObject, container);
 	}
 
 	public T Clone<T>(string id, Transform container = null) where T : Component

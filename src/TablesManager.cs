@@ -123,7 +123,7 @@ public class TablesManager : SingletonMonoBehaviour<TablesManager> {
     /// Gives each table name its position, matching its order in m_TableArray (AchievementTable 0
     /// through SetTable 23); keep both in step when adding a table.
     /// </summary>
-    static Dictionary<string, int> hd = new Dictionary<string, int>() {
+    static Dictionary<string, int> m_TableIndexDictionary = new Dictionary<string, int>() {
         {TablesManager.ACHIEVEMENT_TABLE,0},
         { TablesManager.DRAW_REWARD_TABLE , 1},
         { TablesManager.EQUIPMENT_DEPUT_BUFF_TABLE , 2},

@@ -20,7 +20,7 @@ public class RulesTests
 
         Assert.Equal(150, logic.GetBuffValue(GlobalDefine.eBuffType.AllDPSRate));
         Assert.Equal(0, logic.GetBuffValue(GlobalDefine.eBuffType.HPRate));
-        Assert.Equal(300, logic.GetSeflBuffValue(GlobalDefine.eBuffType.HPRate));
+        Assert.Equal(300, logic.GetSelfBuffValue(GlobalDefine.eBuffType.HPRate));
     }
 
     [Fact]

@@ -159,7 +159,7 @@ public class ShopTests
         Assert.Equal(PlayerData.PVP_AVATAR_WUYAOWANG, Data.m_PVPAvatar);
         Assert.Equal(0UL, Data.GetResourceNum(GlobalDefine.eResourceType.Honor));
         Assert.Equal(0, Data.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.CritalRate));
-        Assert.Equal(30, Data.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.AvoidRate));
+        Assert.Equal(30, Data.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.AvoidRate));
         Assert.False(TestGame.Active(Shop + "Items/AvatarByHonor/Buy"));
         // the plates' fixed-step check offers the other avatar again
         TestGame.Until(() => TestGame.Active(Shop + "Items/AvatarByDiamond/Buy"));
