@@ -135,19 +135,19 @@ public class CoinDropItem : MonoBehaviour {
 		isFlying = true;
 		TargetPos = GamePlayUI.Instance.coinsPosition;
 		Vector3[] pathPos = new Vector3[3] ;
-		Vector3 startPos = new Vector3();
-		float xff = (TargetPos.x-mTrans.localPosition.x)*0.5f;
-		float yff = (TargetPos.y-mTrans.localPosition.y)*0.8f;
+		Vector3 midPos = new Vector3();
+		float xOffset = (TargetPos.x-mTrans.localPosition.x)*0.5f;
+		float yOffset = (TargetPos.y-mTrans.localPosition.y)*0.8f;
 
 
 		// Picks a random side for the middle path point so coins curve different ways toward the
 		// counter.
-		float ff = Random.Range(0f,1f)<0.5?1:-1f;
-		startPos.x = mTrans.localPosition.x+xff;
-		startPos.x += 2*xff*ff;
-		startPos.y = mTrans.localPosition.y+yff;
+		float side = Random.Range(0f,1f)<0.5?1:-1f;
+		midPos.x = mTrans.localPosition.x+xOffset;
+		midPos.x += 2*xOffset*side;
+		midPos.y = mTrans.localPosition.y+yOffset;
 		pathPos[0] = transform.localPosition;
-		pathPos[1] = startPos;
+		pathPos[1] = midPos;
 		pathPos[2] = TargetPos;
 		for(var i=0;i<pathPos.Length;i++){
 			// Path points are local to the parent but iTween's path is in world space, so each

@@ -111,11 +111,11 @@ public class MonsterUnitor : MonoBehaviour {
 	
 	public static MonsterUnitor Create (MonsterInfo minfo) {
 		
-		MonsterUnitor mr = ConfManager.Instance.CreateMonster(minfo.m_ID, FightController.Instance.containerTF);
-		mr.m_CurrentHP = minfo.hp;
-		mr.m_MonsterInfo = minfo;
+		MonsterUnitor monster = ConfManager.Instance.CreateMonster(minfo.m_ID, FightController.Instance.containerTF);
+		monster.m_CurrentHP = minfo.hp;
+		monster.m_MonsterInfo = minfo;
 		
-		return mr;
+		return monster;
 	}
 	
 	
@@ -130,9 +130,9 @@ public class MonsterUnitor : MonoBehaviour {
 		}
 		
 		if (isHeroAtk) {
-			AnimatorStateInfo stats = this.m_Animtor.GetCurrentAnimatorStateInfo (0);
-			if (stats.IsName ("attack")) {
-				this.m_AttackLength = stats.length;
+			AnimatorStateInfo stateInfo = this.m_Animtor.GetCurrentAnimatorStateInfo (0);
+			if (stateInfo.IsName ("attack")) {
+				this.m_AttackLength = stateInfo.length;
 			}
 			
 			// m_AttackLength stays -1 until the attack state has been seen, so the first hit plays

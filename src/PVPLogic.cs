@@ -263,13 +263,13 @@ public class PVPLogic
         // Stored because the reply handler and the result panels read the outcome later.
         m_PVPResult = succ;
         
-        LitJson.JsonData jsonDate = ServerManager.Hash("result", succ == true ? 1 : 0,
+        LitJson.JsonData resultData = ServerManager.Hash("result", succ == true ? 1 : 0,
                                                         "target_id", playerID,
                                                         "tap_count", tapTimes,
                                                         "crital_count", critalTimes,
                                                         "lowRank", m_CurrentChallengedUser.m_RankNo < self.m_RankNo ? 0 : 1);
 
-        ServerManager.Instance.Post("/pvp/result/", _OnPVPResultBack, jsonDate,false);
+        ServerManager.Instance.Post("/pvp/result/", _OnPVPResultBack, resultData,false);
 
 
     }
@@ -429,8 +429,7 @@ public class PVPLogic
     {
         PVPTimerRewardTable pvpTimerRewardTable = SingletonMonoBehaviour<TablesManager>.Instance.GetPVPRankRewardTable((uint)rankID);
         if (pvpTimerRewardTable == null) { return null; }
-        ItemInfo itemInfo = new ItemInfo();
-        itemInfo = SingletonMonoBehaviour<TablesManager>.Instance.GetItemInfoByID((uint)pvpTimerRewardTable.m_RewardInfoArray[0].m_Type);
+        ItemInfo itemInfo = SingletonMonoBehaviour<TablesManager>.Instance.GetItemInfoByID((uint)pvpTimerRewardTable.m_RewardInfoArray[0].m_Type);
         itemInfo.m_Number = pvpTimerRewardTable.m_RewardInfoArray[0].m_Value;
 
         return itemInfo;

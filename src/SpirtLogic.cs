@@ -114,10 +114,10 @@ public class SpirtLogic
         }
 
         JsonData syncPost = ServerManager.Hash("partners_hp", partnersHP, "sleeps", sleeps);
-        ServerManager.Instance.Post("/synchronization/partnershp/", this._OnSysncHPCallback, syncPost);
+        ServerManager.Instance.Post("/synchronization/partnershp/", this._OnSyncHPCallback, syncPost);
     }
 
-    private void _OnSysncHPCallback(JsonData data)
+    private void _OnSyncHPCallback(JsonData data)
     {
         BridaVio.Log("syncSpirtHP Succ");
     }
@@ -170,14 +170,14 @@ public class SpirtLogicUnit
         this.m_IsSync = false;
         UnitInfo unitInfo = this.m_UnitInfo;
         int heroTypeID = unitInfo.m_TypeID;
-        bool isIntBattle = PlayerData.Instance.IsHeroInBattle(heroTypeID);
+        bool isInBattle = PlayerData.Instance.IsHeroInBattle(heroTypeID);
         //主角不会回复
         if (heroTypeID == PlayerData.HOSTER_ID)
         {
-            isIntBattle = true;
+            isInBattle = true;
         }
 
-        if (isIntBattle)
+        if (isInBattle)
         {
             if (0 < unitInfo.m_SpirtValue)
             {

@@ -33,17 +33,17 @@ public class ZiplinController : MonoBehaviour
 
     private float m_ShowTime;
     
-    private bool m_ZiplinFlyingAlway = false;
+    private bool m_ZiplinFlyingAway = false;
     private bool m_NotSeperate = true;
     private bool m_ZiplinFlyingIn = true;
 
 	void Start () 
     {
         UIEventListener.Get(m_ZiplinTF.gameObject).onClick = _OnClick;
-        _InitializingZilpinNChest();
+        _InitializingZiplinNChest();
 	}
 
-    private void _InitializingZilpinNChest()
+    private void _InitializingZiplinNChest()
     {
         m_ZiplinTF.localPosition = m_ZiplinStartPos;
         m_ZiplinTP.ResetToBeginning();
@@ -77,7 +77,7 @@ public class ZiplinController : MonoBehaviour
             // is released.
             if (!m_ZiplinFlyingIn && Time.time > m_ShowTime + m_FlyTime)
             {
-                m_ZiplinFlyingAlway = true;
+                m_ZiplinFlyingAway = true;
                 _ReleaseZiplin();
             }
         }
@@ -91,7 +91,7 @@ public class ZiplinController : MonoBehaviour
 
     private void _FlyZiplin()
     {
-        _InitializingZilpinNChest();
+        _InitializingZiplinNChest();
         m_ZiplinAnimator.enabled = true;
     }
 
@@ -100,7 +100,7 @@ public class ZiplinController : MonoBehaviour
         // Only the first tap counts; once the chest is released, later taps are ignored.
         if (m_NotSeperate)
         {
-            m_ZiplinFlyingAlway = true;
+            m_ZiplinFlyingAway = true;
             _ReleaseChest();
             StartCoroutine(_ReleaseZiplinInSeconds(1f));
         }
@@ -149,7 +149,7 @@ public class ZiplinController : MonoBehaviour
     {
         // After a fly-away the controller is destroyed; a finished fly-in instead enables tapping
         // and plays the tween back.
-        if (m_ZiplinFlyingAlway)
+        if (m_ZiplinFlyingAway)
         {
             Destroy(gameObject, 7f);
         }
@@ -179,12 +179,12 @@ public class ZiplinController : MonoBehaviour
     {
         // Builds cumulative weights from event rows 1 to 4, e.g. weights 50,20,20,10 give bounds
         // 0,50,70,90,100 and a roll of 75 picks event 3.
-        int _totalPower = 0;
+        int power = 0;
         int[] ceilPowers = new int[5]; ceilPowers[0] = 0;
         for (int i = 1; i < 5; ++i)
         {
-            _totalPower = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)i).m_Power;
-            ceilPowers[i] = _totalPower + ceilPowers[i-1];
+            power = SingletonMonoBehaviour<TablesManager>.Instance.GetTableByID<EventsTable>((uint)i).m_Power;
+            ceilPowers[i] = power + ceilPowers[i-1];
         }
         // The upper bound is exclusive, so only events 1 to 4 can be chosen; if all weights are
         // zero, no event is chosen and the warning branch runs.
@@ -247,10 +247,10 @@ public class ZiplinController : MonoBehaviour
         
         // The server is told the chosen event and amount, while the reward has already been added
         // locally; the reply is only logged.
-        LitJson.JsonData jdL = ServerManager.Hash(new object[] { "reward_type", eventType, "add_value", totalValue });
-        BridaVio.Log(jdL.ToJson());
+        LitJson.JsonData rewardData = ServerManager.Hash(new object[] { "reward_type", eventType, "add_value", totalValue });
+        BridaVio.Log(rewardData.ToJson());
 
-        SingletonMonoBehaviour<ServerManager>.Instance.Post("/reward/random_reward/", _ValidateEvent, jdL, true);
+        SingletonMonoBehaviour<ServerManager>.Instance.Post("/reward/random_reward/", _ValidateEvent, rewardData, true);
 
         Vector3 dropPt = new Vector3(m_ChestTF.localPosition.x, m_ChestTF.localPosition.y - 40f, m_ChestTF.localPosition.z);
 
