@@ -17,12 +17,12 @@ public class AbilityLogic
 		m_UnlockAbilityList.Clear();
 		for (int i = 0; i < skillData.Count; i++)
 		{
-			int nskillId=int.Parse(skillData[i]["skillID"].ToString());
-			int nlevel=int.Parse(skillData[i]["skillLevel"].ToString());
-			if(nskillId!=0)
+			int skillId=int.Parse(skillData[i]["skillID"].ToString());
+			int level=int.Parse(skillData[i]["skillLevel"].ToString());
+			if(skillId!=0)
 			{
-				AbilityInfo info=SingletonMonoBehaviour<ConfManager>.Instance.GetAbilityInfoByID (nskillId);
-				info.m_Level=nlevel;
+				AbilityInfo info=SingletonMonoBehaviour<ConfManager>.Instance.GetAbilityInfoByID (skillId);
+				info.m_Level=level;
 			}
 		}
 	}
@@ -44,10 +44,10 @@ public class AbilityLogic
 		if (abilityID == 0)//升级主角等级
 		{
 			SingletonMonoBehaviour<PlayerData>.Instance.HeroLevelUp(PlayerData.HOSTER_ID);
-			int heroNow=(int)SingletonMonoBehaviour<PlayerData>.Instance.GetUnitInfoByID (PlayerData.HOSTER_ID).m_Level;
+			int heroLevel=(int)SingletonMonoBehaviour<PlayerData>.Instance.GetUnitInfoByID (PlayerData.HOSTER_ID).m_Level;
 			paras = ServerManager.Hash(
 				"skill_id",0,
-				"to_level",heroNow);
+				"to_level",heroLevel);
 			SingletonMonoBehaviour<ServerManager>.Instance.Post ("/upgrade/skill/", null, paras,true);	
 			return true;
 		}
@@ -69,8 +69,8 @@ public class AbilityLogic
             paras = ServerManager.Hash(
                 "skill_id",abilityID,
                 "to_level",abilityInfo.m_Level);
-            SingletonMonoBehaviour<ServerManager>.Instance.Post ("/upgrade/skill/", (paras1)=>{
-                if(paras1!=null && paras1["result"].ToString().Equals("0"))
+            SingletonMonoBehaviour<ServerManager>.Instance.Post ("/upgrade/skill/", (response)=>{
+                if(response!=null && response["result"].ToString().Equals("0"))
                 {
                     SingletonMonoBehaviour<PlayerData>.Instance.OnReliveNotice();
                 }

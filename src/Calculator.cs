@@ -520,7 +520,7 @@ public class Calculator
             id = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_ID;
             str += (id + ", ");
             // The scan stops at the first -1 entry, so items listed after a -1 are never matched.
-            contains = itemID == id ? true : false;
+            contains = itemID == id;
             if (contains || id == -1)
             {
                 break;
@@ -761,8 +761,7 @@ public class Calculator
         bool flagConfirmed = false;
         for (int i = 0; i < GlobalDefine.AchievementNum; i++)
         {
-            int smallNum = 0;
-            smallNum = Mathf.Max(0, i - 1);
+            int smallNum = Mathf.Max(0, i - 1);
 
             // Returns 0 below the first threshold, AchievementNum at or above the last, and
             // otherwise the index i of the first threshold above curNumber. Example with

@@ -132,7 +132,7 @@ public class FightController : SingletonMonoBehaviour<FightController>
 
 		// 暴击时屏幕破碎
 		int critalTimes = Calculator.m_CritalTimes;
-		mainHero.Attak();
+		mainHero.Attack();
 		if (Calculator.m_CritalTimes > critalTimes)
 		{
 			m_BrokenCount++;

@@ -33,7 +33,7 @@ public class MainHero : Unitor {
 		base.Start ();
 	}
 
-	public void Attak ()
+	public void Attack ()
 	{
 		this._Attack ();
 	}

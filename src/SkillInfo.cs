@@ -106,7 +106,7 @@ public class SkillInfo
 			
 			if(m_TotalDuration==-1)
 			{
-				m_TotalDuration = _CaculteTotalDuration();
+				m_TotalDuration = _CalculateTotalDuration();
 			}
 
 			return m_TotalDuration;
@@ -117,12 +117,12 @@ public class SkillInfo
     public void ResetSkill(float cdRate = 1f, float durationRate = 0f)
     {
         m_CurrentTimeCD = (int)(coldDown * (1f-cdRate));
-        m_TotalDuration = _CaculteTotalDuration(1f + durationRate);
+        m_TotalDuration = _CalculateTotalDuration(1f + durationRate);
         m_Duration = totalDuration;
         m_CaculateDataDictionary.Clear();
     }
 
-    private int _CaculteTotalDuration(float rate = 1f)
+    private int _CalculateTotalDuration(float rate = 1f)
     {
         int total_duration = 0;
         if (m_EffectType0 == GlobalDefine.eSkillEffectType.Weakness)

@@ -411,9 +411,9 @@ public class SkillLogic
     // 获取当前BUFF计算出来的CD效果
     private float getCDRate() {
         int skillCDRateVal = PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.SkillCDRate);
-        float skillCDRest = GameMathf.Permillage(skillCDRateVal);
-        skillCDRest = Mathf.Clamp(skillCDRest, 0, 0.5f);
-        return skillCDRest;
+        float skillCDRate = GameMathf.Permillage(skillCDRateVal);
+        skillCDRate = Mathf.Clamp(skillCDRate, 0, 0.5f);
+        return skillCDRate;
     }
 
     /// <summary>

@@ -478,8 +478,7 @@ public class TablesManager : SingletonMonoBehaviour<TablesManager> {
     private void _AddTable<T>() where T : BaseTable
     {
         Type tableType = typeof(T);
-        Dictionary<uint, T> tableDictionary = new Dictionary<uint, T>();
-        tableDictionary = FileHelper.Deserialize<T>(tableType.Name);
+        Dictionary<uint, T> tableDictionary = FileHelper.Deserialize<T>(tableType.Name);
         Dictionary<uint, BaseTable> curTableDictionary = tableDictionary as Dictionary<uint, BaseTable>;
         m_TablesDictionary.Add(tableType.Name, curTableDictionary);
     }
