@@ -654,7 +654,7 @@ public class Calculator
 
         if (getOrSet == false) // set
         {
-            if (dataType != GlobalDefine.Statistics.TotalGold && (int)dataType != 0)
+            if (dataType != GlobalDefine.Statistics.TotalGold && dataType != GlobalDefine.Statistics.TotalTapTimes)
             {
                 GamePlayUI.Instance.SetNewAchievementSign((int)dataType);
             }

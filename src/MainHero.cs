@@ -22,10 +22,10 @@ public class MainHero : Unitor {
 	
 
 	/// <summary>
-	/// Stage 0x2 is the asleep state; Update enters and leaves it from the spirit value.
+	/// Stage 2 is the asleep state; Update enters and leaves it from the spirit value.
 	/// </summary>
 	public bool IsSleep() {
-		return 0x2 == this.m_Stage;
+		return 2 == this.m_Stage;
 	}
 
 	// Use this for initialization
@@ -46,7 +46,7 @@ public class MainHero : Unitor {
 		
 		// Waking happens as soon as spirit is above zero again. OnHeroSleep fires both on falling
 		// asleep and on waking.
-		if (this.m_Stage == 0x2) {
+		if (this.m_Stage == 2) {
 			
 			if (this.m_UnitInfo.m_SpirtValue > 0) {
 				this.m_Stage = 0;
@@ -67,7 +67,7 @@ public class MainHero : Unitor {
 					this.m_SleepLoadTime = 0.0f;
 				}
 			}
-		} else if (this.m_Stage != 0x2 && 0 >= this.m_UnitInfo.m_SpirtValue) {
+		} else if (this.m_Stage != 2 && 0 >= this.m_UnitInfo.m_SpirtValue) {
 			
 			// Clearing comb stops a running combo from timing out into Play later.
 			if (null != this.m_Animtor) {
@@ -77,7 +77,7 @@ public class MainHero : Unitor {
 			
 			this.m_SleepLoadTime = 0;
 			this.m_SleepEffectTime = UnityEngine.Random.Range (8.0f, 10.0f);
-			this.m_Stage = 0x2;
+			this.m_Stage = 2;
 			
 			GamePlayUI.Instance.ResetAutoAttack (false);
 			

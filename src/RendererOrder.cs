@@ -23,10 +23,10 @@ public class RendererOrder : MonoBehaviour {
         }
 
         // Includes a particle system on this object itself.
-        ParticleSystem[] particleSystem = GetComponentsInChildren<ParticleSystem>();
-        if (particleSystem != null)
+        ParticleSystem[] particleSystems = GetComponentsInChildren<ParticleSystem>();
+        if (particleSystems != null)
         {
-            foreach(ParticleSystem p in particleSystem)
+            foreach(ParticleSystem p in particleSystems)
             {
                 p.GetComponent<Renderer>().sortingOrder = m_OrderNum;
             }
