@@ -116,9 +116,9 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
 
     }
 
-    public void PlayBGM(AudioClip audios)
+    public void PlayBGM(AudioClip clip)
     {
-        if (null == audios)
+        if (null == clip)
             return;
 
         for (int i = 0; i < m_BGMSourceList.Count; i++)
@@ -129,7 +129,7 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
             if (null != source.clip && source.isPlaying == true) // Skip if this source's clip is playing
                 continue;
 
-            source.clip = audios;
+            source.clip = clip;
             source.loop = true;
             source.Play();
             // Starts playback, then disables the source if music is switched off.

@@ -34,7 +34,7 @@ public class EventsLogic
 			m_AllPower += x.m_Power;
 		});
 
-		// Ascending by m_Power, so TriggleEvents checks lower-power entries first.
+		// Ascending by m_Power, so TriggerEvents checks lower-power entries first.
 		m_EventsTableList.Sort((x, y) =>
 		{
 			if( x.m_Power >  y.m_Power ) 
@@ -69,7 +69,7 @@ public class EventsLogic
 		if( 0 >= m_Time )
 		{
 			m_Time = m_TriggerInterval ;
-			TriggleEvents();
+			TriggerEvents();
 		}
 		else
 		{
@@ -77,7 +77,7 @@ public class EventsLogic
 		}
 	}
 
-	private void TriggleEvents()
+	private void TriggerEvents()
 	{
 		EventsTable table = null;
 
