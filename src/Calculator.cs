@@ -371,9 +371,7 @@ public class Calculator
     {
         // The cost is the remaining seconds rounded up to whole 10-minute blocks, times 10.
         // Example: 601 s gives ceil(1.0017) = 2, so the cost is 20.
-        int buyCDCost = Mathf.CeilToInt(nowTimeCD / 60f / 10f) * 10;
-
-        return buyCDCost;
+        return Mathf.CeilToInt(nowTimeCD / 60f / 10f) * 10;
     }
 
     #region 折磨逻辑回忆录

@@ -186,7 +186,7 @@ public class SpirtLogicUnit
                 {
                     // A long frame drains once per whole second; e.g. 2.4 s drains 2 × m_SubHP and
                     // keeps 0.4 s.
-                    int times = (int)(this.m_TimeLoad / 1f);
+                    int times = (int)this.m_TimeLoad;
                     this.m_TimeLoad = this.m_TimeLoad % 1f;
                     unitInfo.m_SpirtValue -= unitInfo.m_SubHP * times;
                     unitInfo.m_SpirtValue = Mathf.Max(0, unitInfo.m_SpirtValue);
