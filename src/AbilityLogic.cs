@@ -17,12 +17,12 @@ public class AbilityLogic
 		m_UnlockAbilityList.Clear();
 		for (int i = 0; i < skillData.Count; i++)
 		{
-			int nskillId=int.Parse(skillData[i]["skillID"].ToString());
-			int nlevel=int.Parse(skillData[i]["skillLevel"].ToString());
-			if(nskillId!=0)
+			int skillId=int.Parse(skillData[i]["skillID"].ToString());
+			int level=int.Parse(skillData[i]["skillLevel"].ToString());
+			if(skillId!=0)
 			{
-				AbilityInfo info=SingletonMonoBehaviour<ConfManager>.Instance.GetAbilityInfoByID (nskillId);
-				info.m_Level=nlevel;
+				AbilityInfo info=SingletonMonoBehaviour<ConfManager>.Instance.GetAbilityInfoByID (skillId);
+				info.m_Level=level;
 			}
 		}
 	}
@@ -43,11 +43,11 @@ public class AbilityLogic
 		// Id 0 raises the hero level instead of a skill and has no coin check here.
 		if (abilityID == 0)//升级主角等级
 		{
-			SingletonMonoBehaviour<PlayerData>.Instance.HeroLevelUp(50000);
-			int heroNow=(int)SingletonMonoBehaviour<PlayerData>.Instance.GetUnitInfoByID (50000).m_Level;
+			SingletonMonoBehaviour<PlayerData>.Instance.HeroLevelUp(PlayerData.HOSTER_ID);
+			int heroLevel=(int)SingletonMonoBehaviour<PlayerData>.Instance.GetUnitInfoByID (PlayerData.HOSTER_ID).m_Level;
 			paras = ServerManager.Hash(
 				"skill_id",0,
-				"to_level",heroNow);
+				"to_level",heroLevel);
 			SingletonMonoBehaviour<ServerManager>.Instance.Post ("/upgrade/skill/", null, paras,true);	
 			return true;
 		}
@@ -63,14 +63,14 @@ public class AbilityLogic
 
 		// Skill 7 levels up without any coin check or cost. The relive notice fires only after the
 		// server confirms.
-		if (abilityID == 7) //复活
+		if (abilityID == ConfManager.RELIVE_ID) //复活
 		{
             abilityInfo.m_Level++;
             paras = ServerManager.Hash(
                 "skill_id",abilityID,
                 "to_level",abilityInfo.m_Level);
-            SingletonMonoBehaviour<ServerManager>.Instance.Post ("/upgrade/skill/", (paras1)=>{
-                if(paras1!=null && paras1["result"].ToString().Equals("0"))
+            SingletonMonoBehaviour<ServerManager>.Instance.Post ("/upgrade/skill/", (response)=>{
+                if(response!=null && response["result"].ToString().Equals("0"))
                 {
                     SingletonMonoBehaviour<PlayerData>.Instance.OnReliveNotice();
                 }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine;
 using LitJson;
 
 public class Calculator
@@ -32,7 +31,7 @@ public class Calculator
         int hpRateUp;
 
         if (isSelf)
-            hpRateUp = PlayerData.Instance.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.HPRate);
+            hpRateUp = PlayerData.Instance.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.HPRate);
         else
             hpRateUp = PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.HPRate);
 
@@ -75,9 +74,9 @@ public class Calculator
         int ID = 0;
         int minLevel;
         int maxRanWeight = 0;
-        int[] listIDArray = new int[(int)GlobalDefine.ItemDropNum];
-        int[] needLevelArray = new int[(int)GlobalDefine.ItemDropNum];
-        int[] weightBorders = new int[(int)GlobalDefine.ItemDropNum + 2];
+        int[] listIDArray = new int[GlobalDefine.ItemDropNum];
+        int[] needLevelArray = new int[GlobalDefine.ItemDropNum];
+        int[] weightBorders = new int[GlobalDefine.ItemDropNum + 2];
 
         weightBorders[0] = 0;
         weightBorders[1] = 0;
@@ -87,7 +86,7 @@ public class Calculator
         // Weights accumulate into cumulative borders. Example with isBuy true and weights 30, 50,
         // 20: borders become 0, 30, 80, 100, and a roll of 45 falls in [30, 80), giving slot 1.
         // With isBuy false the same weights land one slot later: 0, 0, 30, 80, 100.
-        for (int i = 0; i < (int)GlobalDefine.ItemDropNum; i++)
+        for (int i = 0; i < GlobalDefine.ItemDropNum; i++)
         {
             ID = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)dropListID).m_EquipInfoArray[i].m_ID;
             listIDArray[i] = ID;
@@ -97,7 +96,7 @@ public class Calculator
             // Entries whose m_ID is -1 or whose required level exceeds levelID add no weight and
             // leave their border at 0, so the search below never picks them as long as they come
             // after the eligible entries.
-            if (ID != -1 && (long)levelID >= needLevelArray[i])
+            if (ID != -1 && levelID >= needLevelArray[i])
             {
                 int pow = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)dropListID).m_EquipInfoArray[i].m_Pow;
 
@@ -192,8 +191,8 @@ public class Calculator
     {
         double baseDPS = PlayerData.Instance.GetUnitorBaseDPS(level, false);
 
-        float hcInit = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
-        baseDPS *= (double)hcInit;
+        float propModify = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
+        baseDPS *= propModify;
 
         int buffVal = 0;
         buffVal += PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.PartnerSelfDPSRate, typeID);
@@ -210,8 +209,8 @@ public class Calculator
 
     public static double CalculateDoubleDPS(double baseDPS, int typeID)
     {
-        float hcInit = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
-        baseDPS *= (double)hcInit;
+        float propModify = TablesManager.Instance.GetTableByID<HeroTable>((uint)typeID).m_PropModify;
+        baseDPS *= propModify;
 
         int buffVal = 0;
         buffVal += PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.PartnerSelfDPSRate, typeID);
@@ -268,15 +267,15 @@ public class Calculator
 
         if (isCrital)
         {
-            int curVal = CritalValue();
-            float curRate = GameMathf.Permillage(curVal);
+            int critChanceValue = CritalValue();
+            float critChance = GameMathf.Permillage(critChanceValue);
 
-            bool crit = GameMathf.RandomOn(curRate);
+            bool crit = GameMathf.RandomOn(critChance);
 
             if (crit)
             {
-                double curRateIn = CritalRate();
-                dps *= curRateIn;
+                double critMultiplier = CritalRate();
+                dps *= critMultiplier;
 
                 // Critical hits are counted here both in the per-level counter and in the
                 // achievement totals.
@@ -321,7 +320,7 @@ public class Calculator
     public static int AvoidRate(bool isSelf = false)
     {
         if (isSelf)
-            return PlayerData.Instance.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.AvoidRate);
+            return PlayerData.Instance.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.AvoidRate);
         else
             return PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.AvoidRate);
     }
@@ -329,7 +328,7 @@ public class Calculator
     public static int ReduceRate(bool isSelf = false)
     {
         if (isSelf)
-            return PlayerData.Instance.m_BuffLogic.GetSeflBuffValue(GlobalDefine.eBuffType.DmgReduceRate);
+            return PlayerData.Instance.m_BuffLogic.GetSelfBuffValue(GlobalDefine.eBuffType.DmgReduceRate);
         else
             return PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.DmgReduceRate);
     }
@@ -348,13 +347,13 @@ public class Calculator
 
     public static double CritalRate()
     {
-        int finalInit = (int)TablesManager.Instance.GetTableByID<GlobaConfTable>(6).m_Value;
+        int baseMultiplier = (int)TablesManager.Instance.GetTableByID<GlobaConfTable>(6).m_Value;
 
         int buff = PlayerData.Instance.m_BuffLogic.GetBuffValue(GlobalDefine.eBuffType.CritalValue);
 
         // A permille buff is scaled by 10 before being added to the base multiplier. Example: a
         // buff of 100 gives 0.1 * 10 = 1, so a base of 2 becomes 3 times the damage.
-        return (double)finalInit + GameMathf.Permillage(buff) * 10f;
+        return (double)baseMultiplier + GameMathf.Permillage(buff) * 10f;
     }
 
     // 计算挑战CD
@@ -372,9 +371,7 @@ public class Calculator
     {
         // The cost is the remaining seconds rounded up to whole 10-minute blocks, times 10.
         // Example: 601 s gives ceil(1.0017) = 2, so the cost is 20.
-        int buyCDCost = Mathf.CeilToInt(nowTimeCD / 60f / 10f) * 10;
-
-        return buyCDCost;
+        return Mathf.CeilToInt(nowTimeCD / 60f / 10f) * 10;
     }
 
     #region 折磨逻辑回忆录
@@ -382,7 +379,7 @@ public class Calculator
     /// Draws a normal value using the Marsaglia polar method; pairs with e == 0 are rejected so the
     /// logarithm below stays finite.
     /// </summary>
-    public static float NormalDistribution(float mean1, float sigma1, float max, float min)
+    public static float NormalDistribution(float mean, float sigma, float max, float min)
     {
         #region 标准差计算正态分布值
 
@@ -401,18 +398,18 @@ public class Calculator
  
         #endregion
 
-        float randomSigned = result * sigma1;
+        float randomSigned = result * sigma;
         int numTries;
 
         // Values outside [min, max] are shrunk by 5% per try for at most 10 tries. After that the
         // value is returned even if it is still out of range, so the result is not strictly
         // clamped.
-        for (numTries = 10; numTries > 0 && (randomSigned > (max - mean1) || randomSigned < (min - mean1)); numTries--, randomSigned *= 0.95f)
+        for (numTries = 10; numTries > 0 && (randomSigned > (max - mean) || randomSigned < (min - mean)); numTries--, randomSigned *= 0.95f)
         {
 
         }
 
-        randomSigned += mean1;
+        randomSigned += mean;
         return randomSigned;
     }
     #endregion
@@ -516,12 +513,12 @@ public class Calculator
         int id = 0;
         bool contains = false;
 
-        for (int i = 0; i < (int)GlobalDefine.ItemDropNum; i++)
+        for (int i = 0; i < GlobalDefine.ItemDropNum; i++)
         {
             id = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_ID;
             str += (id + ", ");
             // The scan stops at the first -1 entry, so items listed after a -1 are never matched.
-            contains = itemID == id ? true : false;
+            contains = itemID == id;
             if (contains || id == -1)
             {
                 break;
@@ -540,16 +537,16 @@ public class Calculator
         uint levelID = PlayerData.Instance.currentLevelID;
         int ID = 0;
         int maxRanWeight = 0;
-        int[] listIDArray = new int[(int)GlobalDefine.ItemDropNum];
-        int[] weightBorders = new int[(int)GlobalDefine.ItemDropNum + 2];
+        int[] listIDArray = new int[GlobalDefine.ItemDropNum];
+        int[] weightBorders = new int[GlobalDefine.ItemDropNum + 2];
         weightBorders[0] = 0;
         weightBorders[1] = 0;
 
         maxRanWeight += weightBorders[1];
         int minLevel;
-        int[] needLevelArray = new int[(int)GlobalDefine.ItemDropNum];
+        int[] needLevelArray = new int[GlobalDefine.ItemDropNum];
 
-        for (int i = 0; i < (int)GlobalDefine.ItemDropNum; i++)
+        for (int i = 0; i < GlobalDefine.ItemDropNum; i++)
         {
             ID = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_ID;
             if (ID == -1)
@@ -560,7 +557,7 @@ public class Calculator
             listIDArray[i] = ID;
             minLevel = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_LevelID;
             needLevelArray[i] = minLevel;
-            if (ID != -1 && (long)levelID >= needLevelArray[i])
+            if (ID != -1 && levelID >= needLevelArray[i])
             {
                 int pow = TablesManager.Instance.GetTableByID<ItemDropTable>((uint)groupID).m_EquipInfoArray[i].m_Pow;
 
@@ -631,7 +628,7 @@ public class Calculator
             else if (((int)GlobalDefine.Statistics.TotalTapTimes <= (int)dataType) && (getOrSet == false)) // total
             {
                 UInt64 total = BigInteger.UlongAdd(m_TotalArray[(int)dataType], num);
-                UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[(int)GlobalDefine.AchievementNum - 1].m_Value;
+                UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[GlobalDefine.AchievementNum - 1].m_Value;
 
                 if (total > target)
                 {
@@ -645,7 +642,7 @@ public class Calculator
         }
         else // get
         {
-            UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[(int)GlobalDefine.AchievementNum - 1].m_Value;
+            UInt64 target = TablesManager.Instance.GetTableByID<AchievementTable>((uint)dataType).m_RewardInfoArray[GlobalDefine.AchievementNum - 1].m_Value;
             // Reads also cap the stored value, since values loaded through InitializeStatistics
             // are not capped.
             if (m_TotalArray[(int)dataType] > target)
@@ -655,7 +652,7 @@ public class Calculator
 
         if (getOrSet == false) // set
         {
-            if (dataType != GlobalDefine.Statistics.TotalGold && (int)dataType != 0)
+            if (dataType != GlobalDefine.Statistics.TotalGold && dataType != GlobalDefine.Statistics.TotalTapTimes)
             {
                 GamePlayUI.Instance.SetNewAchievementSign((int)dataType);
             }
@@ -696,10 +693,10 @@ public class Calculator
         );
         JsonData request = ServerManager.Hash("syncData", syncData);
         SingletonMonoBehaviour<ServerManager>.Instance.Post("/achievement/synchronous/",
-                                                            new ServerManager.NetResponseDelegate(_OnPartnerCallback), request, true);
+                                                            new ServerManager.NetResponseDelegate(_OnPostStatisticsCallback), request, true);
     }
 
-    private static void _OnPartnerCallback(JsonData data)
+    private static void _OnPostStatisticsCallback(JsonData data)
     {
         // Success is only logged; a failed or null response is ignored and nothing is retried.
         if (data != null && data["result"].ToString().Equals("0"))
@@ -719,7 +716,7 @@ public class Calculator
 
         // A stored progress above AchievementNum is reported as invalid and clamped for the
         // caller, but it is not corrected in storage.
-        int maxProgress = (int)GlobalDefine.AchievementNum;
+        int maxProgress = GlobalDefine.AchievementNum;
         if (val > maxProgress)
         {
             ZMDebug.LogWarning("!!! Wrong data: " + dataType + " = " + val + " !!!");
@@ -751,19 +748,18 @@ public class Calculator
 
         if (lvNums == null)
         {
-            lvNums = new UInt64[(int)GlobalDefine.AchievementNum];
+            lvNums = new UInt64[GlobalDefine.AchievementNum];
         }
-        for (int i = 0; i < (int)GlobalDefine.AchievementNum; i++)
+        for (int i = 0; i < GlobalDefine.AchievementNum; i++)
         {
             lvNums[i] = TablesManager.Instance.GetTableByID<AchievementTable>((uint)type).m_RewardInfoArray[i].m_Value;
         }
 
         int result = 0;
         bool flagConfirmed = false;
-        for (int i = 0; i < (int)GlobalDefine.AchievementNum; i++)
+        for (int i = 0; i < GlobalDefine.AchievementNum; i++)
         {
-            int smallNum = 0;
-            smallNum = Mathf.Max(0, i - 1);
+            int smallNum = Mathf.Max(0, i - 1);
 
             // Returns 0 below the first threshold, AchievementNum at or above the last, and
             // otherwise the index i of the first threshold above curNumber. Example with
@@ -778,9 +774,9 @@ public class Calculator
                 result = i;
                 flagConfirmed = true;
             }
-            else if (curNumber >= lvNums[(int)GlobalDefine.AchievementNum - 1])
+            else if (curNumber >= lvNums[GlobalDefine.AchievementNum - 1])
             {
-                result = (int)GlobalDefine.AchievementNum;
+                result = GlobalDefine.AchievementNum;
                 flagConfirmed = true;
             }
 

@@ -22,10 +22,10 @@ public class MainHero : Unitor {
 	
 
 	/// <summary>
-	/// Stage 0x2 is the asleep state; Update enters and leaves it from the spirit value.
+	/// Stage 2 is the asleep state; Update enters and leaves it from the spirit value.
 	/// </summary>
 	public bool IsSleep() {
-		return 0x2 == this.m_Stage;
+		return 2 == this.m_Stage;
 	}
 
 	// Use this for initialization
@@ -33,7 +33,7 @@ public class MainHero : Unitor {
 		base.Start ();
 	}
 
-	public void Attak ()
+	public void Attack ()
 	{
 		this._Attack ();
 	}
@@ -46,7 +46,7 @@ public class MainHero : Unitor {
 		
 		// Waking happens as soon as spirit is above zero again. OnHeroSleep fires both on falling
 		// asleep and on waking.
-		if (this.m_Stage == 0x2) {
+		if (this.m_Stage == 2) {
 			
 			if (this.m_UnitInfo.m_SpirtValue > 0) {
 				this.m_Stage = 0;
@@ -58,16 +58,16 @@ public class MainHero : Unitor {
 				
 				// The sleep effect plays each time the accumulated time crosses a random 8 to 10 s
 				// threshold, then the count restarts from zero.
-				float lasTime = this.m_SleepLoadTime;
+				float lastLoadTime = this.m_SleepLoadTime;
 				this.m_SleepLoadTime = this.m_SleepLoadTime + Time.deltaTime;
 				
-				if (lasTime <= this.m_SleepEffectTime && this.m_SleepLoadTime > this.m_SleepEffectTime) {
-					GameTools.PlayVfx ((ConfManager.Instance).m_EffectSleepPrefabGO, this.transform.position);
+				if (lastLoadTime <= this.m_SleepEffectTime && this.m_SleepLoadTime > this.m_SleepEffectTime) {
+					GameTools.PlayVfx (ConfManager.Instance.m_EffectSleepPrefabGO, this.transform.position);
 					this.m_SleepEffectTime = UnityEngine.Random.Range (8.0f, 10.0f);
 					this.m_SleepLoadTime = 0.0f;
 				}
 			}
-		} else if (this.m_Stage != 0x2 && 0 >= this.m_UnitInfo.m_SpirtValue) {
+		} else if (this.m_Stage != 2 && 0 >= this.m_UnitInfo.m_SpirtValue) {
 			
 			// Clearing comb stops a running combo from timing out into Play later.
 			if (null != this.m_Animtor) {
@@ -77,7 +77,7 @@ public class MainHero : Unitor {
 			
 			this.m_SleepLoadTime = 0;
 			this.m_SleepEffectTime = UnityEngine.Random.Range (8.0f, 10.0f);
-			this.m_Stage = 0x2;
+			this.m_Stage = 2;
 			
 			GamePlayUI.Instance.ResetAutoAttack (false);
 			
@@ -175,7 +175,7 @@ public class MainHero : Unitor {
 			float _time = _stateInfo.normalizedTime;
 			// normalizedTime keeps growing across loops, so only the fraction is kept: 2.3 gives
 			// 0.3.
-			return _time = _time - (int)_time;
+			return _time - (int)_time;
 		}
 	}
 	
@@ -192,7 +192,7 @@ public class MainHero : Unitor {
 			AnimatorStateInfo _stateInfo = this.m_AnimtorShader.GetCurrentAnimatorStateInfo (0);
 			
 			float _time = _stateInfo.normalizedTime;
-			return _time = _time - (int)_time;
+			return _time - (int)_time;
 		}
 	}
 	
@@ -218,34 +218,34 @@ public class MainHero : Unitor {
 	
 	
 	/// <summary>
-	/// Runs for tt whole seconds (180.0 gives 180 one-second rounds). A hit lands whenever more
+	/// Runs for whole seconds (180.0 gives 180 one-second rounds). A hit lands whenever more
 	/// than 0.07 s has built up and a monster exists, then ends with the "cc" trigger and a 0.8 s
 	/// wait before the overlay is destroyed.
 	/// </summary>
-	IEnumerator waitSkillDelay (Animator yfsAnima, float tt) {
+	IEnumerator waitSkillDelay (Animator yfsAnima, float seconds) {
 		float time;
-		float time2 = 0;
-		int tc = (int)tt;
-		while (tc-- > 0) {
+		float sinceHit = 0;
+		int rounds = (int)seconds;
+		while (rounds-- > 0) {
 			time = 0;
 			while (1.0f > time) {
 				
-				if (0.07f < time2 && null != FightController.Instance.monster) {
+				if (0.07f < sinceHit && null != FightController.Instance.monster) {
 					
 					ulong preAtk = this.m_RealTapAttack;
 					this.m_RealTapAttack = (ulong)Calculator.CalculateRealTapAtk ((int)this.m_UnitInfo.m_Level, true);
-					float lss = 1.0f;
+					float labelScale = 1.0f;
 					// The label is enlarged to 1.5 only when this hit beats the previous one; the
 					// first hit, with preAtk 0, stays at 1.
 					if (preAtk != 0 && this.m_RealTapAttack > preAtk) {
-						lss = 1.5f;
+						labelScale = 1.5f;
 					}
-					GameTools.AddFlyLabel (this.m_RealTapAttack, lss, 20f);
+					GameTools.AddFlyLabel (this.m_RealTapAttack, labelScale, 20f);
 					FightController.Instance.monster.BeAttack (this.m_RealTapAttack, true);
 					
-					time2 = 0.0f;
+					sinceHit = 0.0f;
 				}
-				time2 += Time.deltaTime;
+				sinceHit += Time.deltaTime;
 				
 				time = time + Time.deltaTime;
 				yield return 0.0f;
@@ -321,11 +321,11 @@ public class MainHero : Unitor {
 
 		FightController.Instance.monster.BeAttack (this.m_RealTapAttack, true);
 
-		float lss = 1.0f;
+		float labelScale = 1.0f;
 		if (preAtk != 0 && this.m_RealTapAttack > preAtk || attack != null) {
-			lss = 1.5f;
+			labelScale = 1.5f;
 		}
-		GameTools.AddFlyLabel (this.m_RealTapAttack, lss, 20f, attack);
+		GameTools.AddFlyLabel (this.m_RealTapAttack, labelScale, 20f, attack);
 
 	}
 	

@@ -76,7 +76,7 @@ public class PVPLogic
         {
             // The arena unlocks at hero level 40. Below that, Update returns early, so the
             // cooldown does not tick.
-            return (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= 40;
+            return (int)SingletonMonoBehaviour<PlayerData>.Instance.mainHeroInfo.m_Level >= ConfManager.PVP_LIMIT_LEVEL;
         }
     }
 
@@ -263,13 +263,13 @@ public class PVPLogic
         // Stored because the reply handler and the result panels read the outcome later.
         m_PVPResult = succ;
         
-        LitJson.JsonData jsonDate = ServerManager.Hash("result", succ == true ? 1 : 0,
+        LitJson.JsonData resultData = ServerManager.Hash("result", succ == true ? 1 : 0,
                                                         "target_id", playerID,
                                                         "tap_count", tapTimes,
                                                         "crital_count", critalTimes,
                                                         "lowRank", m_CurrentChallengedUser.m_RankNo < self.m_RankNo ? 0 : 1);
 
-        ServerManager.Instance.Post("/pvp/result/", _OnPVPResultBack, jsonDate,false);
+        ServerManager.Instance.Post("/pvp/result/", _OnPVPResultBack, resultData,false);
 
 
     }
@@ -429,8 +429,7 @@ public class PVPLogic
     {
         PVPTimerRewardTable pvpTimerRewardTable = SingletonMonoBehaviour<TablesManager>.Instance.GetPVPRankRewardTable((uint)rankID);
         if (pvpTimerRewardTable == null) { return null; }
-        ItemInfo itemInfo = new ItemInfo();
-        itemInfo = SingletonMonoBehaviour<TablesManager>.Instance.GetItemInfoByID((uint)pvpTimerRewardTable.m_RewardInfoArray[0].m_Type);
+        ItemInfo itemInfo = SingletonMonoBehaviour<TablesManager>.Instance.GetItemInfoByID((uint)pvpTimerRewardTable.m_RewardInfoArray[0].m_Type);
         itemInfo.m_Number = pvpTimerRewardTable.m_RewardInfoArray[0].m_Value;
 
         return itemInfo;
@@ -479,15 +478,15 @@ public class PVPLogic
     /// </summary>
     public string GetPvpAvatar(int pvpAvatar)
     {
-        if (pvpAvatar == 5)
+        if (pvpAvatar == PlayerData.PVP_AVATAR_DALUOSI)
         {
             return "pvpicon02";
         }
-        else if (pvpAvatar == 6)
+        else if (pvpAvatar == PlayerData.PVP_AVATAR_WUYAOWANG)
         {
             return "pvpicon01";
         }
-        else if (pvpAvatar == 70)
+        else if (pvpAvatar == PlayerData.PVP_AVATAR_MEIMO)
         {
             return "pvpicon03";
         }

@@ -101,7 +101,7 @@ public class SpirtLogic
         {
             SpirtLogicUnit spirtLogicUnit = this.m_SpirtLogicUnitList[i];
             int toIndex = spirtLogicUnit.m_UnitInfo.m_TypeID - 1;
-            if (spirtLogicUnit.m_UnitInfo.m_TypeID == 50000)
+            if (spirtLogicUnit.m_UnitInfo.m_TypeID == PlayerData.HOSTER_ID)
             {
                 partnersHP[20] = spirtLogicUnit.m_UnitInfo.m_SpirtValue;
                 sleeps[20] = (spirtLogicUnit.m_UnitInfo.m_NeedRecoveFull ? 1 : 0);
@@ -114,10 +114,10 @@ public class SpirtLogic
         }
 
         JsonData syncPost = ServerManager.Hash("partners_hp", partnersHP, "sleeps", sleeps);
-        ServerManager.Instance.Post("/synchronization/partnershp/", this._OnSysncHPCallback, syncPost);
+        ServerManager.Instance.Post("/synchronization/partnershp/", this._OnSyncHPCallback, syncPost);
     }
 
-    private void _OnSysncHPCallback(JsonData data)
+    private void _OnSyncHPCallback(JsonData data)
     {
         Debug.Log("syncSpirtHP Succ");
     }
@@ -170,14 +170,14 @@ public class SpirtLogicUnit
         this.m_IsSync = false;
         UnitInfo unitInfo = this.m_UnitInfo;
         int heroTypeID = unitInfo.m_TypeID;
-        bool isIntBattle = PlayerData.Instance.IsHeroInBattle(heroTypeID);
+        bool isInBattle = PlayerData.Instance.IsHeroInBattle(heroTypeID);
         //主角不会回复
-        if (heroTypeID == 50000)
+        if (heroTypeID == PlayerData.HOSTER_ID)
         {
-            isIntBattle = true;
+            isInBattle = true;
         }
 
-        if (isIntBattle)
+        if (isInBattle)
         {
             if (0 < unitInfo.m_SpirtValue)
             {
@@ -186,7 +186,7 @@ public class SpirtLogicUnit
                 {
                     // A long frame drains once per whole second; e.g. 2.4 s drains 2 × m_SubHP and
                     // keeps 0.4 s.
-                    int times = (int)(this.m_TimeLoad / 1f);
+                    int times = (int)this.m_TimeLoad;
                     this.m_TimeLoad = this.m_TimeLoad % 1f;
                     unitInfo.m_SpirtValue -= unitInfo.m_SubHP * times;
                     unitInfo.m_SpirtValue = Mathf.Max(0, unitInfo.m_SpirtValue);

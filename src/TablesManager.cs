@@ -123,7 +123,7 @@ public class TablesManager : SingletonMonoBehaviour<TablesManager> {
     /// Gives each table name its position, matching its order in m_TableArray (AchievementTable 0
     /// through SetTable 23); keep both in step when adding a table.
     /// </summary>
-    static Dictionary<string, int> hd = new Dictionary<string, int>() {
+    static Dictionary<string, int> m_TableIndexDictionary = new Dictionary<string, int>() {
         {TablesManager.ACHIEVEMENT_TABLE,0},
         { TablesManager.DRAW_REWARD_TABLE , 1},
         { TablesManager.EQUIPMENT_DEPUT_BUFF_TABLE , 2},
@@ -328,7 +328,7 @@ public class TablesManager : SingletonMonoBehaviour<TablesManager> {
             if (30 < buffTypeID && 40 > buffTypeID)
             {
                 buffData = buffTypeID % 30 + 1;
-                buffTypeID = 16;
+                buffTypeID = (int)GlobalDefine.eBuffType.PartnerSelfDPSRate;
             }
             buffInfo.m_BuffType = (GlobalDefine.eBuffType)buffTypeID;
             buffInfo.m_Data = buffData;
@@ -478,8 +478,7 @@ public class TablesManager : SingletonMonoBehaviour<TablesManager> {
     private void _AddTable<T>() where T : BaseTable
     {
         Type tableType = typeof(T);
-        Dictionary<uint, T> tableDictionary = new Dictionary<uint, T>();
-        tableDictionary = FileHelper.Deserialize<T>(tableType.Name);
+        Dictionary<uint, T> tableDictionary = FileHelper.Deserialize<T>(tableType.Name);
         Dictionary<uint, BaseTable> curTableDictionary = tableDictionary as Dictionary<uint, BaseTable>;
         m_TablesDictionary.Add(tableType.Name, curTableDictionary);
     }
